@@ -1,0 +1,22 @@
+namespace CallView
+{
+    /// <summary>
+    /// Holds filter choices for lost and group call views; group and agent default to empty, not
+    /// null.
+    /// </summary>
+    public class FilterArguments
+    {
+        public LostInGroupFilterTypes LostCallFilterType{get;set;}
+        public CallDomainFilterTypes CallDomainFiterType{get;set;}
+        public CallResultFilterTypes CallStatetFilterType { get; set; }
+
+        public string group = string.Empty;
+        public string agent = string.Empty;
+
+
+        public FilterArguments()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System.Drawing;
+using System.Windows;
+using System.Windows.Forms;
+
+namespace CallView
+{
+    public static class WindowsHelper
+    {
+        /// <summary>
+        /// Picks the screen that holds the window's top-left corner, so a window straddling two
+        /// monitors reports the one its corner is on.
+        /// </summary>
+        public static Screen CurrentScreen(this Window window)
+        {
+            return Screen.FromPoint(new System.Drawing.Point((int) window.Left, (int) window.Top));
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace CRM_Types
+{
+    /// <summary>
+    /// Holds only comments; no other code here refers to it.
+    /// </summary>
+    public class SupplimentaryService
+    {
+        public string Comments { get; set; }
+    }
+}

@@ -1,0 +1,40 @@
+using LaNet.OutputMessageProcessing;
+using System;
+
+namespace Core
+{
+   public class CheckSystemDataLocked
+    {
+        public bool isLocked = false;
+        public string lockedBy = string.Empty;
+        Core core;
+
+        System.Threading.AutoResetEvent waitForReply = new System.Threading.AutoResetEvent(false);
+
+        public CheckSystemDataLocked(ComState.CommandState command, Core core)
+        {
+
+            if (core != null)
+            {
+                this.core = core;
+                core.ackMessProcessor.AgentStateChangeDoneAckEvent += new CmdAckAgentStateReceivedHandler(AckMessProcessor_EvtCommandAckReceived);
+                core.cController.requestTransmitter.ProsessCommand(command);
+            }
+            waitForReply.WaitOne(3500);
+        }
+        void AckMessProcessor_EvtCommandAckReceived(ComState.CommandState cmdAck)
+        {
+            if (cmdAck.Command == ComState.CommandsTypes.CmdsType.CmdIsAgentLocked)
+            {
+                isLocked = Convert.ToBoolean(cmdAck.Arg01);
+                lockedBy = cmdAck.Arg02 ?? cmdAck.Arg02;
+            }
+            waitForReply.Set();
+            if (core != null)
+            {
+                core.ackMessProcessor.AgentStateChangeDoneAckEvent -= new CmdAckAgentStateReceivedHandler(AckMessProcessor_EvtCommandAckReceived);
+            }
+        }
+
+    }
+}

@@ -1,0 +1,15 @@
+using System.Net.Sockets;
+using System.Windows.Controls.Primitives;
+using LaNet;
+using LaNet.Utilits;
+using LaChat.Commands;
+using LaNet.PROTOCOL;
+using LaNet.XmlUtils;
+
+namespace Core.Inrteraction
+{
+    /// <summary>
+    /// Carries one reply string.
+    /// </summary>
+    public delegate void DelegateMessage(string Reply);
+}

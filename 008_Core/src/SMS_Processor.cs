@@ -1,0 +1,25 @@
+using CommonTypes;
+using LaNet.XmlUtils;
+using System.Xml;
+
+namespace Core
+{
+    public class SMS_Processor
+    {
+        private Core core;
+        public SMS_Processor(Core core)
+        {
+            this.core = core;
+        }
+
+        public void Process(XmlDocument doc)
+        {
+            string TagName = xmlParser.FindNode(doc, "COMMAND", null, null, null, null, null);
+            string sCommand = xmlParser.FindNode(doc, TagName, null, null, "VALUE", null, null);
+            object tmp = null;
+            BinaryObjectSerialization.Deserialization(sCommand, ref tmp);
+            SMS_Command incommingCMD = (SMS_Command)tmp;
+            core.On_SMS_CommandAckReceivedEvent(incommingCMD);
+        }
+    }
+}

@@ -1,0 +1,79 @@
+using LaNet.Contact;
+using System;
+
+namespace Core.Utilits
+{
+   public class ContactsUtilities
+    {
+        public static SpeedDialContact FindContactByPhone(string phone)
+        {
+            SpeedDialContact contactFound = new SpeedDialContact();
+            foreach (SpeedDialContact item in Core.localSpeedDial)
+            {
+                if (phone == item.Prefix + ((SimplifiedContact)item).ContactPhone)
+                {
+                    contactFound = item;
+                    return contactFound;
+                }
+                    if (phone == ((SimplifiedContact)item).ContactPhone + item.Postfix)
+                {
+                    contactFound = item;
+                    return contactFound;
+                }
+                if (phone == ((SimplifiedContact)item).ContactPhone)
+                {
+                    contactFound = item;
+                    return contactFound;
+                }
+
+
+                if (phone == item.Prefix + ((SimplifiedContact)item).ContactPhone + item.Postfix)
+                {
+                    contactFound = item;
+                    return contactFound;
+                }
+            }
+            return contactFound;
+        }
+
+        public static long CheckIfContactExistsByPhone(string phone) {
+
+            foreach (SpeedDialContact item in Core.localSpeedDial)
+            {
+                if (phone == item.Prefix + ((SimplifiedContact)item).ContactPhone)
+                {
+                    int index = Core.localSpeedDial.IndexOf(item);
+                    return item.id;
+                }
+   
+                if (phone == ((SimplifiedContact)item).ContactPhone + item.Postfix)
+                {
+                    return item.id;
+                }
+                if (phone == ((SimplifiedContact)item).ContactPhone)
+                {
+                    return item.id;
+                }
+                if (phone == item.Prefix + ((SimplifiedContact)item).ContactPhone + item.Postfix)
+                {
+                    return item.id;
+                }
+            }
+            return -1;
+        }
+
+        public static SpeedDialContact FindContactByDisplayString(string comboboxItem)
+        {
+            SpeedDialContact contactFound = null;
+            foreach (SpeedDialContact item in Core.localSpeedDial)
+            {
+                if (comboboxItem == item.DisplayString)
+                {
+                    contactFound = item;
+                    return contactFound;
+                }
+            }
+            return contactFound;
+        }
+    }
+}
