@@ -127,7 +127,8 @@ namespace CallPopup
             {
                 RegistryKey keyNew = Registry.CurrentUser.CreateSubKey(registryKeyLocation, RegistryKeyPermissionCheck.ReadWriteSubTree);
 
-                keyNew.SetValue("Position", 0);
+                position = IsClosed ? 0 : 1;
+                keyNew.SetValue("Position", position);
 
             }
             else

@@ -509,7 +509,7 @@ namespace CallView
         /// <summary>
         /// Applies the current call state to the row and returns the width it was given.
         /// </summary>
-        public int Stat_Check(int yPos, int _width, bool redraw)
+        public int Stat_Check(int yPos, int _width, bool redraw = false)
         {
             bool hv = true;
             int width = _width;

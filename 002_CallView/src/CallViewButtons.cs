@@ -4,10 +4,7 @@ using System.Windows.Controls;
 using System.Windows;
 
 using ComState;
-using CallControl;
 using LaNet;
-using LaNet.Cti;
-using StateMachine;
 using Core;
 using DialerPanel;
 

@@ -26,7 +26,6 @@ using LaNet.Settings.Updates;
 using CSTAHandler;
 using LaChat.Commands;
 using System.Windows.Shapes;
-using DSS_Panel.Localization;
 using LaChat;
 using Npgsql;
 using LaNet.Contact;
@@ -37,8 +36,6 @@ using CallView.FORMS.CustomerCard;
 
 namespace CallView
 {
-    public delegate void CallViewFormClosedHandler();
-    public delegate void LanguageChangedHandler(CultureInfo language);
 
     /// <summary>
     /// Логика взаимодействия для CallViewForm.xaml
@@ -128,7 +125,7 @@ namespace CallView
 
             // The tray icon starts yellow when the port type does not allow call control.
             // UpdateCaption replaces it once a connection state arrives.
-            if (!GetFromDN.CheckControlAbility(Core.Core.MyPortType))
+            if (!Core.GetFromDN.CheckControlAbility(Core.Core.MyPortType))
             {
                 imsrc = new BitmapImage(new Uri(@"pack://application:,,,/CallView;component/Resources/OperatorYel.ico", UriKind.RelativeOrAbsolute));
             }
@@ -1043,7 +1040,7 @@ namespace CallView
                 }
                 else
                 {
-                    TableForm tableFrmOld = new TableForm(this, core, null, core.settings.myExt, start, CheckEndTime(end), conn, Core.AgentPropsEnum.Outbound, Core.GroupPropsEnum.None);
+                    CallView.FORMS.TablesForm.V6.TableV6Form tableFrmOld = new CallView.FORMS.TablesForm.V6.TableV6Form(this, core, null, core.settings.myExt, start, CheckEndTime(end), conn, Core.AgentPropsEnum.Outbound, Core.GroupPropsEnum.None);
                     tableFrmOld.Show();
                     tableFrmOld.Topmost = true;
                 }
@@ -1084,7 +1081,7 @@ namespace CallView
                 }
                 else
                 {
-                    TableForm tableFrmOld = new TableForm(this, core, null, core.settings.myExt, start, CheckEndTime(end), conn, Core.AgentPropsEnum.Inbound, Core.GroupPropsEnum.None);
+                    CallView.FORMS.TablesForm.V6.TableV6Form tableFrmOld = new CallView.FORMS.TablesForm.V6.TableV6Form(this, core, null, core.settings.myExt, start, CheckEndTime(end), conn, Core.AgentPropsEnum.Inbound, Core.GroupPropsEnum.None);
                     tableFrmOld.Show();
                     tableFrmOld.Topmost = true;
                 }
@@ -1126,7 +1123,7 @@ namespace CallView
                 }
                 else
                 {
-                    TableForm tableFrmOld = new TableForm(this, core, groupToSearch, null, start, CheckEndTime(end), conn, Core.AgentPropsEnum.ExtType, Core.GroupPropsEnum.None);
+                    CallView.FORMS.TablesForm.V6.TableV6Form tableFrmOld = new CallView.FORMS.TablesForm.V6.TableV6Form(this, core, groupToSearch, core.settings.myExt, start, CheckEndTime(end), conn, Core.AgentPropsEnum.None, GroupPropsEnum.Lost);
                     tableFrmOld.Show();
                     tableFrmOld.Topmost = true;
                 }
@@ -1464,7 +1461,7 @@ namespace CallView
                         TittleBox.Foreground = System.Windows.Media.Brushes.Blue;
                         try
                         {
-                            if (!GetFromDN.CheckControlAbility(Core.Core.MyPortType))
+                            if (!Core.GetFromDN.CheckControlAbility(Core.Core.MyPortType))
                             {
                                 stateIcon.Source = new BitmapImage(new Uri(@"pack://application:,,,/CallView;component/Resources/OperatorYel.png", UriKind.RelativeOrAbsolute));
                                 imsrc = new BitmapImage(new Uri(@"pack://application:,,,/CallView;component/Resources/OperatorYel.ico", UriKind.RelativeOrAbsolute));

@@ -43,7 +43,7 @@ namespace CallView
         }
         //основной фильтр таблиц (prefix - применение префиксов, 
         //2 - применим только direction и результат (звонит, лоч, не обслужено и т.д.)
-        public DataTable ApplyFilter(DataTable dt, int args = 2)
+        public DataTable ApplyFilter(DataTable dt, FilterSection args = FilterSection.CallState)
         {
             // dts starts with the schema and no rows. If CallDomainFiterType matches no case, it
             // stays empty and every result filter below sees nothing.
@@ -98,7 +98,7 @@ namespace CallView
                     // This keeps only unanswered calls whose comma-separated ringer list from
                     // GetRingers holds filterArg.agent as an exact entry.
                     dts.AsEnumerable().Where(dr => 
-                        !dr.Field<bool>("answeredstate") && V6.DT_Modifications.GetRingers(dr.Field<string>("localstate"), filterArg.group).Split(',').Contains(filterArg.agent)).CopyToDataTable(filteredDataTable, LoadOption.Upsert);
+                        !dr.Field<bool>("answeredstate") && FORMS.TablesForm.V6.DT_Modifications.GetRingers(dr.Field<string>("localstate"), filterArg.group).Split(',').Contains(filterArg.agent)).CopyToDataTable(filteredDataTable, LoadOption.Upsert);
 
                     break;
             }

@@ -6,11 +6,8 @@ using System.Windows;
 using System.Windows.Media;
 
 using ComState;
-using CallControl;
 using LaNet;
-using LaNet.Cti;
 using LaNet.Contact;
-using StateMachine;
 using Core.Inrteraction;
 
 using DialerPanel;

@@ -1,6 +1,6 @@
 using Core;
+using Core.Utilits;
 using LaNet.Contact;
-using LaNet.Headers;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -14,6 +14,9 @@ using static ComState.CommandsTypes;
 
 namespace DialerPanel
 {
+    public delegate void CommandSendingHandler(ComState.CommandState cmd);
+    public delegate void StartSMS_Request(SpeedDialContact contact);
+
     public partial class Dialer : Window, IDisposable
     {
         Core.Core core;
@@ -104,8 +107,9 @@ namespace DialerPanel
 
             Reload(core, _shortConnectionID, _mode);
 
-            // When this licence entry's value is zero, SMS cannot be started from the button.
-            if (core.lcns.Item3[8].value == 0)
+            // Until the licence reply has come, or when this licence entry's value is zero, SMS cannot be
+            // started from the button.
+            if (core.lcns == null || core.lcns.Item3[8].value == 0)
             {
                 btnSendSMS.IsEnabled = false;
             }
@@ -355,7 +359,7 @@ namespace DialerPanel
                     ComState.CommandState dial_cmd = new ComState.CommandState()
                     {
                         Command = CmdsType.Dial_digit,
-                        sender = ComState.CmdSender.CmdSenderCategory.Dialer,
+                        sender = ComState.CmdSender.CmdSenderCategory.DLR,
                         newCall = false,
                         shortConnectionID = ConnectionID,
                         CmdCat = ComState.CommandsTypes.CmdCategory.Answer,
@@ -402,7 +406,7 @@ namespace DialerPanel
         /// </summary>
         public void AckReceived(ComState.CommandState cmdAck)
         {
-            if (cmdAck.sender == ComState.CmdSender.CmdSenderCategory.Dialer
+            if (cmdAck.sender == ComState.CmdSender.CmdSenderCategory.DLR
                 || cmdAck.sender == ComState.CmdSender.CmdSenderCategory.Core)
             {
                 if (cmdAck.Ack)
@@ -506,9 +510,9 @@ namespace DialerPanel
 
             ComState.CommandState closeDialer = new ComState.CommandState()
             {
-                CmdCat = ComState.CommandsTypes.CmdCategory.Help,
-                sender = ComState.CmdSender.CmdSenderCategory.Dialer,
-                Command = CmdsType.Close_Dialer
+                CmdCat = ComState.CommandsTypes.CmdCategory.Disp,
+                sender = ComState.CmdSender.CmdSenderCategory.DLR,
+                Command = CmdsType.dlrDialer
             };
 
             On_Command_Sending(closeDialer);
@@ -544,10 +548,10 @@ namespace DialerPanel
                     {
                         shortConnectionID = ConnectionID,
                         Command = CmdsType.Set_Mode,
-                        sender = ComState.CmdSender.CmdSenderCategory.Dialer,
+                        sender = ComState.CmdSender.CmdSenderCategory.DLR,
                         newCall = true,
                         CmdCat = ComState.CommandsTypes.CmdCategory.Answer,
-                        dialed = txbxPrefix.Text.Replace("[", "").Replace("]", "").Replace(" ", "") + txbxPhone.Text
+                        dialed = (txbxPrefix.Text + txbxPhone.Text).Replace("[", "").Replace("]", "").Replace(" ", "")
                     };
 
                     // A contact chosen from a speed-dial list was already put into the recent list
@@ -594,7 +598,7 @@ namespace DialerPanel
                         cmdClear = new ComState.CommandState()
                         {
                             Command = CmdsType.Transfer_Conclude,
-                            sender = ComState.CmdSender.CmdSenderCategory.Dialer,
+                            sender = ComState.CmdSender.CmdSenderCategory.DLR,
                             shortConnectionID = ConnectionID,
                             shortNewConnectionID = newConnectionID,
                             CmdCat = ComState.CommandsTypes.CmdCategory.Answer
@@ -607,7 +611,7 @@ namespace DialerPanel
                             shortConnectionID = ConnectionID,
                             CmdCat = ComState.CommandsTypes.CmdCategory.Answer,
                             Command = CmdsType.Clear_Connection,
-                            sender = ComState.CmdSender.CmdSenderCategory.Dialer
+                            sender = ComState.CmdSender.CmdSenderCategory.DLR
                         };
                     }
                     lastCommand = cmdClear;
@@ -648,10 +652,10 @@ namespace DialerPanel
                             shortConnectionID = ConnectionID,
                             consultOption = 2,
                             Command = CmdsType.New_Consult,
-                            sender = ComState.CmdSender.CmdSenderCategory.Dialer,
+                            sender = ComState.CmdSender.CmdSenderCategory.DLR,
                             newCall = true,
                             CmdCat = ComState.CommandsTypes.CmdCategory.Answer,
-                            dialed = txbxPrefix.Text + txbxPhone.Text
+                            dialed = (txbxPrefix.Text + txbxPhone.Text).Replace("[", "").Replace("]", "").Replace(" ", "")
                         };
                         mode = "cons_hold";
 
@@ -666,10 +670,10 @@ namespace DialerPanel
                         {
                             shortConnectionID = ConnectionID,
                             Command = CmdsType.Redirect,
-                            sender = ComState.CmdSender.CmdSenderCategory.Dialer,
+                            sender = ComState.CmdSender.CmdSenderCategory.DLR,
                             newCall = true,
                             CmdCat = ComState.CommandsTypes.CmdCategory.Answer,
-                            dialed = txbxPrefix.Text + txbxPhone.Text
+                            dialed = (txbxPrefix.Text + txbxPhone.Text).Replace("[", "").Replace("]", "").Replace(" ", "")
                         };
                         mode = "deflecting";
 
@@ -883,8 +887,8 @@ namespace DialerPanel
 
         /// <summary>
         /// If the number exists, Yes edits the stored contact as is, No first overwrites its prefix
-        /// with the field, and Cancel aborts. The new contact is added only when no local contact
-        /// is Equal to it.
+        /// with the field, and Cancel aborts. A local contact Equal to it is saved as edited;
+        /// otherwise the new contact is added.
         /// </summary>
         private void LCD_ScreenRightMouse_Click(object sender, RoutedEventArgs e)
         {
@@ -921,7 +925,7 @@ namespace DialerPanel
 
             form.ShowDialog();
 
-            if (string.IsNullOrEmpty(form.Contact.ContactPhone) || form.action == LaNet.Contact.Action.reject)
+            if (string.IsNullOrEmpty(form.Contact.ContactPhone) || form.action == 0)
             {
                 form.Close();
             }
@@ -931,6 +935,8 @@ namespace DialerPanel
                 {
                     if (localDialContact.Equals(form.Contact))
                     {
+                        core.SpeedDialContactEdited(form.Contact.id, form.Contact);
+                        SetServerSpeedDialItems();
                         form.Close();
                         return;
                     }
@@ -1196,7 +1202,7 @@ namespace DialerPanel
             ContactForm form = new ContactForm(contact.ContactPhone, contact, core.settings.coAccess, Left, Top, Top);
             form.ShowDialog();
 
-            if (string.IsNullOrEmpty(form.Contact.ContactPhone) || form.action == LaNet.Contact.Action.reject)
+            if (string.IsNullOrEmpty(form.Contact.ContactPhone) || form.action == 0)
             {
                 form.Close();
             }
@@ -1362,7 +1368,7 @@ namespace DialerPanel
 
         public void Dispose()
         {
-            ack_wait.Elapsed -= ack_wait_Elapsed;
+            if (ack_wait != null) ack_wait.Elapsed -= ack_wait_Elapsed;
             ack_wait?.Close();
         }
 

@@ -45,7 +45,8 @@ namespace DSS_Panel
                 {
                     if (dss_parms_list[j][0] == cur_tag_[0])
                     {
-                        System.Array.Copy(cur_tag_, dss_parms_list[j], 5);
+                        dss_parms_list[j][4] = cur_tag_[4];
+                        System.Array.Copy(dss_parms_list[j], cur_tag_, 5);
                         foreach (var itemChild in DSS_MainGrid.Children)
                         {
                             if (itemChild is System.Windows.Controls.Label && (((System.Windows.Controls.Label)itemChild).Name) == "DssDN")
@@ -82,7 +83,7 @@ namespace DSS_Panel
 
             ComState.CommandState dss_cmd = new ComState.CommandState();
             dss_cmd.CmdCat = ComState.CommandsTypes.CmdCategory.ausfuehren;
-            dss_cmd.sender = ComState.CmdSender.CmdSenderCategory.Phone;
+            dss_cmd.sender = ComState.CmdSender.CmdSenderCategory.DSS;
 
             System.Windows.Controls.Button tb_dss = (System.Windows.Controls.Button)sender;
             if (tb_dss.Background == colorSettings.ousBrush ||  tb_dss.Background == colorSettings.notExistsBrush)
@@ -190,6 +191,7 @@ namespace DSS_Panel
                 DevStates.RemoveRange(dss_block_nr * 10, 10);
                 dcsList.RemoveRange(dss_block_nr * 10, 10);
                 dss_block_nr--;
+                if (dss_block_nr < 0) DSS_MainGrid.RowDefinitions.Clear();
                 dss_cfg.Save(dss_parms_list);
             }
         }

@@ -1,7 +1,3 @@
-using Lucent.CSTA;
-using Lucent.CSTA.Extensions;
-using Lucent.CSTA.Generic;
-using Lucent.CSTA.Short;
 using System.Windows.Controls;
 using System.Windows.Media;
 

@@ -401,7 +401,7 @@ namespace DSS_Panel
 
             //check ongoing data transfer.
             CommandState _dss_cmd = new CommandState();
-            _dss_cmd.sender = CmdSender.CmdSenderCategory.DSSPanel;
+            _dss_cmd.sender = CmdSender.CmdSenderCategory.DSS;
             _dss_cmd.Command = CommandsTypes.CmdsType.DataTransferDevicesListUpdated;
             _dss_cmd.CmdCat = CommandsTypes.CmdCategory.NetSettings;
             CheckSystemDataLocked cs = new CheckSystemDataLocked(_dss_cmd, dssPanel.core);
@@ -424,7 +424,7 @@ namespace DSS_Panel
             // command and any other value selects the other, which acts as the in/out-of-service
             // toggle.
             dss_cmd.Command = dss_parms_list[(int)btn.Tag][3] == "ous" ? CommandsTypes.CmdsType.Username : CommandsTypes.CmdsType.AgentCentral;
-            dss_cmd.sender = CmdSender.CmdSenderCategory.Errors;
+            dss_cmd.sender = CmdSender.CmdSenderCategory.DSS;
             dss_cmd.dialed = dss_parms_list[(int)btn.Tag][1];
 
             On_Command_Sending(dss_cmd);
@@ -766,10 +766,10 @@ namespace DSS_Panel
             bool dn_exists = false;
 
             // The saved layout is searched before the device list, so a DN that is already
-            // assigned is always reported as a conflict, even when it is the button being edited.
+            // assigned to another button is reported as a conflict.
             foreach (string[] item in dss_parms_list)
             {
-                if (item[1] == _dn)
+                if (item[1] == _dn && item[0] != initial_tag[0])
                 {
                     temp = new string[5] { item[0], "", "", "", "ALREADYEXISTS" };
                     dn_exists = true;
@@ -872,7 +872,7 @@ namespace DSS_Panel
                 CommandState dss_cmd = new CommandState();
                 dss_cmd.CmdCat = CommandsTypes.CmdCategory.NetSettings;
                 dss_cmd.Command = CommandsTypes.CmdsType.CheckPassword;
-                dss_cmd.sender = CmdSender.CmdSenderCategory.Errors;
+                dss_cmd.sender = CmdSender.CmdSenderCategory.DSS;
                 // The command carries the DN, the name and the type to the exchange.
                 dss_cmd.dialed = initial_tag[1];
                 dss_cmd.Arg01 = initial_tag[4];

@@ -44,7 +44,7 @@ namespace Core
                 return str;
             }
 
-            else if (areasDic.ContainsValue(caller.Remove(0, 1).Remove(3)))
+            else if (areasDic.ContainsKey(caller.Remove(0, 1).Remove(3)))
             {
                 str = areasDic[caller.Remove(0, 1).Remove(3)];
                 return str;

@@ -252,9 +252,8 @@ namespace Core
                             if (dir_zone.StartsWith("INC")) return;
                         }
                         if (calling_dev == "Unknown" || calling_dev == "nknown" || calling_dev == "notKnown") calling_dev = "xxxxxxxxx";
-                        // A failed forward only renames the row; call_ref is left unchanged, so
-                        // the shared update at the end looks for the old reference and finds
-                        // nothing when NewCallRef differs.
+                        // A failed forward renames the row to NewCallRef, and the shared update at
+                        // the end finds it under that reference.
                         for (int i = 0; i < max_rows; i++)
                         {
                             if (room[i].SequenceEqual(call_ref))
@@ -263,6 +262,7 @@ namespace Core
                                 {
                                     room[i] = newb64_call_ref;
                                 }
+                                call_ref = newb64_call_ref;
                             }
                         }
                        

@@ -116,6 +116,7 @@ namespace Core
                 if (Command.Command == ComState.CommandsTypes.CmdsType.MODIFY_EXT_SERVICE) LogicCommandMessageBuilder(ClientID, Command);
                 if (Command.Command == ComState.CommandsTypes.CmdsType.MODIFY_EXT_QUEUES) LogicCommandMessageBuilder(ClientID, Command);
             }
+            if (Command.CmdCat == ComState.CommandsTypes.CmdCategory.From_Buttons) LogicCommandMessageBuilder(ClientID, Command);
             tcpClient.Send(MessToSend.message.OuterXml, false, false);
         }
 

@@ -64,7 +64,7 @@ namespace Core
 
     public enum GroupPropsEnum
     {
-        _null = 0,
+        None = 0,
         workTime = 1,
         answeredCalls = 2,
         lostCalls = 3,
@@ -72,11 +72,12 @@ namespace Core
         outgoingCalls = 5,
         LoggedInDur = 6,
         Percents = 7,
-        durations = 8
+        durations = 8,
+        Lost = 9
     }
     public enum AgentPropsEnum
     {
-        _null = 0,
+        None = 0,
         workTime = 1,
         answeredCalls = 2,
         transferedCalls = 3,
@@ -90,7 +91,10 @@ namespace Core
         LoggedInDur = 8,
         allCalls = 9,
         Percents = 10,
-        durations = 11
+        durations = 11,
+        Outbound = 12,
+        Inbound = 13,
+        ExtType = 14
     }
     public enum UserRigths
     {
@@ -99,7 +103,10 @@ namespace Core
         assigncustomertooperator = 3,
         callcontrol = 4,
         editmonitoredgroups = 5,
-        editmonitoredexts = 6
+        editmonitoredexts = 6,
+        MAKE_CALLS = 7,
+        outer_contacts = 8,
+        DoorOpen = 9
     }
 
     public enum CallEventsToRunCard
@@ -168,7 +175,7 @@ namespace Core
     public delegate void CmdAckAgentStateReceivedHandler(CommandState cmdAck);
     public delegate void CmdAckReceivedHandler(CommandState cmdAck);
     public enum ColorModes { NONE, BACKGROUND, FOREGROUND }
-    public delegate void CommandSendingHandler(xmlBuilder MessToSend);
+    public delegate void CommandSendingHandler(CommandState cmd);
     public delegate void ConnectionAcceptedHandler();
     public delegate void ConnectionConrollerDisposed();
     public delegate void ConnectionRejected(string cause);

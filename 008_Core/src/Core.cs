@@ -26,6 +26,8 @@ using System.Windows;
 
 using CSTAHandler;
 using CSTAHandler.KmeSpecificPrivateData;
+using KmeSystemData = CSTAHandler.KmeSpecificPrivateData.KmeSystemData;
+using KmeServices = CSTAHandler.KmeSpecificPrivateData.KmeServices;
 using System.Security.Cryptography;
 using System.IO.Compression;
 using System.Xml.Linq;
@@ -77,7 +79,7 @@ namespace Core
 		public event ConnectionAcceptedHandler ConnectionAcceptedEvent;
 		public event LoginHandler LoginHandlerEvent;
 
-		public event SettingsCompletedHandler EventSettingsCompletedNoted;
+		public event SettingsCompletedHandler SettingsCompletedHandlerEvent;
 
 		public event ConnectionRejected ConnectionRejectedEvent;
 		public void On_ConnectionRejectedEvent(String cause)
@@ -94,9 +96,9 @@ namespace Core
 		/// </summary>
 		private void SettingsMessProcessor_EvtServerSentSettings()
 		{
-			if(EventSettingsCompletedNoted != null)
+			if(SettingsCompletedHandlerEvent != null)
 			{
-				EventSettingsCompletedNoted();
+				SettingsCompletedHandlerEvent();
 			}
 
 			SetupExternalAppAndSound();
@@ -410,6 +412,8 @@ namespace Core
 
 			ShowNamesOnly = settings.ShowNamesOnly;
 			ShowPhonesAndNames = settings.ShowNumbersAndNames;			
+			PgUsePublicIp = settings.pg_use_public_ip;
+			PgPublicIp = settings.pg_public_ip;
 
 			gd = new GeneralData();
 			// loginData is read by position: address, port, login, password, auto-login flag. The
@@ -579,6 +583,7 @@ namespace Core
 				case ConnectionStates.connectionAccepted:
 					// The login result handler is attached only once the server accepts the
 					// connection.
+					cController.messageReceiver.LoginResultEvent -= new LoginResultHandler(LoginResulRecievedHandler);
 					cController.messageReceiver.LoginResultEvent += new LoginResultHandler(LoginResulRecievedHandler);
 					if(ConnectionAcceptedEvent != null) ConnectionAcceptedEvent();
 					break;
@@ -623,6 +628,7 @@ namespace Core
 
 				// The handler is attached before the request is sent so the settings reply cannot
 				// arrive unheard.
+				settingsMessProcessor.EvtServerSentSettings -= SettingsMessProcessor_EvtServerSentSettings;
 				settingsMessProcessor.EvtServerSentSettings += SettingsMessProcessor_EvtServerSentSettings;
 				cController.requestTransmitter.SendRequest("SETUP", "NEED_SETTINGS", null, string.Empty);
 			}
@@ -733,6 +739,11 @@ namespace Core
 
 		#endregion EVENTS invokers
 
+		public void ViewUI_Loaded()
+		{
+			completelyInitialized = true;
+		}
+
 		public void ClosingCallView()
 		{
 			if(ClosingCallViewEvent != null) ClosingCallViewEvent();
@@ -760,9 +771,6 @@ namespace Core
 					contactInList.IsPublic = contact.IsPublic;
 
 					SpeedDialContactEdited(contactInList.id, contactInList);
-					// Processing stops after the first existing contact is updated, so later
-					// entries in the list are not saved.
-					break;
 				}
 			}
 		}

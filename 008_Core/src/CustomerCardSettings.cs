@@ -42,5 +42,10 @@ namespace Core
             // creating it first.
             IvrExts = new System.Collections.Generic.List<string>();
         }
+
+        public CustomerCardSettings Clone()
+        {
+            return (CustomerCardSettings)MemberwiseClone();
+        }
     }
 }

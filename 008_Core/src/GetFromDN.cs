@@ -100,11 +100,11 @@ namespace Core
 
         public static bool CheckControlAbility(CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType portType)
         {
-            if (Core.MyPortType == PortType.loudspeaker)
+            if (Core.MyPortType == CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType.loudspeaker)
             {
                 return false;
             }
-            if (Core.MyPortType == PortType.ipagent)
+            if (Core.MyPortType == CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType.ipagent)
             {
                 if (Core.PbxModel.ToUpper() == "NSSERIES")
                 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Data;
 using Npgsql;
-using System.Windows.Documents;
 
 namespace Core
 {
@@ -654,91 +653,6 @@ namespace Core
 	        return result;
         }
 
-        public static DataTable GetTableAllIncCallsByAgent(string groups, string agent, DateTime start, DateTime end, NpgsqlConnection conn)
-        {
-			var queryGroupsData = GetQuotedMCRIDs(groups);
-	        var result = new DataTable();
-	        AddNrColumn(result);
-
-			#region BuildQueryFilters
-			var queryFilters_1 = " timestamp > '" + start.ToString("yyyy-MM-dd HH:mm:ss.fff") + "' AND timestamp < '" + end.ToString("yyyy-MM-dd HH:mm:ss.fff") + "' AND("+
-				"callee = '" + agent + "' " +
-				"OR calledDev = '" + agent + "' " +
-				"OR calledDev = '" + agent + "'" +
-				" OR '" + agent + "'=ANY(string_to_array(cdl, ',')) " +
-				"OR '" + agent + "'=ANY(string_to_array(callhistory, ','))" +
-				" OR ARRAY[" + groups + "] && string_to_array(prevcallstatus, ','))";
-	        #endregion
-
-#region querySection 1
-			var pgsql = "ROLLBACK; BEGIN; CREATE TEMP TABLE incomingCallsTemp ON COMMIT DROP AS SELECT OriginatedTimeStamp, callingDev, phones.contact, " +
-					"netcalleddev, calledDev, callee, redirectdest, connectedDevList, cdl, callTransfered, TalkDur, RingDur, QueueDur, holddur, redirecttype, " +
-					"callhistory, confrenceddevlist, dirzone AS direction, prevcallstatus, message, moncrossid, parentcall, inctrunk " +
-					"FROM calls LEFT JOIN phones ON (callingdev = phones.phone AND phones.pbxid = '" + Core.ContactCenterID + "') " +
-					"WHERE " + queryFilters_1;
-
-			var pgsql_localLandedEnd = " AS callcolor FROM incomingCallsTemp WHERE direction = 'INC_LOCAL' AND ";
-            #endregion
-
-			#region querySection 2
-			var pgsql_PublicLandedEnd = " AS callcolor FROM incomingCallsTemp WHERE direction = 'INC_PUBLIC' AND ";
-			#endregion
-
-			using (var cmd = new NpgsqlCommand(pgsql, conn))
-	        {
-				if (conn.State != ConnectionState.Open)
-					conn.Open();
-		        cmd.ExecuteNonQuery();
-		        using (var adapter = new NpgsqlDataAdapter())
-		        {
-					#region Incoming Local
-			        #region landed not transfered calls
-			        global::Core.PG.NAcalls.Incoming.Local.LocalLandedNotTranfered.NonGroupNonTransfered(agent, conn, result, adapter, pgsql_localLandedEnd);
-			        global::Core.PG.NAcalls.Incoming.Local.LocalLandedNotTranfered.GroupNotTransfered(queryGroupsData, conn, result, adapter, pgsql_localLandedEnd);
-			        #endregion
-
-					#region landed transfered calls
-					global::Core.PG.NAcalls.Incoming.Local.Landed.LocalLandedTransfered.GetAllLocalTransfered(groups, queryGroupsData, agent, conn, result, adapter, pgsql_localLandedEnd);
-					#endregion
-
-					#region diverted
-					global::Core.PG.NAcalls.Incoming.Local.Diverted.LocalOverflowInDomain.GetAllOverflowCalls(groups, queryGroupsData, agent, conn, result, adapter, pgsql_localLandedEnd);
-					#endregion
-							
-					#endregion
-
-					#region Incoming Public
-
-			        #region landed not transfered
-			        global::Core.PG.NAcalls.Incoming.Public.Landed.PublicLandedNotTransfered.NotDiverted(queryGroupsData, conn, result, adapter, pgsql_PublicLandedEnd);
-			        #endregion
-
-					#region landed transferred
-					global::Core.PG.NAcalls.Incoming.Public.Landed.PublicLandedTransfered.GetAllTransferedCalls(groups, conn, queryGroupsData, result, adapter, pgsql_PublicLandedEnd);
-					#endregion
-					
-					#region diverted
-					// Both inDomain and outDomain calls are diverted and thus can be retreived from one table.
-					global::Core.PG.NAcalls.Incoming.Public.Diverted.PublicOverflowInDomain.GetAllOverflowCalls(groups, queryGroupsData,null, conn, result, adapter, pgsql_PublicLandedEnd);
-					global::Core.PG.NAcalls.Incoming.Public.Diverted.PublicOverflowOutDomain.GetAllOverflowCalls(groups, queryGroupsData,null, conn, result, adapter, pgsql_PublicLandedEnd);
-					#endregion
-					#endregion
-
-					#region Answered Calls - In
-					global::Core.PG.AnsweredCalls.Incoming.Local.LocalLandedNotTransfered.NonGroupNonTransfered(agent, conn, result, adapter, pgsql_localLandedEnd);
-					global::Core.PG.AnsweredCalls.Incoming.Local.LocalLandedNotTransfered.GroupNonTransfered(queryGroupsData, conn, result, adapter, pgsql_localLandedEnd);
-					#endregion
-
-					#region Answered Calls - Out
-					global::Core.PG.AnsweredCalls.Public.Diverted.PublicOverflowOutDomain.Transfered(groups, conn, result, adapter, pgsql_PublicLandedEnd);
-					global::Core.PG.AnsweredCalls.Public.Diverted.PublicOverflowOutDomain.NotTransfered(groups, conn, result, adapter, pgsql_PublicLandedEnd);
-					#endregion
-		        }
-	        }
-
-	        return result;
-        }
-
         public static void SetLostCallsCalledBackByAgent(ref DataTable itemSource, string group, string agent, string callResult, string resourcedResult, DateTime timestamp, long callid, Core core)
         {
             foreach (DataRow dr in itemSource.Rows)
@@ -803,7 +717,7 @@ namespace Core
             return result;
         }
 
-        private static string GetQuotedMCRIDs(string settingsGroups)
+        internal static string GetQuotedMCRIDs(string settingsGroups)
         {
             string mcrIds = string.Empty;
 
@@ -848,9 +762,8 @@ namespace Core
             {
                 using (NpgsqlDataReader dr = cmd.ExecuteReader())
                 {
-                    if (dr.HasRows)
+                    if (dr.Read() && !dr.IsDBNull(0))
                     {
-                        dr.Read();
                         result = dr.GetDateTime(0);
                     }
                     return result;
@@ -932,4 +845,13 @@ namespace Core
 
 		#endregion
 	}
+
+    /// <summary>
+    /// calls.redirecttype values the queries name. Out-of-domain redirections lie in 20..49
+    /// (PublicOverflowOutDomain); external routing is the first of them.
+    /// </summary>
+    public enum RedirectType
+    {
+        RT_EXTERNALROUTING = 20
+    }
 }

@@ -27,10 +27,13 @@ namespace Core
             switch (command.sender)
             {
                 case CmdSender.CmdSenderCategory.DialerWindow:
+                case CmdSender.CmdSenderCategory.Dialer:
+                case CmdSender.CmdSenderCategory.DLR:
                     DialerCmds.Command_Execute(core, tcpClient, core.socketID, command);
                     break;
 
                 case CmdSender.CmdSenderCategory.DssWindow:
+                default:
                     DssCmds.Command_Execute(tcpClient, core.socketID, command);
                     break;
 

@@ -1,4 +1,5 @@
 using CommonTypes;
+using LaNet.Serialization;
 using LaNet.XmlUtils;
 using System.Xml;
 

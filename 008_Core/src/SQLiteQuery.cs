@@ -8,7 +8,7 @@ namespace Core
 {
     public class SQLiteQuery
     {
-        public static SQLiteConnection OpenConnection(string server, string dbFileName, string user, string password)
+        public static SQLiteConnection OpenConnection(string server, string dbFileName, string user = null, string password = null)
         {
             SQLiteConnection database = null;
 

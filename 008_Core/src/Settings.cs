@@ -506,14 +506,16 @@ namespace Core
         #endregion
 
         /// <summary>
-        /// MemberwiseClone makes a shallow copy. The copy shares ext_app_parms, the lists, Rigths
-        /// and CustomerCardSetts with the original, so changing an element through one shows in the
-        /// other. The PropertyChanged delegate is copied too, so setters on the copy notify the
-        /// original's subscribers.
+        /// MemberwiseClone makes a shallow copy; ext_app_parms and CustomerCardSetts are copied on
+        /// their own. The copy shares the lists and Rigths with the original, so changing an element
+        /// through one shows in the other. The PropertyChanged delegate is copied too, so setters on
+        /// the copy notify the original's subscribers.
         /// </summary>
         public object Clone()
         {
             Settings t = (Settings)this.MemberwiseClone();
+            t.ext_app_parms = (bool[])ext_app_parms.Clone();
+            t.CustomerCardSetts = CustomerCardSetts.Clone();
             return t;
         }
 

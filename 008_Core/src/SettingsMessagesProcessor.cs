@@ -16,6 +16,7 @@ namespace Core {
 
 	public class SettingsMessagesProcessor {
         private Timer waitFieldsMapTimer;
+		private bool settingsSent;
 		private Core core;
 
 		public byte[] empty = { 0x00, 0xFF, 0x00, 0xFF, 0x00 };
@@ -104,7 +105,7 @@ namespace Core {
 					object tmpExtCos = new object();
 					BinaryObjectSerialization.Deserialization(MessReceived.FindNode("InfoElement", null, null, "deviceList", null, null), ref tmpExtCos);
 					Core.pbx_dss_parms_list.Clear();
-					Core.pbx_dss_parms_list = tmpExtCos as List<string[]>;
+					Core.pbx_dss_parms_list.AddRange(tmpExtCos as List<string[]>);
 
 					SetMyPortType();
                     waitFieldsMapTimer = new Timer(WaitFieldsMapCallback, null, 1500, Timeout.Infinite);
@@ -164,7 +165,7 @@ namespace Core {
 								core.fieldsMap = XDocument.Parse(MessReceived.FindNode("FILE_CONTENT", null, null, null, null, null));
                                 if (core.fieldsMap != null)
                                 {
-                                    waitFieldsMapTimer.Dispose();
+                                    waitFieldsMapTimer?.Dispose();
                                 }
 							}
 
@@ -248,12 +249,12 @@ namespace Core {
 							BinaryObjectSerialization.Deserialization(dssRow[0], ref tmpObj);
 							KmeContainerInfo info = (tmpObj as KmeContainerInfo);
 							Core.MyContainerInfo = info;
-							Core.MyPortType = (PortType)GetFromDN.GetDevicePortTypeInt(dssRow[9]);
+							Core.MyPortType = (CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType)GetFromDN.GetDevicePortTypeInt(dssRow[9]);
 						}
 					}
 					else
 					{
-						Core.MyPortType = (PortType)Convert.ToInt16(dssRow[9]);
+						Core.MyPortType = (CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType)Convert.ToInt16(dssRow[9]);
 					}
 					break;
 				}
@@ -276,6 +277,8 @@ namespace Core {
 		public event SettingsReceived EvtServerSentSettings;
 
 		protected virtual void On_EvtServerSentSettings() {
+			if (settingsSent) return;
+			settingsSent = true;
 			EvtServerSentSettings?.Invoke();
 		}
 	}

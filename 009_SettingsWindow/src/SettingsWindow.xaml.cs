@@ -11,6 +11,8 @@ using System.Windows.Shapes;
 
 namespace SettingsWindow
 {
+    public delegate void UserChangedSettings();
+
     /// <summary>
     /// Interaction logic for SettingsWindow.xaml
     /// </summary>
@@ -33,6 +35,8 @@ namespace SettingsWindow
             // SetupShowModes read settings as their source.
             InitializeComponent();
             SetupShowModes();
+            // Both event combos list the call events by index, as CallEventsToRunCard numbers them.
+            cmbOnEvent.ItemsSource = cmbRunCardOnEvent.ItemsSource = Enum.GetNames(typeof(CallEventsToRunCard));
             SetUpBindings();
             TopmostSetter a = new TopmostSetter(this);
         }
@@ -426,9 +430,8 @@ namespace SettingsWindow
         /// <summary>
         /// Returns the first entry from the groups and extensions boxes that has no match in the
         /// second field of any Core.Core.pbx_dss_parms_list row, or an empty string when every
-        /// entry matches. Both boxes are joined with ':' and then split on ',', ';', '.' and ':',
-        /// so an empty box still adds an empty entry, and that empty entry must also match a row or
-        /// it is reported.
+        /// entry matches. Both boxes are joined with ':' and then split on ',', ';', '.' and ':';
+        /// empty entries, such as those of an empty box, are skipped.
         /// </summary>
         string CheckDeviceExists()
         {
@@ -437,7 +440,7 @@ namespace SettingsWindow
             // Groups come first in the joined text, so a missing group is reported before a
             // missing extension. Entries are not trimmed, so "101, 102" yields " 102", which
             // matches only if a row holds that exact text.
-            foreach (string ext in (tbxGroups.Text + ":" + tbxExts.Text).Replace(",", ":").Replace(";", ":").Replace(".", ":").Split(':'))
+            foreach (string ext in (tbxGroups.Text + ":" + tbxExts.Text).Replace(",", ":").Replace(";", ":").Replace(".", ":").Split(new[] { ':' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 flag = false;
                 reterr = ext;
@@ -454,8 +457,8 @@ namespace SettingsWindow
                     return ext;
                 }
             }
-            // The loop runs at least once because Split always returns at least one element.
-            // Reaching this point therefore means the last entry matched, so flag is true here.
+            // Reaching this point means every entry matched, or there was no entry; in the
+            // latter case reterr is still empty.
             if (flag)
             {
                 return string.Empty;

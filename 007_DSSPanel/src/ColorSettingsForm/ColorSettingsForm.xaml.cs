@@ -40,6 +40,7 @@ namespace DSS_Panel.ColorSettingsForm
 
             rectView.Tag = false;
             rectView.Fill = currentIdleViewColor;
+            colorPicker.SelectedColor = currentIdleViewColor.Color;
             lblView.Content = "None";                                    
         }        
 
@@ -186,10 +187,9 @@ namespace DSS_Panel.ColorSettingsForm
         private void btnSet_Click(object sender, RoutedEventArgs e)
         {
             // This dispatches on the label text copied from the clicked category button,
-            // lower-cased, so each case must match a button's Content in lower case. Only Ext and
-            // My Ext write a different field for In Use. Every other category writes its single
-            // colour whatever btnView shows. SelectedColor.Value throws InvalidOperationException
-            // if the picker holds no colour.
+            // lower-cased, so each case must match a button's Content in lower case. Ext, My Ext,
+            // Group and Co Line write a different field for In Use. Every other category writes
+            // its single colour whatever btnView shows.
             switch(lblView.Content.ToString().ToLower())
             {
                 case "none":
@@ -213,11 +213,17 @@ namespace DSS_Panel.ColorSettingsForm
                     break;
 
                 case "group":
-                    colorSettings.groupColor = colorPicker.SelectedColor.Value.ToString();
+                    if (!Convert.ToBoolean(btnView.Tag))
+                        colorSettings.groupColor = colorPicker.SelectedColor.Value.ToString();
+                    else
+                        colorSettings.inUseColor = colorPicker.SelectedColor.Value.ToString();
                     break;
 
                 case "co line":
-                    colorSettings.coLineColor = colorPicker.SelectedColor.Value.ToString();
+                    if (!Convert.ToBoolean(btnView.Tag))
+                        colorSettings.coLineColor = colorPicker.SelectedColor.Value.ToString();
+                    else
+                        colorSettings.inUseColor = colorPicker.SelectedColor.Value.ToString();
                     break;
 
 

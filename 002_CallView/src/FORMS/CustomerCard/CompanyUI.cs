@@ -9,7 +9,6 @@ using System.Windows.Input;
 using CallView.CallCenterService;
 using CRM_Types;
 
-using ModelNs;
 
 namespace CallView.FORMS.CustomerCard
 {
@@ -224,8 +223,8 @@ namespace CallView.FORMS.CustomerCard
             }
             else
             {
-                // No currency picked falls back to RON.
-                CardCompany.SelectedAccount.Currency = Currency.RON;
+                // No currency picked falls back to LEI (RON).
+                CardCompany.SelectedAccount.Currency = Currency.LEI;
             }
         }
 

@@ -4,12 +4,10 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 
-using LAMessengerNet;
 
 using CallView.CallCenterService;
 using CRM_Types;
 
-using ModelNs;
 
 namespace CallView.FORMS.CustomerCard
 {

@@ -311,7 +311,7 @@ namespace CallView.FORMS.CustomerCard
             bool answer = false;
             this.Dispatcher.Invoke(() =>
             {
-                if (MessageBox.Show(App.Current.FindResource("confirmToAddExisting").ToString(), App.Current.FindResource("Contact").ToString().ToUpper(), MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
+                if (MessageBox.Show(Application.Current.FindResource("confirmToAddExisting").ToString(), Application.Current.FindResource("Contact").ToString().ToUpper(), MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
                 {
                     answer = true;
                 }
@@ -382,8 +382,8 @@ namespace CallView.FORMS.CustomerCard
         {
             if (this.tabCtrl.SelectedIndex == CONTACT_TAB)
             {
-                if (MessageBox.Show(App.Current.FindResource("deleteContact").ToString(),
-                    App.Current.FindResource("deleteHeader").ToString(),
+                if (MessageBox.Show(Application.Current.FindResource("deleteContact").ToString(),
+                    Application.Current.FindResource("deleteHeader").ToString(),
                     MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
                 {
                     this.ContactUI.RemoveContact(sender, e);
@@ -392,8 +392,8 @@ namespace CallView.FORMS.CustomerCard
             }
             if (this.tabCtrl.SelectedIndex == COMPANY_TAB)
             {
-                if (MessageBox.Show(App.Current.FindResource("deleteCompany").ToString(),
-                    App.Current.FindResource("deleteHeader").ToString(),
+                if (MessageBox.Show(Application.Current.FindResource("deleteCompany").ToString(),
+                    Application.Current.FindResource("deleteHeader").ToString(),
                     MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
                 {
                     this.CompanyUI.RemoveCompanyCompany(sender, e);
@@ -708,8 +708,8 @@ namespace CallView.FORMS.CustomerCard
         }
         private void BtnAccountRemove_Click(object sender, RoutedEventArgs e)
         {
-            if (MessageBox.Show(App.Current.FindResource("deleteAccount").ToString(),
-                    App.Current.FindResource("deleteHeader").ToString(),
+            if (MessageBox.Show(Application.Current.FindResource("deleteAccount").ToString(),
+                    Application.Current.FindResource("deleteHeader").ToString(),
                     MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
             {
                 this.CompanyUI.RemoveCompanyAccount(sender, e);

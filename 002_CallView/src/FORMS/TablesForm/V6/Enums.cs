@@ -107,4 +107,12 @@ namespace CallView
 
 
     }
+
+    /// <summary>
+    /// The parts of a report a filter applies to; CallState (2) filters by direction and call result only.
+    /// </summary>
+    public enum FilterSection : int
+    {
+        CallState = 2
+    }
 }

@@ -1,6 +1,5 @@
 using CallView.FORMS.CustomerCard;
 using CallView.FORMS.SMS;
-using CallView.FORMS.TablesForm.Filters;
 using Core;
 using Npgsql;
 using System;
@@ -134,7 +133,7 @@ namespace CallView.FORMS.TablesForm.V6
                     SetupTableByAgentReportType(group, agent, start, end, conn, reportType);
                 }
 
-                if (gReportType != GroupPropsEnum.ggNothing)
+                if (gReportType != GroupPropsEnum.None)
                 {
                     SetupTableByGroupReportType(group, agent, start, end, conn, gReportType);
                 }
@@ -162,7 +161,7 @@ namespace CallView.FORMS.TablesForm.V6
 
             // When both report types are set, the group title overrides the agent title, in the
             // same order as the table setup.
-            if (gReportType != GroupPropsEnum.ggNothing)
+            if (gReportType != GroupPropsEnum.None)
                 titleFirstPart = Application.Current.FindResource(gReportType.ToString()).ToString();
 
             Title = titleFirstPart;
@@ -192,7 +191,7 @@ namespace CallView.FORMS.TablesForm.V6
         {
             switch (reportType)
             {
-                case AgentPropsEnum.apOut:
+                case AgentPropsEnum.Outbound:
                     using (dtPrimary = new DataTable())
                     {
                         PG_Agent.GetTableOutCallsByAgent(groups, agents, start, end, conn, ref dtPrimary);                        
@@ -213,7 +212,7 @@ namespace CallView.FORMS.TablesForm.V6
                     this.MaxHeight = warea.Height - 30;
                     this.Width = 1020;
                     break;
-                case AgentPropsEnum.apInc:
+                case AgentPropsEnum.Inbound:
                     using (dtPrimary = new DataTable())
                     {
                         PG_Global.GetTableAllIncCallsByAgent(groups, agents, start, end, conn, ref dtPrimary);
@@ -236,7 +235,7 @@ namespace CallView.FORMS.TablesForm.V6
         {
             switch (reportType)
             {
-                case GroupPropsEnum.ggNotServ:
+                case GroupPropsEnum.Lost:
                  
                         using (dtPrimary = new DataTable())
                         {
@@ -283,7 +282,7 @@ namespace CallView.FORMS.TablesForm.V6
                         SetupTableByAgentReportType(group, agent, start, end, conn, reportType);
                     }
 
-                    if (gReportType != GroupPropsEnum.ggNothing)
+                    if (gReportType != GroupPropsEnum.None)
                     {
                         SetupTableByGroupReportType(group, agent, start, end, conn, gReportType);
                     }
@@ -555,7 +554,7 @@ namespace CallView.FORMS.TablesForm.V6
 
         private void MiCustomerCard_Click(object sender, RoutedEventArgs e)
         {
-            CustomerCard customerCard = new CustomerCard(callView.webDataGetter, ((MenuItem)sender).Tag.ToString(), core,0, Guid.Empty, true);
+            CallView.FORMS.CustomerCard.CustomerCard customerCard = new CallView.FORMS.CustomerCard.CustomerCard(callView.webDataGetter, ((MenuItem)sender).Tag.ToString(), core,0, Guid.Empty, true);
             
             customerCard.Show();
         }
@@ -565,13 +564,13 @@ namespace CallView.FORMS.TablesForm.V6
         {
             UncheckColorsMenu(sender);
 
-            Core.CallColors.Mode = ColorModes.cmNothing;
+            Core.CallColors.Mode = ColorModes.NONE;
         }
 
         private void coloringMiBackground_Click(object sender, RoutedEventArgs e)
         {
             UncheckColorsMenu(sender);
-            Core.CallColors.Mode = ColorModes.cmBackground;
+            Core.CallColors.Mode = ColorModes.BACKGROUND;
         }
 
         private void coloringMiForeground_Click(object sender, RoutedEventArgs e)
@@ -581,7 +580,7 @@ namespace CallView.FORMS.TablesForm.V6
             reportDataGrid.AlternatingRowBackground = Brushes.Transparent;
             UncheckColorsMenu(sender);
 
-            Core.CallColors.Mode = ColorModes.cmForeground;
+            Core.CallColors.Mode = ColorModes.FOREGROUND;
         }
 
 
@@ -807,7 +806,7 @@ namespace CallView.FORMS.TablesForm.V6
             // The lost-call report also filters by group and agent, so those are passed only for
             // that type.
             var fa = new FilterArguments { CallDomainFiterType = domainArg, CallStatetFilterType = resultArg };
-            if (gReportType == GroupPropsEnum.ggNotServ)
+            if (gReportType == GroupPropsEnum.Lost)
             {
                 fa.group = group;
                 fa.agent = agent;
