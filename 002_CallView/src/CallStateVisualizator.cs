@@ -1038,7 +1038,7 @@ namespace CallView
                                 {//until unhold - will be talk box			
                                     called_dev_dropped = !(local_state == "unconferenced");
                                     second_sign = 'W'.ToString();
-                                    sSign.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("Images/call-hold-left-icon1.png", UriKind.Relative));
+                                    sSign.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("/CallView;component/Resources/call-hold-left-icon1.png", UriKind.Relative));
                                     sSign.Margin = new Thickness(8, 0, 8, 0);
                                     calling_dev_held = true;
                                 }

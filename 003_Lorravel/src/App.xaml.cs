@@ -5,8 +5,6 @@ using System.Windows;
 using System.Windows.Resources;
 using System.Windows.Markup;
 using Core;
-using Core.Language;
-using Core.Settings;
 using LaNet.Settings;
 using System.Linq;
 using CallView;
@@ -28,8 +26,8 @@ namespace Lorravel
         private static Uri uri;
 
         //XML
-        public static Lorravel.Core.Settings settings;
-        public static Lorravel.Core.Core core;
+        public static Core.Settings settings;
+        public static Core.Core core;
 
         //CONNECTIONW
         public ConnectionWindow connectionWindow;
@@ -109,9 +107,8 @@ namespace Lorravel
 
 
                 langEventArg = new ExtendedEventArgs(language);
-                // Raising the event with no subscribers throws a NullReferenceException, so the
-                // language must not be set before something has subscribed to EvtLanguageChanged.
-                EvtLanguageChanged(Current, langEventArg);
+                if (EvtLanguageChanged != null)
+                    EvtLanguageChanged(Current, langEventArg);
             }
 
 
@@ -134,7 +131,7 @@ namespace Lorravel
         private void Application_Startup(object sender, StartupEventArgs e)
         {
 
-            settings = new Lorravel.Core.Settings();
+            settings = new Core.Settings();
             CfgManager manager = new CfgManager((AppDomain.CurrentDomain.BaseDirectory) + "settings.xml", settings);
             manager.DeserializeObjSettings();
             // When deserialization yields nothing, the default Settings created above remain in
@@ -143,7 +140,10 @@ namespace Lorravel
                 settings = (Core.Settings)manager.obj_settings;
 
 
-            core = new Lorravel.Core.Core();
+            // The language dictionary is merged before any window looks a key up: an auto-login
+            // asks for "connectingTo" in the ConnectionWindow constructor, before Loaded.
+            Application_LoadCompleted(null, null);
+            core = new Core.Core();
             // The flag is passed as the first argument to ConnectionWindow; the window is built,
             // subscribed and shown in the same way in both branches.
             if (settings.UseLastLogin)
@@ -237,7 +237,7 @@ namespace Lorravel
 
             // A fresh Core replaces the static one, and login always starts here with false for
             // the first ConnectionWindow argument.
-            core = new Lorravel.Core.Core();
+            core = new Core.Core();
             connectionWindow = new ConnectionWindow(false, core);
             connectionWindow.LoginCompletedEvent += LoginCompleted;
             try
@@ -268,6 +268,23 @@ namespace Lorravel
         }
 
 
+
+        /// <summary>
+        /// The first login opens the call view; after a reconnect the open view takes the new core.
+        /// </summary>
+        private void RunCallview(Core.Settings settings)
+        {
+            if (callView == null)
+            {
+                callView = new CallViewForm(core, m_Languages);
+                callView.LanguageChangedEvent += callView_LanguageChangedEvent;
+                callView.ReconnectEvent += RestartConnection;
+                callView.EvtCallViewClosed += Shutdown;
+                callView.Show();
+            }
+            else
+                callView.CoreUpdate(core);
+        }
 
         void callView_LanguageChangedEvent(CultureInfo language)
         {

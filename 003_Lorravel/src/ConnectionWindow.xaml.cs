@@ -31,7 +31,7 @@ namespace Lorravel
         /// </summary>
         private Timer progressTimer;
         public Core.Core core;
-        public Lorravel.Core.Settings settings;
+        public Core.Settings settings;
         private ConnectionArgs connectionArgs;
         private string serverIP;
         private string serverPort;
@@ -49,7 +49,7 @@ namespace Lorravel
         /// connects with the stored values, and the input fields come back only if validation
         /// fails.
         /// </summary>
-        public ConnectionWindow(bool skipAutorization, Lorravel.Core.Core core)
+        public ConnectionWindow(bool skipAutorization, Core.Core core)
         {
             this.core = core;
             // This must be set before ProgramLogin runs, because that method reads it to choose
@@ -302,7 +302,7 @@ namespace Lorravel
             settings.lastPort = Convert.ToInt32(connectionArgs.ServerPort);
 
             //Rewrite settings file
-            ObjectToXmlSerialization.SerializeObjSettings("settings.xml", settings);
+            ObjectToXmlSerialization.SerializeObjSettings(AppDomain.CurrentDomain.BaseDirectory + "settings.xml", settings);
         }
         /// <summary>
         /// The rejected, accepted, login and settings-completed handlers are attached on every
@@ -712,9 +712,7 @@ namespace Lorravel
         private void cbxUseNextTime_Click(object sender, RoutedEventArgs e)
         {
             settings.useLastLogin = Convert.ToBoolean(cbxUseNextTime.IsChecked);
-            // This path is relative to the working directory, whereas SetupSettings reads from
-            // BaseDirectory, so the two files can differ.
-            CfgManager manager = new CfgManager("settings.xml", settings);
+            CfgManager manager = new CfgManager(AppDomain.CurrentDomain.BaseDirectory + "settings.xml", settings);
             manager.SerializeObjSettings(settings);
         }
         private void LanguageChanged(object sender, EventArgs e)
@@ -757,6 +755,7 @@ namespace Lorravel
                 progressTimer.Dispose();
                 progressTimer = null;
             }
+            App.EvtLanguageChanged -= LanguageChanged;
             if (core != null)
             {
                 this.core.ConnectionRejectedEvent -= this.Core_ConnectionRejectedEvent;

@@ -1,6 +1,5 @@
 using CommonTypes;
 using LaNet.Contact;
-using LaNet.ExtendedTypes;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
