@@ -54,11 +54,9 @@ namespace CallView
                             // get an assign box when answering.
                             System.Data.DataRow rules = Core.Core.rights.Rows[0];
                             UserRigths code = UserRigths.DoorOpen;
-                            if (((bool)rules[code.ToString()]) == true)
+                            if (Convert.ToBoolean(rules[code.ToString()]) == true)
                             {
-                                // This indexes by room, not yPos, so it assumes room numbers equal
-                                // list positions.
-                                Assigner = new AssignBox(cvf.InfoRowsList[room].Calling_dev, cvf);
+                                Assigner = new AssignBox(cvf.InfoRowsList[yPos].Calling_dev, cvf);
                                 Assigner.Show();
                             }
                             // Answering, pickup, retrieve and similar actions are refused while

@@ -55,7 +55,6 @@ namespace CallView
         public WebDataGetter webDataGetter;
         public string dialerLastShortID;
         public string dialerLastNewShortID;
-        public static List<string[]> pbx_dss_parms_list = new List<string[]>();
         public List<string> myCosSetts = Core.Core.myCosSetts;
         public string[] dss_parms = new string[5];
         public string vmDN = "591";
@@ -1397,9 +1396,7 @@ namespace CallView
         /// </summary>
         private void SetUp_DSS_Panel()
         {
-            // The static CallViewForm.pbx_dss_parms_list is passed here, while other methods read
-            // Core.Core.pbx_dss_parms_list. Both names are used as they stand.
-            dss_panel = new DssPanel(CallViewForm.pbx_dss_parms_list, settings.myExt, Core.Core.PbxModel, Core.Core.MyPortType, Core.Core.rights, Core.Core.ContactCenterDssFileName, core);
+            dss_panel = new DssPanel(Core.Core.pbx_dss_parms_list, settings.myExt, Core.Core.PbxModel, Core.Core.MyPortType, Core.Core.rights, Core.Core.ContactCenterDssFileName, core);
             dss_panel.Show();
             dss_panel.Visibility = Visibility.Visible;
             dss_panel.CommandSending += Translate_Command;

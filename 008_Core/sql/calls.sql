@@ -33,7 +33,7 @@ CREATE TABLE calls (
     inctrunk text,
     outtrunk text,
     parentcall bigint,
-    localstate integer,
+    localstate text,                -- the devices that rang, per group: 601:201,202;602:301
     forwardstate integer DEFAULT 0,
     callid text,
     calledbackagent text,

@@ -23,13 +23,14 @@ namespace Core
             BinaryObjectSerialization.Deserialization(MessReceived.FindNode("InfoElement", null, null, "ReqCommand", null, null), ref tmp);
             CommandState cmdAck = (CommandState)tmp;
 
-            On_EvtCommandAckReceived(cmdAck);
-
-            // Group login/logout and the lock query are answered here as well, for the callers
-            // that wait for the agent-state reply alone.
+            // Group login/logout and the lock query are also told to the callers that wait for the
+            // agent-state reply alone. They go first: such a caller may be blocking the UI thread
+            // (CheckSystemDataLocked) that the general ack handlers invoke onto.
             if (cmdAck.Command == CommandsTypes.CmdsType.dlrLogin || cmdAck.Command == CommandsTypes.CmdsType.dlrLogoff
                 || cmdAck.Command == CommandsTypes.CmdsType.CmdIsAgentLocked)
                 On_AgentStateChangeDoneAckEvent(cmdAck);
+
+            On_EvtCommandAckReceived(cmdAck);
         }
 
         public event CmdAckReceivedHandler EvtCommandAckReceived;

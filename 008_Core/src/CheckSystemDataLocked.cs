@@ -1,4 +1,3 @@
-using LaNet.OutputMessageProcessing;
 using System;
 
 namespace Core

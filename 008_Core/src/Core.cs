@@ -462,10 +462,10 @@ namespace Core
 		}
 
 		private void SetVersion() {
-			// A relative file name resolves against the current directory. If the file is not
-			// there, this throws before anything else is set up.
+			// The file is read beside the application. If it is not there, this throws before
+			// anything else is set up.
 			FileVersionInfo executingAssemblInfo =
-				FileVersionInfo.GetVersionInfo("Bralerio Agent Pro.exe");
+				FileVersionInfo.GetVersionInfo(AppDomain.CurrentDomain.BaseDirectory + "Bralerio Agent Pro.exe");
 
 			settings.appVersion = "Bralerio Agent Pro v." + executingAssemblInfo.FileVersion;
 		}
@@ -690,7 +690,7 @@ namespace Core
 
 		public void SaveSettingsEvenHandler()
 		{
-			CfgManager cfgmngr = new CfgManager("settings.xml", settings);
+			CfgManager cfgmngr = new CfgManager(AppDomain.CurrentDomain.BaseDirectory + "settings.xml", settings);
 			cfgmngr.SerializeObjSettings(settings);
 		}
 

@@ -30,15 +30,25 @@ namespace Npgsql
         <Scale Minimum=""0"" Maximum=""1000"" DefaultValue=""2"" Constant=""false"" />
       </FacetDescriptions>
     </Type>
-    <Type Name=""timestamp"" PrimitiveTypeKind=""DateTime"" />
-    <Type Name=""date"" PrimitiveTypeKind=""DateTime"" />
+    <Type Name=""timestamp"" PrimitiveTypeKind=""DateTime"">
+      <FacetDescriptions>
+        <Precision Minimum=""0"" Maximum=""6"" DefaultValue=""6"" Constant=""false"" />
+      </FacetDescriptions>
+    </Type>
+    <Type Name=""date"" PrimitiveTypeKind=""DateTime"">
+      <FacetDescriptions>
+        <Precision DefaultValue=""0"" Constant=""true"" />
+      </FacetDescriptions>
+    </Type>
     <Type Name=""bytea"" PrimitiveTypeKind=""Binary"">
       <FacetDescriptions>
+        <MaxLength Minimum=""1"" Maximum=""1073741823"" Constant=""false"" />
         <FixedLength DefaultValue=""false"" Constant=""true"" />
       </FacetDescriptions>
     </Type>
     <Type Name=""text"" PrimitiveTypeKind=""String"">
       <FacetDescriptions>
+        <MaxLength Minimum=""1"" Maximum=""1073741823"" Constant=""false"" />
         <Unicode DefaultValue=""true"" Constant=""true"" />
         <FixedLength DefaultValue=""false"" Constant=""true"" />
       </FacetDescriptions>
@@ -65,18 +75,7 @@ namespace Npgsql
 
         public override TypeUsage GetEdmType(TypeUsage storeType)
         {
-            var kind = ((PrimitiveType)storeType.EdmType).PrimitiveTypeKind;
-            var edmType = PrimitiveType.GetEdmPrimitiveType(kind);
-            Facet maxLength;
-            if (kind == PrimitiveTypeKind.String)
-            {
-                if (storeType.Facets.TryGetValue("MaxLength", false, out maxLength) && !maxLength.IsUnbounded && maxLength.Value != null)
-                    return TypeUsage.CreateStringTypeUsage(edmType, true, false, (int)maxLength.Value);
-                return TypeUsage.CreateStringTypeUsage(edmType, true, false);
-            }
-            if (kind == PrimitiveTypeKind.Binary)
-                return TypeUsage.CreateBinaryTypeUsage(edmType, false);
-            return TypeUsage.CreateDefaultTypeUsage(edmType);
+            return TypeUsage.CreateDefaultTypeUsage(PrimitiveType.GetEdmPrimitiveType(((PrimitiveType)storeType.EdmType).PrimitiveTypeKind));
         }
 
         public override TypeUsage GetStoreType(TypeUsage edmType)

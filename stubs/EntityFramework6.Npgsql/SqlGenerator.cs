@@ -1,17 +1,17 @@
 // Stands in for the EF6 provider for Npgsql (package EntityFramework6.Npgsql, not served here): writes the
 // PostgreSQL text of the command trees EntityFramework 6 makes for the CRM models. Queries: scans, Where
-// filters (comparisons, AND/OR/NOT, IS NULL, LIKE, lower(), char_length(), strpos() for Contains), EXISTS
-// over a UNION ALL of one-row selects (the new[] { ... }.Any(...) pattern), projections, LIMIT (Find) and
-// ORDER BY. Each relational node becomes one SELECT whose columns are named as its element type's members,
-// so a node nests in the next as (SELECT ...) AS "alias". Insert (RETURNING the new serial key), update and
-// delete take their values as parameters. Identifiers are quoted. Other shapes throw NotSupportedException.
+// filters (comparisons, AND/OR/NOT, IS NULL, CASE, CAST, lower(), char_length(), strpos() for IndexOf, which
+// is how EF asks string.Contains), NOT EXISTS over a UNION ALL of one-row selects (the
+// new[] { ... }.Any(...) pattern), projections, LIMIT (Find) and ORDER BY. Each relational node becomes one
+// SELECT whose columns are named as its element type's members, so a node nests in the next as
+// (SELECT ...) AS "alias". Insert (RETURNING the new serial key), update and delete. Every constant goes in
+// as an NpgsqlParameter; identifiers are quoted. Other shapes throw NotSupportedException.
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Entity.Core.Common;
 using System.Data.Entity.Core.Common.CommandTrees;
 using System.Data.Entity.Core.Metadata.Edm;
-using System.Globalization;
 using System.Linq;
 
 namespace Npgsql
@@ -55,13 +55,9 @@ namespace Npgsql
 
         private string Insert(DbInsertCommandTree tree)
         {
-            string sql = "INSERT INTO " + Target(tree.Target);
-            if (tree.SetClauses.Count == 0)
-                sql += " DEFAULT VALUES";
-            else
-                sql += " (" + string.Join(", ", tree.SetClauses.Cast<DbSetClause>().Select(c => Sql(c.Property))) + ") VALUES ("
-                    + string.Join(", ", tree.SetClauses.Cast<DbSetClause>().Select(c => Sql(c.Value))) + ")";
-            return sql + Returning(tree.Returning);
+            var clauses = tree.SetClauses.Cast<DbSetClause>().ToList();
+            return "INSERT INTO " + Target(tree.Target) + " (" + string.Join(", ", clauses.Select(c => Sql(c.Property)))
+                + ") VALUES (" + string.Join(", ", clauses.Select(c => Sql(c.Value))) + ")" + Returning(tree.Returning);
         }
 
         private string Update(DbUpdateCommandTree tree)
@@ -99,16 +95,13 @@ namespace Npgsql
                 case DbScanExpression scan:
                     return "SELECT " + string.Join(", ", Members(scan.Target.ElementType).Select(Quote)) + " FROM " + Table(scan.Target);
                 case DbFilterExpression filter:
-                    return Bound(filter.Input, (from, columns) => "SELECT " + columns + " FROM " + from + " WHERE " + Sql(filter.Predicate));
+                    return Bound(filter.Input, (from, alias) => "SELECT " + Columns(alias, filter.Input.VariableType) + " FROM " + from + " WHERE " + Sql(filter.Predicate));
                 case DbProjectExpression project:
-                    return Bound(project.Input, (from, columns) => "SELECT " + SelectList(project.Projection) + " FROM " + from);
+                    return Bound(project.Input, (from, alias) => "SELECT " + SelectList(project.Projection) + " FROM " + from);
                 case DbSortExpression sort:
-                    return Bound(sort.Input, (from, columns) => "SELECT " + columns + " FROM " + from + " ORDER BY " + OrderBy(sort.SortOrder));
+                    return Bound(sort.Input, (from, alias) => "SELECT " + Columns(alias, sort.Input.VariableType) + " FROM " + from + " ORDER BY " + OrderBy(sort.SortOrder));
                 case DbLimitExpression limit:
-                    string inner = Select(limit.Argument);
-                    if (limit.Argument is DbLimitExpression)
-                        inner = "SELECT * FROM (" + inner + ") AS " + Quote(NewAlias("Limit"));
-                    return inner + " LIMIT " + Sql(limit.Limit);
+                    return Select(limit.Argument) + " LIMIT " + Sql(limit.Limit);
                 case DbUnionAllExpression union:
                     return "(" + Select(union.Left) + ") UNION ALL (" + Select(union.Right) + ")";
                 case DbNewInstanceExpression collection when collection.ResultType.EdmType is CollectionType:
@@ -119,8 +112,8 @@ namespace Npgsql
             }
         }
 
-        // FROM source AS alias for the binding's input, then body(from, column list of the input) with the
-        // binding's variable in scope.
+        // FROM source AS alias for the binding's input, then body(from, alias) with the binding's variable
+        // in scope.
         private string Bound(DbExpressionBinding binding, Func<string, string, string> body)
         {
             string source = binding.Expression is DbScanExpression scan ? Table(scan.Target) : "(" + Select(binding.Expression) + ")";
@@ -128,7 +121,7 @@ namespace Npgsql
             scope.Add(new KeyValuePair<string, string>(binding.VariableName, alias));
             try
             {
-                return body(source + " AS " + Quote(alias), Columns(alias, binding.VariableType));
+                return body(source + " AS " + Quote(alias), alias);
             }
             finally
             {
@@ -136,8 +129,7 @@ namespace Npgsql
             }
         }
 
-        // The select list of a projection: a row's members under their names, a whole variable's columns,
-        // or one scalar.
+        // The select list of a projection: a row's members under their names.
         private string SelectList(DbExpression projection)
         {
             if (projection is DbNewInstanceExpression row && row.ResultType.EdmType is StructuralType)
@@ -145,15 +137,11 @@ namespace Npgsql
                 var members = Members(row.ResultType.EdmType);
                 return string.Join(", ", row.Arguments.Select((a, i) => Sql(a) + " AS " + Quote(members[i])));
             }
-            if (projection is DbVariableReferenceExpression variable && variable.ResultType.EdmType is StructuralType)
-                return Columns(Lookup(variable.VariableName), variable.ResultType);
-            return Sql(projection) + " AS " + Quote(ScalarColumn);
+            throw new NotSupportedException("Projection " + projection.ExpressionKind + " is not supported.");
         }
 
         private string Columns(string alias, TypeUsage type)
         {
-            if (!(type.EdmType is StructuralType))
-                return Column(alias, ScalarColumn);
             return string.Join(", ", Members(type.EdmType).Select(m => Column(alias, m)));
         }
 
@@ -178,8 +166,6 @@ namespace Npgsql
                     return "@" + parameter.ParameterName;
                 case DbPropertyExpression property when property.Instance is DbVariableReferenceExpression instance:
                     return Column(Lookup(instance.VariableName), property.Property.Name);
-                case DbVariableReferenceExpression variable when !(variable.ResultType.EdmType is StructuralType):
-                    return Column(Lookup(variable.VariableName), ScalarColumn);
                 case DbComparisonExpression comparison:
                     return "(" + Sql(comparison.Left) + " " + ComparisonOperator(comparison.ExpressionKind) + " " + Sql(comparison.Right) + ")";
                 case DbAndExpression and:
@@ -190,9 +176,6 @@ namespace Npgsql
                     return "(NOT " + Sql(not.Argument) + ")";
                 case DbIsNullExpression isNull:
                     return "(" + Sql(isNull.Argument) + " IS NULL)";
-                case DbLikeExpression like:
-                    return "(" + Sql(like.Argument) + " LIKE " + Sql(like.Pattern)
-                        + (like.Escape is DbNullExpression ? "" : " ESCAPE " + Sql(like.Escape)) + ")";
                 case DbCastExpression cast:
                     return "CAST(" + Sql(cast.Argument) + " AS " + StoreTypeName(cast.ResultType) + ")";
                 case DbCaseExpression caseExpression:
@@ -202,8 +185,6 @@ namespace Npgsql
                     return Function(function);
                 case DbIsEmptyExpression isEmpty:
                     return "(NOT EXISTS (" + Select(isEmpty.Argument) + "))";
-                case DbElementExpression element:
-                    return "(" + Select(element.Argument) + ")";
                 default:
                     throw new NotSupportedException("Expression " + e.ExpressionKind + " is not supported.");
             }
@@ -211,13 +192,8 @@ namespace Npgsql
 
         private string Constant(DbConstantExpression constant)
         {
-            object value = constant.Value;
-            if (value is bool b)
-                return b ? "TRUE" : "FALSE";
-            if (value is int || value is long || value is short || value is byte)
-                return Convert.ToString(value, CultureInfo.InvariantCulture);
             string name = "cp" + command.Parameters.Count;
-            command.Parameters.Add(new NpgsqlParameter(name, DbTypeOf(constant.ResultType)) { Value = value });
+            command.Parameters.Add(new NpgsqlParameter(name, DbTypeOf(constant.ResultType)) { Value = constant.Value });
             return "@" + name;
         }
 
@@ -229,9 +205,7 @@ namespace Npgsql
                 switch (function.Function.Name)
                 {
                     case "ToLower": return "lower(" + args[0] + ")";
-                    case "ToUpper": return "upper(" + args[0] + ")";
                     case "Length": return "char_length(" + args[0] + ")";
-                    case "Contains": return "(strpos(" + args[0] + ", " + args[1] + ") > 0)";
                     case "IndexOf": return "strpos(" + args[1] + ", " + args[0] + ")";
                 }
             }

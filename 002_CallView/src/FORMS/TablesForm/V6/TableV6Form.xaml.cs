@@ -714,7 +714,7 @@ namespace CallView.FORMS.TablesForm.V6
                             : ((DataRowView) e.AddedCells.Last().Item).Row["callingDev"].ToString();
 
                     // Item3[8] is the licence entry checked before the SMS button is shown.
-                    if (callView.core.lcns.Item3[8].value != 0)
+                    if (callView.core.lcns != null && callView.core.lcns.Item3[8].value != 0)
                     {
                         btnSendSMS.Tag = dg.Name == "outgoingCalls"
                                              ? ((DataRowView) e.AddedCells.Last().Item).Row["calledDev"].ToString()

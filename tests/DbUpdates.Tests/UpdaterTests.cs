@@ -1,0 +1,47 @@
+using System;
+using LaNet.Utilits;
+using Xunit;
+
+namespace DbUpdates.Tests
+{
+    public class UpdaterTests : IDisposable
+    {
+        // Updater takes the login and password encrypted, as the server sends them.
+        private readonly Updater updater = new Updater(TestDb.Host, TestDb.Port, TestDb.Database,
+            EnrDcr.EnrResult(TestDb.User), EnrDcr.EnrResult(TestDb.Password));
+
+        public UpdaterTests()
+        {
+            TestDb.Scalar("DROP TABLE IF EXISTS public.\"UpdaterScratch\"; " +
+                          "CREATE TABLE public.\"UpdaterScratch\" (\"Id\" serial PRIMARY KEY, \"Name\" text); " +
+                          "INSERT INTO public.\"UpdaterScratch\" (\"Name\") VALUES ('first')");
+        }
+
+        public void Dispose()
+        {
+            TestDb.Scalar("DROP TABLE IF EXISTS public.\"UpdaterScratch\"");
+        }
+
+        [Fact]
+        public void CheckColumnExists_TrueForPresentColumnFalseForMissingOne()
+        {
+            Assert.True(updater.CheckColumnExists("UpdaterScratch", "Name"));
+            Assert.False(updater.CheckColumnExists("UpdaterScratch", "Birthday"));
+        }
+
+        [Fact]
+        public void AddColumn_AddsColumnAndFillsExistingRowsWithDefault()
+        {
+            Assert.Equal(0, updater.AddColumn("UpdaterScratch", "Birthday", "date", "1920-01-01", true));
+
+            Assert.True(updater.CheckColumnExists("UpdaterScratch", "Birthday"));
+            Assert.Equal(new DateTime(1920, 1, 1), TestDb.Scalar("SELECT \"Birthday\" FROM public.\"UpdaterScratch\" WHERE \"Name\" = 'first'"));
+        }
+
+        [Fact]
+        public void AddColumn_OnMissingTable_ReturnsMinusOne()
+        {
+            Assert.Equal(-1, updater.AddColumn("NoSuchTable", "Comment", "text", "", false));
+        }
+    }
+}
