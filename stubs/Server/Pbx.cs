@@ -42,6 +42,8 @@ namespace Server
 
         private ServerConfig config { get { return server.Config; } }
 
+        public List<Call> Calls { get { return calls.Values.ToList(); } }
+
         public Call Find(string connectionID)
         {
             int id;

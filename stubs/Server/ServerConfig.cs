@@ -59,7 +59,7 @@ namespace Server
 
         public string FullPath(string file)
         {
-            return Path.Combine(Path.GetDirectoryName(FilePath ?? Path.GetFullPath("x")), file);
+            return FilePath == null ? file : Path.Combine(Path.GetDirectoryName(FilePath), file);
         }
     }
 
@@ -75,6 +75,8 @@ namespace Server
         [XmlAttribute] public string Groups = "";
         [XmlAttribute] public string AllowedExts = "";
         [XmlAttribute] public string AllowedGroups = "";
+        /// <summary>The extension's class-of-service items (EXTCoS), colon-joined; the third enables intrude/monitor.</summary>
+        [XmlAttribute] public string CoS = "enable:enable:enable";
         /// <summary>Sent as they stand in EXT; UserSettings is what the client last stored by SETTUPD (lowercase names).</summary>
         [XmlAnyElement("UserRigths")] public XmlElement UserRigths;
         [XmlAnyElement("UserSettings")] public XmlElement UserSettings;
