@@ -28,7 +28,6 @@ using LaChat.Commands;
 using System.Windows.Shapes;
 using LaChat;
 using Npgsql;
-using LaNet.Contact;
 using Core.CRM.Model;
 using CallView.FORMS;
 using CallView.FORMS.SMS;
@@ -682,9 +681,9 @@ namespace CallView
                 else
                 On_CallCommandReceived(command);
             }
-            // Socket-originated commands are always forwarded unchanged. A sender that matches
-            // none of the three categories is ignored.
-            if (command.sender == CmdSender.CmdSenderCategory.SKT)
+            // Socket-originated commands and the assign box's LIST_ASSIGN are always forwarded
+            // unchanged. A sender that matches none of these categories is ignored.
+            if (command.sender == CmdSender.CmdSenderCategory.SKT || command.sender == CmdSender.CmdSenderCategory.LANserver)
             {
                 On_CallCommandReceived(command);
             }

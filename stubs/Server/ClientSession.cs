@@ -1,6 +1,6 @@
 // Telephony-server stand-in (stubs/Server): one connected client of the maker's telephony server. Messages are
 // LaNet.TCP frames of LaNet.XmlUtils documents, dispatched by message/category (by the root name for chat
-// documents): LOGIN, SETUP, HEARTBEAT, CALL_SERVICE, SETTUPD, SMS, CHAT.
+// documents): LOGIN, LOGOUT, SETUP, HEARTBEAT, CALL_SERVICE, SETTUPD, SMS, CHAT.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -82,7 +82,9 @@ namespace Server
             {
                 case "LOGIN":
                     if (command == "LOGIN_REQUEST") Login(xmlParser.FindNode(doc, command, null, null, "VALUE", null, null));
-                    if (command == "LOGOUT") Close();
+                    break;
+                case "LOGOUT":
+                    Close();
                     break;
                 case "SETUP":
                     if (command == "NEED_SETTINGS") SendSettings();
@@ -214,6 +216,7 @@ namespace Server
         private void SendLicence()
         {
             XmlDocument doc = xmlBuilder.SetupBaseDoc("LICENSE");
+            xmlBuilder.AddNode(doc, "LICENSE", null, null, null, "COMMAND", null, null, "ACTIVATION_STATE_ACK");
             xmlBuilder.AddNode(doc, "ACTIVATION_STATE_ACK", null, null, null, "VALUE", null, null, "NOT_ACTIVATED");
             for (int i = 0; i < 20; i++) xmlBuilder.AddNode(doc, "ACTIVATION_STATE_ACK", null, null, null, i < 4 ? "INFO" : "OPTION", null, null, "0");
             Send(doc);

@@ -8,7 +8,7 @@ using System.Linq;
 using ComState;
 using LaNet.XmlUtils;
 using Npgsql;
-using static ComState.CommandsTypes.CmdsType;
+using C = ComState.CommandsTypes.CmdsType;
 
 namespace Server
 {
@@ -236,62 +236,62 @@ namespace Server
             string device = string.IsNullOrEmpty(cmd.device) ? session.User.Ext : cmd.device;
             switch (cmd.Command)
             {
-                case new_answer: case Answer: case connect: case new_GroupAnswer:
+                case C.new_answer: case C.Answer: case C.connect: case C.new_GroupAnswer:
                     if (call != null && call.State == "hold") Retrieve(call);
                     else if (call != null) Answer(call, device, null);
                     break;
-                case call_pickup: case Pickup: case Pickup_direct: case phoneWork:
+                case C.call_pickup: case C.Pickup: case C.Pickup_direct: case C.phoneWork:
                     if (call != null) Answer(call, device, "callPickupEstablished");
                     break;
-                case new_unpark:
+                case C.new_unpark:
                     if (call != null) Answer(call, cmd.dialed ?? device, null);
                     break;
-                case hangup: case hangup_alert: case Clear_Connection: case clearConnection: case ClearConnection: case Releasecall:
+                case C.hangup: case C.hangup_alert: case C.Clear_Connection: case C.clearConnection: case C.ClearConnection: case C.Releasecall:
                     if (call != null) End(call);
                     break;
-                case new_hold: case Call_Hold:
+                case C.new_hold: case C.Call_Hold:
                     if (call != null) Hold(call);
-                    cmd.Command = inHoldAct;
+                    cmd.Command = C.inHoldAct;
                     cmd.shortNewConnectionID = cmd.shortConnectionID;
                     break;
-                case new_retrieve:
+                case C.new_retrieve:
                     if (call != null) Retrieve(call);
                     break;
-                case Set_Mode: case MakeCall: case phoneMakeCall: case CallBack:
-                    if (cmd.Command == Set_Mode && !cmd.newCall) break;
+                case C.Set_Mode: case C.MakeCall: case C.phoneMakeCall: case C.CallBack:
+                    if (cmd.Command == C.Set_Mode && !cmd.newCall) break;
                     cmd.shortConnectionID = Start(device, cmd.dialed).ScID(device);
                     break;
-                case New_Consult:
+                case C.New_Consult:
                     if (call != null) Hold(call);
                     cmd.shortNewConnectionID = Start(device, cmd.dialed).ScID(device);
                     break;
-                case Transfer_Conclude:
+                case C.Transfer_Conclude:
                     Call consult = Find(cmd.shortNewConnectionID);
                     if (call != null && consult != null) Transfer(call, consult, device);
                     break;
-                case Redirect: case RedirectCall:
+                case C.Redirect: case C.RedirectCall:
                     if (call != null) Redirect(call, cmd.dialed);
                     break;
-                case intrude: case Conference: case ConferenceCall: case Join: case Managed_Barge:
+                case C.intrude: case C.Conference: case C.ConferenceCall: case C.Join: case C.Managed_Barge:
                     if (call != null) Conference(call, device);
-                    cmd.Command = inConfAct;
+                    cmd.Command = C.inConfAct;
                     cmd.shortNewConnectionID = call?.ScID(device);
                     break;
-                case monitor:
-                    cmd.Command = inMON;
+                case C.monitor:
+                    cmd.Command = C.inMON;
                     cmd.shortConnectionID = call?.ScID(device);
                     break;
-                case dlrLogin: case dlrLogoff:
-                    AgentState(cmd.device, cmd.dialed, cmd.Command == dlrLogin);
+                case C.dlrLogin: case C.dlrLogoff:
+                    AgentState(cmd.device, cmd.dialed, cmd.Command == C.dlrLogin);
                     break;
-                case Username: case AgentCentral:
-                    ServiceState(cmd.dialed, cmd.Command == Username ? "ins" : "ous");
+                case C.Username: case C.AgentCentral:
+                    ServiceState(cmd.dialed, cmd.Command == C.Username ? "ins" : "ous");
                     break;
-                case CheckPassword:
+                case C.CheckPassword:
                     Rename(cmd.dialed, cmd.Arg01);
                     break;
-                case DataTransferDevicesListUpdated:
-                    cmd.Command = CmdIsAgentLocked;
+                case C.DataTransferDevicesListUpdated:
+                    cmd.Command = C.CmdIsAgentLocked;
                     cmd.Arg01 = false.ToString();
                     cmd.Arg02 = string.Empty;
                     break;

@@ -76,6 +76,7 @@ namespace CallView.FORMS.CustomerCard
             GetLocation(callStateNr);
             this.Topmost = true;
             InitializeComponent();        
+            cmbxCompanyAccountCurrency.ItemsSource = Enum.GetValues(typeof(Currency));
             this.webDataGetter = webDataGetter;
             // Minimalist mode only applies to cards opened automatically for a call. A card opened
             // by hand always starts expanded.
