@@ -8,7 +8,7 @@ namespace Server
     {
         public static void Main(string[] args)
         {
-            ServerConfig config = ServerConfig.Load(args.Length > 0 ? args[0] : AppDomain.CurrentDomain.BaseDirectory + "server.config");
+            ServerConfig config = ServerConfig.Load(args.Length > 0 ? args[0] : System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "server.config"));
             TelephonyServer server = new TelephonyServer(config);
             server.Start();
             Console.WriteLine("Listening on " + config.Address + ":" + server.Port + ". Type help for the commands.");

@@ -1,0 +1,44 @@
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+namespace Server.Tests
+{
+    [Collection("server")]
+    public class LoginTests
+    {
+        [Fact]
+        public void GoodLoginBringsTheSettingsOnce()
+        {
+            using (ServerClient c = new ServerClient())
+            {
+                Assert.True(c.LoginResult.startJob);
+                Assert.Equal("1", c.Core.userDbID);
+                Assert.Equal("201", c.Core.settings.myExt);
+                Assert.Equal("600", c.Core.settings.groups);
+                Assert.Equal(6, c.Core.settings.ServerVersion);
+                Assert.Equal("127.0.0.1-1", global::Core.Core.ContactCenterID);
+                Assert.Equal(5, global::Core.Core.pbx_dss_parms_list.Count);
+                Assert.Equal("i201:i202", global::Core.Core.pbx_dss_parms_list.Single(p => p[1] == "600")[9]);
+                Assert.Equal("i600", global::Core.Core.pbx_dss_parms_list.Single(p => p[1] == "201")[8]);
+                Assert.Equal(2, global::Core.Core.speedDial.Count);
+                Assert.Equal("True", global::Core.Core.rights.Rows[0]["MAKE_CALLS"].ToString());
+                Assert.True(c.Core.fieldsMap != null, c.SettingsCompleted + " " + (global::Core.Core.evaluations == null) + " " + System.Environment.CurrentDirectory + " " + System.IO.File.Exists("wcfclientconfig.config"));
+
+                Thread.Sleep(1700); // past the 1.5 s fallback of SettingsMessagesProcessor
+                Assert.Equal(1, c.SettingsCompleted);
+            }
+        }
+
+        [Fact]
+        public void WrongPasswordIsRefusedWithItsCause()
+        {
+            using (ServerClient c = new ServerClient("agent1", "0000", false))
+            {
+                Assert.False(c.LoginResult.startJob);
+                Assert.Equal("wrongPassword", c.LoginResult.rejectCause);
+                Assert.Null(c.Core.socketID);
+            }
+        }
+    }
+}

@@ -1,0 +1,47 @@
+using System;
+using System.Linq;
+using System.Xml;
+using LaNet.Settings;
+using Xunit;
+
+namespace Server.Tests
+{
+    [Collection("server")]
+    public class PbxStateTests
+    {
+        [Fact]
+        public void LicenceRequestIsRefused()
+        {
+            using (ServerClient c = new ServerClient())
+            {
+                XmlDocument reply = null;
+                c.Core.LicenseDataReceivedEvent += doc => reply = doc;
+                c.Core.cController.requestTransmitter.SendRequest("SETUP", "ACTIVATE_KEY_STATE_REQUEST", "", "");
+                ServerClient.WaitFor(() => reply != null, "the licence reply");
+
+                // The call view's own parser (internal to CallView) fills core.lcns from the reply.
+                object[] args = { reply, null };
+                Type.GetType("CallView.FORMS.SMS.LicenseParser, CallView").GetConstructors()[0].Invoke(args);
+                c.Core.lcns = (Tuple<string, int[], Options[]>)args[1];
+                Assert.Equal(0, c.Core.lcns.Item3[8].value);
+                Assert.All(c.Core.lcns.Item3, o => Assert.Equal(0, o.value));
+            }
+        }
+
+        [Fact]
+        public void NotificationAndStateUpdatesChangeTheDeviceList()
+        {
+            using (ServerClient c = new ServerClient())
+            {
+                Func<string, string[]> device = dn => global::Core.Core.pbx_dss_parms_list.Single(p => p[1] == dn);
+                c.Type("name 202 Boris Petrov");
+                c.Type("ous 203");
+                c.Type("logoff 202 600");
+                ServerClient.WaitFor(() => device("600")[9] == "i201:o202", "the agent state");
+                Assert.Equal("Boris Petrov", device("202")[4]);
+                Assert.Equal("ous", device("203")[3]);
+                Assert.Equal("o600", device("202")[8]);
+            }
+        }
+    }
+}
