@@ -623,13 +623,13 @@ namespace CallView
                             // numbers to call-centre contacts.
                             if (Called_dev == "REJECTED" || Called_dev == "IGNORED")
                             {
-                                miAddContactCalling.Header =  System.Windows.Application.Current.FindResource("addNumber")+ ": " + lblCallingDev.Content.ToString() + " " + System.Windows.Application.Current.FindResource("toCallCenterContacts");
-                                miAddContactCalled.Header =   System.Windows.Application.Current.FindResource("addNumber") + ": " + lblCalledDev.Content.ToString() + " " + System.Windows.Application.Current.FindResource("toCallCenterContacts");
-                                miAddContactConnected.Header = System.Windows.Application.Current.FindResource("addNumber") + ": " + lblCalledDev.Content.ToString() + " " + System.Windows.Application.Current.FindResource("toCallCenterContacts");
+                                miAddContactCalling.Header =  System.Windows.Application.Current.FindResource("addNumber")+ ": " + Calling_dev + " " + System.Windows.Application.Current.FindResource("toCallCenterContacts");
+                                miAddContactCalled.Header =   System.Windows.Application.Current.FindResource("addNumber") + ": " + Called_dev + " " + System.Windows.Application.Current.FindResource("toCallCenterContacts");
+                                miAddContactConnected.Header = System.Windows.Application.Current.FindResource("addNumber") + ": " + connected_dev + " " + System.Windows.Application.Current.FindResource("toCallCenterContacts");
 
-                                miAddContactCalling.Tag = lblCallingDev.Content.ToString();
-                                miAddContactCalled.Tag = lblCalledDev.Content.ToString();
-                                miAddContactConnected.Tag = lblConnectedDev.Content.ToString();
+                                miAddContactCalling.Tag = Calling_dev;
+                                miAddContactCalled.Tag = Called_dev;
+                                miAddContactConnected.Tag = connected_dev;
                             }
                         }
 
@@ -669,7 +669,7 @@ namespace CallView
                             first_sign = '4'.ToString();
                             sSign.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("/CallView;component/Resources/call-recall-left-icon.png", UriKind.Relative));
                             sSign.Margin = new Thickness(8, 0, 8, 0);
-                            fSign.ToolTip = tt;
+                            sSign.ToolTip = tt;
                             sSign.IsHitTestVisible = true;
                             calling_dev_held = true;
                             called_dev_dropped = true;
@@ -1320,8 +1320,8 @@ namespace CallView
                             sSign.Source = null;
                             indicator_talk = true;
                             calling_dev_held = true;
-                        };
-                        if (local_state == "parkced")
+                        }
+                        else if (local_state == "parkced")
                         {
                             Called_dev = "Parked in: " + ParkCell;
                             first_sign = String.Empty;
@@ -1711,7 +1711,7 @@ namespace CallView
             lblFirstSignBackColor = lblFirstSign.Background;
             lblSecondSignBackColor = lblSecondSign.Background;
 
-            lblIndicatorForeColor = lblIndicator.Background;
+            lblIndicatorForeColor = lblIndicator.Foreground;
             lblIndicatorBackColor = lblIndicator.Background;
 
             lblCallingDevText = (string)lblCallingDev.Content;
@@ -2207,7 +2207,6 @@ namespace CallView
                                     ButtonsVisualization("ANSWER", "REDIRECT", estGrButtonLabelFwdNa);
                                 else
                                     ButtonsVisualization("", "", "");
-                                ButtonsVisualization("ANSWER", "REDIRECT", estGrButtonLabelFwdNa);
                             }
                             else ButtonsVisualization("PICKUP CALL", "", estGrButtonLabelFwdNa);
                         }
@@ -2406,6 +2405,7 @@ namespace CallView
                     
                     btnCallAnswCancel.Content = btnAckContent;
                     btnCallAnswCancel.Visibility = Visibility.Visible;
+                    btnCallAnswCancel.KeyDown -= new System.Windows.Input.KeyEventHandler(btnCallAnswCancel_KeyDown);
                     btnCallAnswCancel.KeyDown+=new System.Windows.Input.KeyEventHandler(btnCallAnswCancel_KeyDown);
             }
             else 
@@ -2492,13 +2492,13 @@ namespace CallView
         }
 
         /// <summary>
-        /// Backspace on the answer button raises the key event again on that button.
+        /// Backspace on the answer button presses it.
         /// </summary>
         void btnCallAnswCancel_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
             if (e.Key == System.Windows.Input.Key.Back)
             {
-                btnCallAnswCancel.RaiseEvent(e);
+                btnCallAnswCancel.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
             }
         }
 

@@ -296,6 +296,7 @@ namespace CallView
                 if (item.status == "to_canceling")
                 {
                     InfoRowsList.Remove(item);
+                    mainPanel.Children.Remove(item.globStPanel);
                     item.Close();
                     break;
                 }
@@ -549,7 +550,7 @@ namespace CallView
         /// </summary>
         public void ProcessNotification(NotificationArgument notificationArg)
         {
-            if (notificationArg.UpdateKind == UpdateKinds.RgsState)
+            if (notificationArg.UpdateKind == UpdateKinds.RgsState || notificationArg.UpdateKind == UpdateKinds.ChangeActiveDevice)
             {
                 this.Dispatcher.Invoke(new Action(() => 
                 UpdateActiveDeviceButtons(!string.IsNullOrEmpty(Core.Core.PbxModel) && Core.Core.PbxModel.StartsWith("NSX"))
@@ -1622,10 +1623,8 @@ namespace CallView
 
         private void ClearPanel()
         {
-            // Clears at most one row per call, because the list is changed inside the foreach and
-            // the loop must stop before the enumerator moves on. A caller that needs an empty list
-            // has to call this again.
-            foreach (CallStateVisualizator roomToClear in InfoRowsList)
+            // Runs over a copy of the list, because every row is removed from InfoRowsList.
+            foreach (CallStateVisualizator roomToClear in InfoRowsList.ToArray())
             {
                 // The fixed counts (6, 2, 3, 2) must match the number of children each
                 // CallStateVisualizator adds to these panels. RemoveRange throws if a panel holds
@@ -1639,7 +1638,6 @@ namespace CallView
                 roomToClear.yPosition = -2;
                 roomToClear.Close();
                 InfoRowsList.Remove(roomToClear);
-                break;
 
 
             }

@@ -124,7 +124,7 @@ namespace CallView
                     {
                         a.globStPanel.Visibility = Visibility.Visible;
                     }
-                    else
+                    else if ((int)Core.Core.MyPortType != 20 && (int)Core.Core.MyPortType != 14)
                     {
                         a.globStPanel.Visibility = Visibility.Collapsed;
                     }
@@ -261,10 +261,9 @@ namespace CallView
             MenuItem itemToAdd = new MenuItem();
             if (infoRowNew.CurrCallState.dir_zone.StartsWith("INC_"))
             {
-                // When the IVR option is on, incoming calls show RunOnRemote, which stays empty
-                // for non-LOCAL calls. A direction that is neither INC_ nor OUT_ leaves the header
-                // unset.
-                itemToAdd.Header = ((core.settings.CustomerCardSetts.RunOnCallFromSipIVR) ? RunOnRemote : infoRowNew.CurrCallState.calling_dev);
+                // An IVR call shows the caller the IVR passed on (RunOnRemote), any other incoming
+                // call its caller. A direction that is neither INC_ nor OUT_ leaves the header unset.
+                itemToAdd.Header = (!string.IsNullOrEmpty(RunOnRemote) ? RunOnRemote : infoRowNew.CurrCallState.calling_dev);
             }
             if (infoRowNew.CurrCallState.dir_zone.StartsWith("OUT_"))
             {
@@ -392,14 +391,14 @@ namespace CallView
             {
                 if (infoRowNew.CurrCallState.dir_zone.StartsWith("INC") && ((infoRowNew.CurrCallState.CallStatus.StartsWith("alerting") || infoRowNew.CurrCallState.CallStatus.StartsWith("redirected")) || infoRowNew.CurrCallState.CallStatus.StartsWith("overflow")))
                 {
-                    // N is in seconds, so "popup=7" gives 7000 ms. A failed TryParse sets showtime
-                    // to 0, not the 5000 ms default.
+                    // N is in seconds, so "popup=7" gives 7000 ms. A value that is not a number
+                    // keeps the 5000 ms default.
                     int showtime = 5000;   // 5s default   
                     if (callView.core.settings.Ext_app_path.Split('=').Length == 2)
                     {
-                        if (Int32.TryParse(callView.core.settings.Ext_app_path.Split('=')[1], out showtime))
+                        if (Int32.TryParse(callView.core.settings.Ext_app_path.Split('=')[1], out int seconds))
                         {
-                            showtime = showtime * 1000;
+                            showtime = seconds * 1000;
                         }
                     }
 

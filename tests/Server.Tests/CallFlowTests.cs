@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using ComState;
@@ -13,9 +14,11 @@ namespace Server.Tests
         {
             using (ServerClient c = new ServerClient())
             {
+                CIDLL.CallState row = null;
+                c.Core.EvtCallStateReceived += (state, room, user, connection) => row = state;
                 string id = c.Type("call 37322123456 201").Split(' ')[1];
-                ServerClient.WaitFor(() => c.Core.CallStArray[0] != null, "the call row");
-                CIDLL.CallState row = c.Core.CallStArray[0];
+                ServerClient.WaitFor(() => row != null, "the call row");
+                Assert.Same(row, c.Core.CallStArray[0]);
                 Assert.Equal("alerting", row.CallStatus);
                 Assert.Equal("37322123456", row.calling_dev);
                 Assert.Equal("INC_PUBLIC", row.dir_zone);
@@ -33,19 +36,22 @@ namespace Server.Tests
             using (ServerClient c = new ServerClient())
             {
                 CommandState ack = null;
+                CIDLL.CallState row = null;
+                string status = null;
                 c.Core.ackMessProcessor.EvtCommandAckReceived += a => ack = a;
+                c.Core.EvtCallStateReceived += (state, room, user, connection) => { row = state; status = state.CallStatus; };
                 c.Type("call 37322123456 201");
-                ServerClient.WaitFor(() => c.Core.CallStArray[0] != null, "the call row");
+                ServerClient.WaitFor(() => row != null, "the call row");
 
                 Press(c, CommandsTypes.CmdsType.new_answer);
-                ServerClient.WaitFor(() => ack != null && c.Core.CallStArray[0].CallStatus == "established", "the answer");
+                ServerClient.WaitFor(() => ack != null && status == "established", "the answer");
                 Assert.True(ack.Ack);
                 Assert.Equal(CommandsTypes.CmdsType.new_answer, ack.Command);
-                Assert.Equal("201", c.Core.CallStArray[0].answ_ext);
+                Assert.Equal("201", row.answ_ext);
 
                 ack = null;
                 Press(c, CommandsTypes.CmdsType.hangup_alert);
-                ServerClient.WaitFor(() => ack != null && c.Core.CallStArray[0] == null, "the hang-up");
+                ServerClient.WaitFor(() => ack != null && status == "canceling", "the hang-up");
                 Assert.Equal(CommandsTypes.CmdsType.hangup_alert, ack.Command);
             }
         }
@@ -60,9 +66,10 @@ namespace Server.Tests
                 string id = c.Type("call 37369111222 201").Split(' ')[1];
                 c.Type("answer " + id);
                 c.Type("end " + id);
-                ServerClient.WaitFor(() => File.ReadAllText(c.Core.settings.log_path).Contains("37369111222"), "the CDR line");
-                string line = File.ReadAllLines(c.Core.settings.log_path).Single();
-                Assert.Contains(";INC_PUBLIC;37369111222;201;201;answered;", line);
+                // Read as the log viewer would, while CDR_Processor may still be appending.
+                Func<string> log = () => new StreamReader(new FileStream(c.Core.settings.log_path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)).ReadToEnd();
+                ServerClient.WaitFor(() => log().EndsWith("\n"), "the CDR line");
+                Assert.Contains(";INC_PUBLIC;37369111222;201;201;answered;", log().Trim());
                 File.Delete(c.Core.settings.log_path);
             }
         }

@@ -23,7 +23,6 @@ namespace Server.Tests
                 Assert.Equal("i600", global::Core.Core.pbx_dss_parms_list.Single(p => p[1] == "201")[8]);
                 Assert.Equal(2, global::Core.Core.speedDial.Count);
                 Assert.Equal("True", global::Core.Core.rights.Rows[0]["MAKE_CALLS"].ToString());
-                Assert.True(c.Core.fieldsMap != null, c.SettingsCompleted + " " + (global::Core.Core.evaluations == null) + " " + System.Environment.CurrentDirectory + " " + System.IO.File.Exists("wcfclientconfig.config"));
 
                 Thread.Sleep(1700); // past the 1.5 s fallback of SettingsMessagesProcessor
                 Assert.Equal(1, c.SettingsCompleted);

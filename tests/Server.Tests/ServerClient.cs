@@ -24,7 +24,6 @@ namespace Server.Tests
         public ServerClient(string login = "agent1", string psw = "1111", bool waitSettings = true)
         {
             ServerConfig config = ServerConfig.Load(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "server.config"));
-            config.FilePath = null;
             config.Port = 0;
             config.ToolsServiceAddress = "";
             config.PgIp = TestDb.Host;

@@ -63,6 +63,7 @@ namespace CallView.FORMS.CustomerCard
         {
             this.core = core;
             this.inforowId = inforowId;
+            this.nr = callStateNr;
             this.contactModel = core.contactModel;
             this.companyModel = core.companyModel;
             this.bankModel = core.bankModel;
@@ -77,6 +78,7 @@ namespace CallView.FORMS.CustomerCard
             this.Topmost = true;
             InitializeComponent();        
             cmbxCompanyAccountCurrency.ItemsSource = Enum.GetValues(typeof(Currency));
+            DataContext = this;
             this.webDataGetter = webDataGetter;
             // Minimalist mode only applies to cards opened automatically for a call. A card opened
             // by hand always starts expanded.
@@ -214,9 +216,9 @@ namespace CallView.FORMS.CustomerCard
             txblIncomingPhone.Text = phone;
             txblIncomingPhone.Visibility = Visibility.Visible;
 
-            // Raises RbtByNick_Checked while Topmost is still true, so that handler skips saving
-            // settings during load.
-            rbtByNick.IsChecked = true;
+            // Raises RbtByNick_Checked or RbtByName_Checked while Topmost is still true, so that
+            // handler skips saving settings during load.
+            if (core.settings.CustomerCardSetts.ShowCompanyNickOnly) rbtByNick.IsChecked = true; else rbtByName.IsChecked = true;
             core.EventExpandCustomerCardRequest += Core_EventExpandCustomerCardRequest;
 
             // Must run before SetupCardOnFormLoaded and UpdateTopInfo, which both read
@@ -465,7 +467,7 @@ namespace CallView.FORMS.CustomerCard
             string appPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "mailargs.xml");
             if (File.Exists(appPath))
             {
-                var args = (MailArgs)ObjectToXmlSerialization.DeserializeObjSettings("mailargs.xml", typeof(MailArgs));
+                var args = (MailArgs)ObjectToXmlSerialization.DeserializeObjSettings(appPath, typeof(MailArgs));
                 if (args != null)
                 {
                     Clipboard.SetText(this.txbEmail.Text + (!string.IsNullOrEmpty(this.txbEmailAlt.Text) ? ", " + this.txbEmailAlt.Text : string.Empty));
@@ -740,8 +742,8 @@ namespace CallView.FORMS.CustomerCard
             if (lvCompanyContacts.SelectedItem != null)
             {
                 ContactUI.CardContact = (CRM_Types.Contact)lvCompanyContacts.SelectedItem;
-                int selectedContactIndex = 0;
-                // If the contact is not among foundContacts, index 0 is used.
+                int selectedContactIndex = -1;
+                // If the contact is not among foundContacts, the combo is left with no selection.
                 if (ContactUI.foundContacts.Count > 0)
                 {
                     for (int i = 0; i < ContactUI.foundContacts.Count; i++)

@@ -58,7 +58,7 @@ namespace CallView.FORMS.SMS
             callView.smsController.events.Server_SMS_ReplyEvent += new Server_SMS_Replyes(events_Server_SMS_ReplyEvent);
             if (smsNumber != null)
             {
-                txbPhone.Text = smsNumber;
+                txbPhone.SetCurrentValue(System.Windows.Controls.TextBox.TextProperty, smsNumber);
             }
             if (contact != null)
             {

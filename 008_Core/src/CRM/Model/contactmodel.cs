@@ -206,8 +206,7 @@ namespace Core.CRM.Model
         }
 
         /// <summary>
-        /// Uses only the first company ID; throws if that company no longer exists because of the
-        /// indexed ToList.
+        /// Uses only the first company ID; a company that no longer exists leaves no name.
         /// </summary>
         public void SetDefaultCompanyName(Contact contact)
         {
@@ -216,7 +215,7 @@ namespace Core.CRM.Model
                 using (var dbCompanyContext = new dbCompanyContext(connectionString))
                 {
                     long id = Convert.ToInt64(contact.CompanyIDList[0]);
-                    contact.Company = dbCompanyContext.Companies.Where(t => t.Id == id).ToList()[0].Name;
+                    contact.Company = dbCompanyContext.Companies.Where(t => t.Id == id).ToList().FirstOrDefault()?.Name;
                 }
             }
         }

@@ -6,9 +6,9 @@ using MessageBox = System.Windows.MessageBox;
 namespace CallView.FORMS.TablesForm.V6
 {
     /// <summary>
-    /// Defines the FilterArgumentsReady delegate
+    /// Defines the FilterArgumentsReady delegate; menu is the filter menu the choice was made in
     /// </summary>
-    public delegate void FilterArgumentsReady(CallDomainFilterTypes domainArg, CallResultFilterTypes resultArg);
+    public delegate void FilterArgumentsReady(CallDomainFilterTypes domainArg, CallResultFilterTypes resultArg, object menu);
 }
 
 namespace CallView

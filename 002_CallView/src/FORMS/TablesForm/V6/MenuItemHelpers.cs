@@ -222,6 +222,7 @@ namespace CallView.FORMS.TablesForm.V6
             CallDomainFilterTypes domainFilter = CallDomainFilterTypes.allCalls;
             CallResultFilterTypes resultFilter = CallResultFilterTypes.allCalls;
             MenuItem mItem = (MenuItem)sender;
+            object menu = null;
 
             UncheckItems(sender);//this will uncheck all siblings of the checked item
 
@@ -236,18 +237,19 @@ namespace CallView.FORMS.TablesForm.V6
                 // Marks the owning domain item as the current domain.
                 mi.IsChecked = true;
                 domainFilter = (CallDomainFilterTypes)mi.Tag;
+                menu = mi.Parent;
             }
 
-            On_FilterArgumentsReadyEvent(domainFilter, resultFilter);
+            On_FilterArgumentsReadyEvent(domainFilter, resultFilter, menu);
         }
 
         public static event FilterArgumentsReady FilterArgumentsReadyEvent;
-        private static void On_FilterArgumentsReadyEvent(CallDomainFilterTypes domainArg, CallResultFilterTypes resultArg)
+        private static void On_FilterArgumentsReadyEvent(CallDomainFilterTypes domainArg, CallResultFilterTypes resultArg, object menu)
         {
             // Listeners are optional, so a click with no subscribers only updates the check marks.
             if (FilterArgumentsReadyEvent != null)
             {
-                FilterArgumentsReadyEvent(domainArg, resultArg);
+                FilterArgumentsReadyEvent(domainArg, resultArg, menu);
             }
         }
     }

@@ -528,6 +528,8 @@ namespace CallView.FORMS.TablesForm.V6
 
         private void ApplyComment_Executed(object sender, ExecutedRoutedEventArgs e)
         {
+            // Comments are kept only for reports other than outgoing calls (see OpenCommentTextbox_Executed).
+            if (reportDataGrid.Name == "outgoingCalls") return;
             dpEvaluationComment.Visibility = Visibility.Collapsed;
             // With no selection the id is -1.
             long id = btnMarkAsCalledBack.Tag == null ? -1 : Convert.ToInt64(btnMarkAsCalledBack.Tag);
@@ -801,8 +803,10 @@ namespace CallView.FORMS.TablesForm.V6
             this.Close();
         }
 
-        private void MenuItemHelpers_FilterArgumentsReadyEvent(CallDomainFilterTypes domainArg, CallResultFilterTypes resultArg)
+        private void MenuItemHelpers_FilterArgumentsReadyEvent(CallDomainFilterTypes domainArg, CallResultFilterTypes resultArg, object menu)
         {
+            // Every open report hears the static event; only the one whose filter menu was used applies it.
+            if (menu != btnFilter.ContextMenu) return;
             // The lost-call report also filters by group and agent, so those are passed only for
             // that type.
             var fa = new FilterArguments { CallDomainFiterType = domainArg, CallStatetFilterType = resultArg };

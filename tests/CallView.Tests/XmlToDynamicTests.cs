@@ -1,0 +1,53 @@
+using System.Collections.Generic;
+using System.Dynamic;
+using System.Xml.Linq;
+using CallView.FORMS.CustomerCard;
+using Xunit;
+
+namespace CallView.Tests
+{
+    public class XmlToDynamicTests
+    {
+        static dynamic Parse(string xml)
+        {
+            dynamic root = new ExpandoObject();
+            XmlToDynamic.Parse(root, XElement.Parse(xml));
+            return root;
+        }
+
+        [Fact]
+        public void WebServiceReplyBecomesNestedObjects()
+        {
+            // The shape FieldsMapper reads: ResultStatus, one object per table, one string per column.
+            dynamic root = Parse("<ResultStatus><Client id=' 7 '><FirstName> Ann </FirstName><LastName>Lee</LastName></Client></ResultStatus>");
+
+            Assert.Equal("Ann", root.ResultStatus.Client.FirstName);
+            Assert.Equal("Lee", root.ResultStatus.Client.LastName);
+            Assert.Equal("7", root.ResultStatus.Client.id);
+        }
+
+        [Fact]
+        public void LeafKeepsOnlyItsTextAndLaterSiblingsOverwrite()
+        {
+            dynamic root = Parse("<R><B>2</B><A kind='x'>1</A><A>3</A></R>");
+
+            IDictionary<string, object> r = root.R;
+            Assert.Equal(new[] { "B", "A" }, r.Keys);
+            Assert.Equal("3", root.R.A);
+        }
+
+        [Fact]
+        public void RepeatedFirstChildGathersAllChildrenInOneUnwrappedList()
+        {
+            dynamic root = Parse("<R n='1'><Item>a</Item><Item><V>b</V></Item><Other>c</Other></R>");
+
+            IDictionary<string, object> r = root.R;
+            Assert.Equal(new[] { "Item" }, r.Keys);
+            List<dynamic> items = root.R.Item;
+            Assert.Equal(3, items.Count);
+            Assert.Equal("a", items[0]);
+            Assert.Equal("b", items[1].V);
+            Assert.Equal("c", items[2]);
+        }
+    }
+}
