@@ -19,7 +19,7 @@ namespace ComState
             // dispositions between the windows
             dlrDialer, dlrClosing, dlrLogin, dlrLogoff, dlrDevActive,
             // dialer
-            Dial_digit, Set_Mode, Transfer, Clear_Connection, New_Consult, Transfer_Conclude, Redirect, Close_Dialer,
+            Dial_digit, Set_Mode, Transfer, Clear_Connection, New_Consult, Transfer_Conclude, Redirect,
             // DSS panel
             connect, phoneWork, phoneMakeCall, clearConnection, DataTransferDevicesListUpdated, Username,
             AgentCentral, CheckPassword
@@ -27,7 +27,7 @@ namespace ComState
 
         public enum CmdCategory
         {
-            From_Buttons, Answer, Disp, ExternalCommand, NetSettings, Help, ausfuehren, ClientCallOperations, ServerCMDS
+            From_Buttons, Answer, Disp, ExternalCommand, NetSettings, ausfuehren, ClientCallOperations, ServerCMDS
         }
     }
 
@@ -35,8 +35,7 @@ namespace ComState
     {
         public enum CmdSenderCategory
         {
-            Core, CallView, Dialer, DLR, DialerWindow, DSS, DSSPanel, DssWindow, Phone, SKT, LANserver,
-            ExternalApp, Errors
+            Core, CallView, Dialer, DLR, DialerWindow, DSS, DssWindow, SKT, LANserver, ExternalApp
         }
     }
 }

@@ -72,11 +72,6 @@ namespace LaNet.TCP
         public event MessageReceivedHandler MessageReceived;
         public event DisconnectedHandler Disconnected;
 
-        public bool Connected
-        {
-            get { return client != null && client.Connected && !closed; }
-        }
-
         public bool Connect(string host, int port)
         {
             try

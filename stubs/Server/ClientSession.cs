@@ -92,6 +92,7 @@ namespace Server
                     break;
                 case "HEARTBEAT":
                     XmlDocument ack = xmlBuilder.SetupBaseDoc("HEARTBEAT");
+                    xmlBuilder.AddNode(ack, "HEARTBEAT", null, null, null, "COMMAND", null, null, "HEARTBEAT_ACK");
                     xmlBuilder.AddNode(ack, "HEARTBEAT_ACK", null, null, null, "SERVER_TIME_HEX", null, null, DateTime.Now.Ticks.ToString("X"));
                     Send(ack);
                     break;

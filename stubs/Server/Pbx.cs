@@ -87,7 +87,7 @@ namespace Server
 
         public void Retrieve(Call call)
         {
-            call.HoldSeconds += (int)(DateTime.Now - call.HoldStart).TotalSeconds;
+            if (call.State == "hold") call.HoldSeconds += (int)(DateTime.Now - call.HoldStart).TotalSeconds;
             call.State = "retrieved";
             call.LocalState = "talk";
             Notify(call, "retrieved");
@@ -176,7 +176,8 @@ namespace Server
                 .Where(d => call.State != "canceling" && Device(d) != null));
             foreach (string device in now.Union(call.Lit))
             {
-                string state = !now.Contains(device) ? "canceling" : device == call.Alerting ? "alerting" : call.State;
+                string state = !now.Contains(device) ? "canceling" : device == call.Alerting ? "alerting"
+                    : call.State == "alerting" ? "originated" : call.State;
                 foreach (ClientSession session in server.Sessions)
                     session.Send(Event(session, call, "dssVISUALIZATION", "device", device, "deviceCallState", state,
                         "ShortConnectionID", call.ScID(device)));
@@ -213,10 +214,12 @@ namespace Server
                 zone == "INC_PUBLIC" ? "IncomingTrunk" : "OutgoingTrunk", zone.EndsWith("PUBLIC") ? config.Trunk : null,
                 "caller", call.Calling, "callee", call.Called
             };
-            string[] all = fields.Concat(info).ToArray();
+            // The given values go first and stand in for the call's own of the same name.
+            string[] all = info.Concat(fields).ToArray();
+            HashSet<string> added = new HashSet<string>();
             for (int i = 0; i < all.Length; i += 2)
             {
-                if (all[i + 1] != null) b.AddNode("InfoElement", null, all[i], null, all[i + 1]);
+                if (all[i + 1] != null && added.Add(all[i])) b.AddNode("InfoElement", null, all[i], null, all[i + 1]);
             }
             if (call.ConfParties.Count > 0)
             {
