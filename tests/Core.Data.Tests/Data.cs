@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.Entity;
-using System.Data.Entity.Infrastructure.DependencyResolution;
 using Core;
 using DbUpdates.Tests;
 using LaNet.Utilits;
@@ -37,26 +35,7 @@ namespace CoreData.Tests
             // As the server's settings set them.
             global::Core.Core.ContactCenterID = Pbx;
             global::Core.Core.pgDateTimeFormat = "yyyy-MM-dd HH:mm:ss";
-            // EF's check of an existing database (the default initializer) looks for a migrations
-            // configuration among all types of Core.dll; under Mono its WPF-typed ones do not load.
-            DbConfiguration.Loaded += (sender, e) => e.AddDependencyResolver(new NoInitializer(), true);
-        }
-
-        /// <summary>Null initializers for every context: the schema comes from 008_Core/sql.</summary>
-        private class NoInitializer : IDbDependencyResolver
-        {
-            public object GetService(Type type, object key)
-            {
-                return type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IDatabaseInitializer<>)
-                    ? Activator.CreateInstance(typeof(NullDatabaseInitializer<>).MakeGenericType(type.GetGenericArguments()))
-                    : null;
-            }
-
-            public IEnumerable<object> GetServices(Type type, object key)
-            {
-                object service = GetService(type, key);
-                return service == null ? new object[0] : new[] { service };
-            }
+            NoDbInitializer.Use();
         }
 
         /// <summary>A Core as SetupGDandProcessors leaves it for the database jobs.</summary>

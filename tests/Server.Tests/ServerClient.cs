@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.Entity;
-using System.Data.Entity.Infrastructure.DependencyResolution;
 using System.Diagnostics;
 using System.Threading;
 using CIDLL;
@@ -26,26 +24,8 @@ namespace Server.Tests
 
         static ServerClient()
         {
-            // After the settings Core loads its EF models on a thread of its own. EF's default initializer looks
-            // for a migrations configuration among all types of Core.dll, and under Mono the WPF-typed ones do not
-            // load (an unhandled exception on that thread). The schema comes from 008_Core/sql: no initializer.
-            DbConfiguration.Loaded += (sender, e) => e.AddDependencyResolver(new NoInitializer(), true);
-        }
-
-        private class NoInitializer : IDbDependencyResolver
-        {
-            public object GetService(Type type, object key)
-            {
-                return type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IDatabaseInitializer<>)
-                    ? Activator.CreateInstance(typeof(NullDatabaseInitializer<>).MakeGenericType(type.GetGenericArguments()))
-                    : null;
-            }
-
-            public IEnumerable<object> GetServices(Type type, object key)
-            {
-                object service = GetService(type, key);
-                return service == null ? new object[0] : new[] { service };
-            }
+            // After the settings Core loads its EF models on a thread of its own (see NoDbInitializer).
+            NoDbInitializer.Use();
         }
 
         public ServerClient(string login = "agent1", string psw = "1111", bool waitSettings = true)
