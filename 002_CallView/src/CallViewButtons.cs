@@ -201,6 +201,7 @@ namespace CallView
                                 // window instead of opening a new one.
                                 cvf.dialer = new Dialer(cvf.core, shortCon, "redirect", cvf.Left, cvf.Top, cvf.Top+cvf.Height);
                                 cvf.dialer.CommandSending += cvf.Translate_Command;
+                                cvf.dialer.EventStartSMS_Request += cvf.Dialer_EventStartSMS_Request;
                                 cvf.EvtCmdAckReceived -= cvf.dialer.AckReceived;
                                 cvf.EvtCmdAckReceived += cvf.dialer.AckReceived;
                                 cvf.EvtCmdAckReceived -= cvf.InfoRowsList[yPos].CommandAckReceived;
@@ -244,6 +245,7 @@ namespace CallView
                             {
                                 cvf.dialer = new Dialer(cvf.core, shortConnectionID, "transfer",cvf.Left, cvf.Top, cvf.Top + cvf.Height);
                                 cvf.dialer.CommandSending += cvf.Translate_Command;
+                                cvf.dialer.EventStartSMS_Request += cvf.Dialer_EventStartSMS_Request;
                                 cvf.EvtCmdAckReceived += cvf.dialer.AckReceived;
                                 cvf.dialer.Show();
                             }
@@ -261,6 +263,7 @@ namespace CallView
                             {
                                 cvf.dialer = new Dialer(cvf.core, callSt.heldInitiatedScID, "hold", cvf.Left, cvf.Top, cvf.Top + cvf.Height);
                                 cvf.dialer.CommandSending += cvf.Translate_Command;
+                                cvf.dialer.EventStartSMS_Request += cvf.Dialer_EventStartSMS_Request;
                                 cvf.EvtCmdAckReceived += cvf.dialer.AckReceived;
                                 cvf.dialer.Show();
                             }

@@ -690,7 +690,7 @@ namespace CallView
             }
         }
 
-        private void Dialer_EventStartSMS_Request(LaNet.Contact.SpeedDialContact contact)
+        public void Dialer_EventStartSMS_Request(LaNet.Contact.SpeedDialContact contact)
         {
             SmsWindow sms = new SmsWindow(this, dialer.Left, dialer.Top, dialer.Top, null, contact, true);
             sms.Show();

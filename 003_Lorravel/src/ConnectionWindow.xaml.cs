@@ -306,11 +306,16 @@ namespace Lorravel
         }
         /// <summary>
         /// The rejected, accepted, login and settings-completed handlers are attached on every
-        /// call. A retry that reuses a non-null core therefore adds them again, so one event can
-        /// run a handler more than once.
+        /// call. A core that has already started a connection (Apply again after going back to
+        /// the inputs) is closed first, so the new address is tried with a new core.
         /// </summary>
         private void SetupCore()
         {
+            if (core != null && core.cController != null)
+            {
+                core.Close();
+                core = null;
+            }
             if (core == null)
             {
                 core = new Core.Core(settings, new string[] { serverIP, serverPort, selectedLogin, password, settings.useLastLogin.ToString() });

@@ -1,8 +1,7 @@
-// Stands in for the Extended WPF Toolkit (Xceed.Wpf.Toolkit): a colour button whose drop-down shows either the
-// named colours (ColorPalette) or sliders for alpha, red, green and blue (ColorCanvas).
+// Stands in for the Extended WPF Toolkit (Xceed.Wpf.Toolkit): a colour button whose drop-down shows sliders for
+// alpha, red, green and blue (ColorCanvas, the mode the tree sets).
 using System;
 using System.Linq;
-using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -14,7 +13,6 @@ namespace Xceed.Wpf.Toolkit
 {
     public enum ColorMode
     {
-        ColorPalette,
         ColorCanvas
     }
 
@@ -79,38 +77,22 @@ namespace Xceed.Wpf.Toolkit
         }
 
         /// <summary>
-        /// Builds the drop-down for the current ColorMode each time it opens.
+        /// Builds the drop-down each time it opens.
         /// </summary>
         private void FillPopup()
         {
             Border border = new Border() { Background = SystemColors.ControlBrush, BorderBrush = Brushes.Gray,
                 BorderThickness = new Thickness(1), Padding = new Thickness(4) };
-            if (ColorMode == ColorMode.ColorPalette)
+            StackPanel canvas = new StackPanel() { Width = 200 };
+            string[] names = { "A", "R", "G", "B" };
+            for (int i = 0; i < 4; i++)
             {
-                WrapPanel palette = new WrapPanel() { Width = 240 };
-                foreach (PropertyInfo named in typeof(Colors).GetProperties(BindingFlags.Public | BindingFlags.Static))
-                {
-                    Color color = (Color)named.GetValue(null, null);
-                    Button btnColor = new Button() { Width = 16, Height = 16, Margin = new Thickness(1), ToolTip = named.Name,
-                        Background = new SolidColorBrush(color) };
-                    btnColor.Click += (s, e) => { SelectedColor = color; IsOpen = false; };
-                    palette.Children.Add(btnColor);
-                }
-                border.Child = palette;
+                sliders[i] = new Slider() { Minimum = 0, Maximum = 255, IsSnapToTickEnabled = true, TickFrequency = 1, ToolTip = names[i] };
+                sliders[i].ValueChanged += (s, e) => FromSliders();
+                canvas.Children.Add(sliders[i]);
             }
-            else
-            {
-                StackPanel canvas = new StackPanel() { Width = 200 };
-                string[] names = { "A", "R", "G", "B" };
-                for (int i = 0; i < 4; i++)
-                {
-                    sliders[i] = new Slider() { Minimum = 0, Maximum = 255, IsSnapToTickEnabled = true, TickFrequency = 1, ToolTip = names[i] };
-                    sliders[i].ValueChanged += (s, e) => FromSliders();
-                    canvas.Children.Add(sliders[i]);
-                }
-                SetSliders(SelectedColor ?? Colors.Black);
-                border.Child = canvas;
-            }
+            SetSliders(SelectedColor ?? Colors.Black);
+            border.Child = canvas;
             popup.Child = border;
         }
 
