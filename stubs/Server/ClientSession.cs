@@ -11,6 +11,7 @@ using System.Net.Sockets;
 using System.Xml;
 using CommonTypes;
 using ComState;
+using CSTAHandler.KmeSpecificPrivateData.KmeServices;
 using LaChat.Commands;
 using LaNet.PROTOCOL;
 using LaNet.Contact;
@@ -178,9 +179,11 @@ namespace Server
             foreach (string item in User.CoS.Split(':')) cos.AddNode("ext_cos", null, "item", null, item);
             Send(cos.message);
 
+            // On an NSX PBX slot 0 of a station holds its device container: the DN with its active device.
             List<string[]> devices = c.Devices.Select(d => new string[]
             {
-                null, d.DN, d.Category, d.State, d.Name, d.UsedForCLI, d.Mcr, d.Agent,
+                c.PbxModel.StartsWith("NSX") && d.Category == "station" ? BinaryObjectSerialization.Serialization(new KmeContainerInfo
+                    { dialingNumber = new KmeDialingNumber { Number = d.DN }, activeDevice = d.ActiveDevice }) : null, d.DN, d.Category, d.State, d.Name, d.UsedForCLI, d.Mcr, d.Agent,
                 string.Join(":", c.Devices.Where(g => g.Category == "group").SelectMany(g => g.Members.Split(':')
                     .Where(m => m.Length > 1 && m.Substring(1) == d.DN).Select(m => m[0] + g.DN))),
                 d.Category == "station" ? d.PortType.ToString() : d.Members
@@ -223,10 +226,11 @@ namespace Server
             Send(doc);
         }
 
-        /// <summary>SETTUPD: the user's extensions, groups and settings are kept in the config file.</summary>
+        /// <summary>SETTUPD: the user's own extension, extensions, groups and settings are kept in the config file.</summary>
         private void StoreSettings(xmlParser parser)
         {
             parser.ParseSettings();
+            User.Ext = parser.MyExt ?? User.Ext;
             if (parser.command != "SET_GROUPS_ONLY") User.Exts = parser.Exts;
             if (parser.command != "SET_EXTS_ONLY") User.Groups = parser.Groups;
             XmlNode received = parser.clientMessage.SelectSingleNode("//UserSettings");

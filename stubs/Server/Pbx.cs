@@ -58,9 +58,10 @@ namespace Server
             return config.Devices.FirstOrDefault(d => d.DN == dn);
         }
 
-        public Call Start(string calling, string called)
+        /// <summary>A new call ringing at <paramref name="called"/>; under the given line id, else a new one.</summary>
+        public Call Start(string calling, string called, int id = 0)
         {
-            Call call = new Call { Id = ++lastId, Calling = calling, Called = called, Alerting = called };
+            Call call = new Call { Id = id > 0 ? id : ++lastId, Calling = calling, Called = called, Alerting = called };
             call.Delivered.Add(called);
             calls[call.Id] = call;
             Notify(call, "alerting");
@@ -145,8 +146,10 @@ namespace Server
 
         /// <summary>
         /// Sends the event to every client whose user watches a party of the call. A client that meets the
-        /// call first gets the event that makes its row (originated for its own outgoing call, else alerting);
-        /// one that watches no party any more gets canceling.
+        /// call first gets the event that makes its row (originated for its own outgoing call, else alerting),
+        /// and ringerState when the call rings at or comes from the user's own extension; one that watches no
+        /// party any more gets canceling. A call alerting at a group tells the group's side which members it
+        /// rings at (ringingInGroupscID).
         /// </summary>
         public void Notify(Call call, string command, params string[] info)
         {
@@ -162,9 +165,14 @@ namespace Server
                 if (call.Seen.Add(session))
                 {
                     session.Send(Event(session, call, first, info));
-                    if (command == "alerting") continue;
+                    if (call.Alerting == session.User.Ext || call.Calling == session.User.Ext)
+                        session.Send(Event(session, call, "ringerState", "CallID", Convert.ToBase64String(call.Ref)));
                 }
-                session.Send(Event(session, call, command == "alerting" ? "redirected" : command, info));
+                else if (command == "alerting") session.Send(Event(session, call, first == "originated" ? "originated_fwd" : "redirected", info));
+                if (command != "alerting") session.Send(Event(session, call, command, info));
+                else if (first == "alerting" && Device(call.Alerting)?.Category == "group")
+                    session.Send(Event(session, call, "alerting", "callUpdateState", "update", "ringingInGroupscID", string.Join("-",
+                        Device(call.Alerting).Members.Split(':').Where(m => m.StartsWith("i")).Select(m => call.ScID(m.Substring(1))))));
             }
             Lamps(call);
         }
@@ -191,6 +199,12 @@ namespace Server
             return (session.User.Watches(call.Calling) ? "OUT_" : "INC_") + (local ? "LOCAL" : "PUBLIC");
         }
 
+        /// <summary>The group the call was delivered to, if any.</summary>
+        private string Group(Call call)
+        {
+            return new[] { call.Called }.Concat(call.Delivered).FirstOrDefault(d => Device(d)?.Category == "group");
+        }
+
         private string CrossID(Call call)
         {
             bool local = Device(call.Calling) != null && Device(call.Called) != null;
@@ -212,7 +226,7 @@ namespace Server
                 "CallID", call.Id.ToString(), "BeginTimestampHex", call.Begin.Ticks.ToString("X"),
                 "EstablishedTimestampHex", call.Established.Ticks.ToString("X"), "EndTimestampHex", call.End.Ticks.ToString("X"),
                 zone == "INC_PUBLIC" ? "IncomingTrunk" : "OutgoingTrunk", zone.EndsWith("PUBLIC") ? config.Trunk : null,
-                "caller", call.Calling, "callee", call.Called
+                "caller", call.Calling, "callee", call.Called, "monitorCrossRefID", Device(Group(call))?.Mcr ?? CrossID(call)
             };
             // The given values go first and stand in for the call's own of the same name.
             string[] all = info.Concat(fields).ToArray();
@@ -255,7 +269,7 @@ namespace Server
                 case C.new_hold: case C.Call_Hold:
                     if (call != null) Hold(call);
                     cmd.Command = C.inHoldAct;
-                    cmd.shortNewConnectionID = cmd.shortConnectionID;
+                    cmd.shortNewConnectionID = device + ":" + ++lastId;
                     break;
                 case C.new_retrieve:
                     if (call != null) Retrieve(call);
@@ -263,6 +277,16 @@ namespace Server
                 case C.Set_Mode: case C.MakeCall: case C.phoneMakeCall: case C.CallBack:
                     if (cmd.Command == C.Set_Mode && !cmd.newCall) break;
                     cmd.shortConnectionID = Start(device, cmd.dialed).ScID(device);
+                    break;
+                case C.Dial_digit:
+                    // Digits on a line with no call start one from the device under the line's id; while that
+                    // call is not answered, the next digits extend its number.
+                    if (call == null) Start(device, cmd.dialed, int.Parse(cmd.shortConnectionID.Split(':').Last()));
+                    else if (call.Calling == device && call.Established == DateTime.MinValue)
+                    {
+                        call.Called = call.Alerting = call.Delivered[0] = call.Called + cmd.dialed;
+                        Notify(call, "alerting");
+                    }
                     break;
                 case C.New_Consult:
                     if (call != null) Hold(call);
@@ -292,6 +316,9 @@ namespace Server
                     break;
                 case C.CheckPassword:
                     Rename(cmd.dialed, cmd.Arg01);
+                    break;
+                case C.dlrDevActive:
+                    ActiveDevice(cmd.dialed, int.Parse(cmd.Arg01));
                     break;
                 case C.DataTransferDevicesListUpdated:
                     cmd.Command = C.CmdIsAgentLocked;
@@ -328,12 +355,27 @@ namespace Server
             Device d = Device(device);
             if (d == null) return;
             d.Name = name;
+            MolUpdate("updateKind", "UpdateName", "agent", device, "newName", name, "devCategory", d.Category);
+        }
+
+        /// <summary>The device of an NSX station's container (its dialing number) that takes its calls.</summary>
+        public void ActiveDevice(string container, int active)
+        {
+            Device d = Device(container);
+            if (d == null) return;
+            d.ActiveDevice = active;
+            MolUpdate("updateKind", "ChangeActiveDevice", "ActiveDeviceContainer", container, "ActiveDevice", active.ToString());
+        }
+
+        /// <summary>A MOL_UPDATE notification with the given name/value pairs to every client.</summary>
+        private void MolUpdate(params string[] pairs)
+        {
             server.SendAll(s =>
             {
                 System.Xml.XmlDocument doc = xmlBuilder.SetupBaseDoc("NOTIFICATION");
                 xmlBuilder.AddNode(doc, "NOTIFICATION", null, null, null, "COMMAND", null, null, "MOL_UPDATE");
-                foreach (string[] pair in new[] { new[] { "updateKind", "UpdateName" }, new[] { "agent", device }, new[] { "newName", name }, new[] { "devCategory", d.Category } })
-                    xmlBuilder.AddNode(doc, "MOL_UPDATE", null, null, null, pair[0], null, null, pair[1]);
+                for (int i = 0; i < pairs.Length; i += 2)
+                    xmlBuilder.AddNode(doc, "MOL_UPDATE", null, null, null, pairs[i], null, null, pairs[i + 1]);
                 return doc;
             });
         }
@@ -350,7 +392,7 @@ namespace Server
         private string WriteRow(Call call)
         {
             bool answered = call.Established != DateTime.MinValue;
-            string group = new[] { call.Called }.Concat(call.Delivered).FirstOrDefault(d => Device(d)?.Category == "group");
+            string group = Group(call);
             bool local = Device(call.Calling) != null && Device(call.Called) != null;
             string zone = (Device(call.Calling) != null ? "OUT_" : "INC_") + (local ? "LOCAL" : "PUBLIC");
             int ring = (int)((answered ? call.Established : call.End) - call.Begin).TotalSeconds;
@@ -363,7 +405,7 @@ namespace Server
                 NpgsqlConnectionStringBuilder csb = new NpgsqlConnectionStringBuilder
                 {
                     Host = config.PgIp, Port = config.PgPort, Database = config.CallsDbName,
-                    Username = config.PgLogin, Password = LaNet.Utilits.EnrDcr.DcrResult(config.PgPassword)
+                    Username = config.PgLogin, Password = LaNet.Utilits.EnrDcr.DcrResult(config.PgPassword), Enlist = false
                 };
                 using (NpgsqlConnection conn = new NpgsqlConnection(csb.ConnectionString))
                 using (NpgsqlCommand sql = new NpgsqlCommand(

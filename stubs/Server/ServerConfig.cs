@@ -103,6 +103,8 @@ namespace Server
         [XmlAttribute] public string Members = "";
         /// <summary>Of a station: the KmeSystemData.PortType number.</summary>
         [XmlAttribute] public int PortType = 4;
+        /// <summary>Of a station on an NSX PBX: which device of its container takes its calls (0 to 2).</summary>
+        [XmlAttribute] public int ActiveDevice;
     }
 
     public class SpeedDial

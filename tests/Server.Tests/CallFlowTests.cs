@@ -23,10 +23,26 @@ namespace Server.Tests
                 Assert.Equal("37322123456", row.calling_dev);
                 Assert.Equal("INC_PUBLIC", row.dir_zone);
                 Assert.Equal("201:" + id, row.shortConnectionID);
+                ServerClient.WaitFor(() => row.ringerActivated, "the ringer of a direct call");
 
                 c.Type("end " + id);
                 ServerClient.WaitFor(() => c.Core.CallStArray[0] == null, "the row cleared");
                 Assert.Same(c.Core.empty, c.Core.room[0]);
+            }
+        }
+
+        [Fact]
+        public void GroupCallListsTheMembersItRingsAt()
+        {
+            using (ServerClient c = new ServerClient())
+            {
+                CIDLL.CallState row = null;
+                c.Core.EvtCallStateReceived += (state, room, user, connection) => row = state;
+                string id = c.Type("call 37322123456 600").Split(' ')[1];
+                ServerClient.WaitFor(() => row != null && row.ringingInGroupscID.Count > 0, "the group's ringing list");
+                Assert.Equal(new[] { "201:" + id, "202:" + id }, row.ringingInGroupscID);
+                Assert.True(row.ringerActivated);
+                Assert.Equal("1 60 600", row.monitorCorossRefID);
             }
         }
 

@@ -29,6 +29,24 @@ namespace Server.Tests
         }
 
         [Fact]
+        public void ActiveDeviceOfAnNsxContainerFollowsTheNotification()
+        {
+            using (ServerClient c = new ServerClient(pbxModel: "NSX1000"))
+            {
+                Assert.Equal("201", global::Core.Core.MyContainerInfo.dialingNumber.ToString());
+                c.Core.cController.requestTransmitter.ProsessCommand(new ComState.CommandState
+                {
+                    Command = ComState.CommandsTypes.CmdsType.dlrDevActive,
+                    CmdCat = ComState.CommandsTypes.CmdCategory.Disp,
+                    sender = ComState.CmdSender.CmdSenderCategory.DSS,
+                    dialed = global::Core.Core.MyContainerInfo.dialingNumber.ToString(),
+                    Arg01 = "2"
+                });
+                ServerClient.WaitFor(() => global::Core.Core.MyContainerInfo.activeDevice == 2, "the active device");
+            }
+        }
+
+        [Fact]
         public void NotificationAndStateUpdatesChangeTheDeviceList()
         {
             using (ServerClient c = new ServerClient())

@@ -28,9 +28,10 @@ namespace Server.Tests
             NoDbInitializer.Use();
         }
 
-        public ServerClient(string login = "agent1", string psw = "1111", bool waitSettings = true)
+        public ServerClient(string login = "agent1", string psw = "1111", bool waitSettings = true, string pbxModel = null)
         {
             ServerConfig config = ServerConfig.Load(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "server.config"));
+            config.PbxModel = pbxModel ?? config.PbxModel;
             config.Port = 0;
             config.ToolsServiceAddress = "";
             config.PgIp = TestDb.Host;
