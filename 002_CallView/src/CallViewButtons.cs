@@ -45,6 +45,8 @@ namespace CallView
             switch (btn.Name)
             {
                 case "btnOpenDbCard":
+                    Assigner = new AssignBox(callSt.dir_zone.StartsWith("INC") ? callSt.calling_dev : callSt.called_dev, cvf);
+                    Assigner.Show();
                     break;
                 case "btnCallAnswCancel":
                     switch ((string)btn.Content)
@@ -141,6 +143,7 @@ namespace CallView
                         case "INTRUDE":
                             cvf.EvtCmdAckReceived -= cvf.InfoRowsList[yPos].NewShortConnID;
                             cvf.EvtCmdAckReceived += cvf.InfoRowsList[yPos].NewShortConnID;
+                            cState.shortConnectionID = shortConnectionID;
                             cState.Command = CommandsTypes.CmdsType.intrude;
                             cvf.On_CallCommandReceived(cState);
                             break;
@@ -211,6 +214,7 @@ namespace CallView
                             break;
 
                         case "MONITOR":
+                            cState.shortConnectionID = shortConnectionID;
                             cState.Command = CommandsTypes.CmdsType.monitor;
                             cvf.EvtCmdAckReceived -= cvf.InfoRowsList[yPos].MonitorReply;
                             cvf.EvtCmdAckReceived += cvf.InfoRowsList[yPos].MonitorReply;
@@ -271,7 +275,9 @@ namespace CallView
                         case "RECORD":
                             cvf.EvtCmdAckReceived -= cvf.InfoRowsList[yPos].RecordReply;
                             cvf.EvtCmdAckReceived += cvf.InfoRowsList[yPos].RecordReply;
-                            cvf.On_TestCallCommandReceived("MONITOR", "TEST", cState.device, cState.CallStNr.ToString(), false);
+                            cState.shortConnectionID = shortConnectionID;
+                            cState.Command = CommandsTypes.CmdsType.monitor;
+                            cvf.On_CallCommandReceived(cState);
                             cvf.On_TestCallCommandReceived("SET DISPLAY", "TEST", "Warning! Recording.", cState.CallStNr.ToString(), false);
                             break;
                     }

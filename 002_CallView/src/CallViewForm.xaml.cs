@@ -692,6 +692,7 @@ namespace CallView
 
         public void Dialer_EventStartSMS_Request(LaNet.Contact.SpeedDialContact contact)
         {
+            if (core.lcns == null || core.lcns.Item3[8].value == 0) return;
             SmsWindow sms = new SmsWindow(this, dialer.Left, dialer.Top, dialer.Top, null, contact, true);
             sms.Show();
         }

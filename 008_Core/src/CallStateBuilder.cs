@@ -20,6 +20,8 @@ namespace Core {
 				core.CallStArray[_room].cliRouted = Convert.ToBoolean(_MessReceived.FindNode("InfoElement", null, null, "cliRouted", null, null));
 				core.CallStArray[_room].monitorCorossRefID = _MessReceived.FindNode("InfoElement", null, null, "monitorCrossRefID", null, null);
 				core.CallStArray[_room].ICD_mcr = _MessReceived.FindNode("InfoElement", null, null, "ICD_mcr", null, null);
+				core.CallStArray[_room].ddi_number = _MessReceived.FindNode("InfoElement", null, null, "ddiNumber", null, null);
+				core.CallStArray[_room].co_line = _MessReceived.FindNode("InfoElement", null, null, "IncomingTrunk", null, null) + _MessReceived.FindNode("InfoElement", null, null, "OutgoingTrunk", null, null);
 				if (_status.StartsWith("alerting")) {
 					core.CallStArray[_room].call_subj = _called_dev;
 					core.CallStArray[_room].begin_time = DateConverter.ConvertFromHexString(_MessReceived.FindNode("InfoElement", null, null, "BeginTimestampHex", null, null)).ToString();

@@ -90,6 +90,25 @@ namespace Server.Tests
             }
         }
 
+        [Fact]
+        public void ExternalAppStartsWithTheCallsTrunk()
+        {
+            using (ServerClient c = new ServerClient())
+            {
+                string script = Path.GetTempFileName(), output = script + ".args";
+                File.WriteAllText(script, "#!/bin/sh\nprintf '[%s] ' \"$@\" > " + output + ".tmp && mv " + output + ".tmp " + output + "\n");
+                System.Diagnostics.Process.Start("chmod", "+x " + script).WaitForExit();
+                c.Core.settings.ext_app_path = script;
+                c.Core.settings.ext_app_parms = new[] { true, true, false, true, false };
+                c.Core.extApp = new global::Core.ExternalApp(c.Core.settings);
+                c.Type("call 37322123456 201");
+                ServerClient.WaitFor(() => File.Exists(output), "the started application");
+                Assert.Equal("[37322123456] [201] [CO 1] ", File.ReadAllText(output));
+                File.Delete(script);
+                File.Delete(output);
+            }
+        }
+
         /// <summary>A call-view row button, sent as CallViewButtons sends it.</summary>
         private static void Press(ServerClient c, CommandsTypes.CmdsType command)
         {
