@@ -897,6 +897,13 @@ namespace DialerPanel
             string displayName = string.Empty;
 
             contact = FindContactByPhone(txbxPhone.Text);
+            // A number of the PBX or station list is not edited there but copied into a new contact of one's own.
+            if (!string.IsNullOrEmpty(contact.ContactPhone) && !Core.Core.localSpeedDial.Contains(contact))
+            {
+                contact = new SpeedDialContact { ContactPhone = contact.ContactPhone, ContactName = contact.ContactName, Prefix = contact.Prefix, Postfix = contact.Postfix, IsMobile = contact.IsMobile, IsPublic = contact.IsPublic };
+                contact.ContactCenterID = Core.Core.ContactCenterID;
+                contact.Users = UsersArray.Add(contact.Users, Convert.ToInt64(core.userDbID));
+            }
 
             if (!string.IsNullOrEmpty(contact.ContactPhone))
             {

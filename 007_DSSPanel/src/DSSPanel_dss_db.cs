@@ -125,7 +125,7 @@ namespace DSS_Panel
             }
             if (DevStates[(int)tb_dss.Tag].StartsWith("canceling") == true)
             {
-                if (dss_parms_list[(int)tb_dss.Tag][2] == "") return;
+                if (dss_parms_list[(int)tb_dss.Tag][2] == "" || dss_parms_list[(int)tb_dss.Tag][2] == "none") return;
 
                 dss_cmd.dialed = dss_parms_list[(int)tb_dss.Tag][1];
                 if (dss_parms_list[(int)tb_dss.Tag][2] == "networkInterface")

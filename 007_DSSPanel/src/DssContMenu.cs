@@ -414,18 +414,17 @@ namespace DSS_Panel
             }
 
 
-            // This cast assumes the menu was opened on a button whose Tag is its index into
-            // dss_parms_list; a label target throws here.
-            Button btn = (Button)DSSContMenu.PlacementTarget;
+            // A button's Tag is its index into dss_parms_list; a label's Tag holds it as its first field.
+            int idx = DSSContMenu.PlacementTarget is Button ? (int)((Button)DSSContMenu.PlacementTarget).Tag : Convert.ToInt32(((String[])((Label)DSSContMenu.PlacementTarget).Tag)[0]);
 
             CommandState dss_cmd = new CommandState();
             dss_cmd.CmdCat = CommandsTypes.CmdCategory.NetSettings;
             // The command type is chosen from the current state at index 3: "ous" selects one
             // command and any other value selects the other, which acts as the in/out-of-service
             // toggle.
-            dss_cmd.Command = dss_parms_list[(int)btn.Tag][3] == "ous" ? CommandsTypes.CmdsType.Username : CommandsTypes.CmdsType.AgentCentral;
+            dss_cmd.Command = dss_parms_list[idx][3] == "ous" ? CommandsTypes.CmdsType.Username : CommandsTypes.CmdsType.AgentCentral;
             dss_cmd.sender = CmdSender.CmdSenderCategory.DSS;
-            dss_cmd.dialed = dss_parms_list[(int)btn.Tag][1];
+            dss_cmd.dialed = dss_parms_list[idx][1];
 
             On_Command_Sending(dss_cmd);
         }

@@ -707,7 +707,8 @@ namespace CallView.FORMS.CustomerCard
         }
         private void BtnAccountAdd_Click(object sender, RoutedEventArgs e)
         {
-
+            this.CompanyUI.Accounts.Add(new Account() { CompanyID = this.CompanyUI.CardCompany.Id });
+            this.cmbxCompanyAccounts.SelectedItem = this.CompanyUI.Accounts.Last();
         }
         private void BtnAccountRemove_Click(object sender, RoutedEventArgs e)
         {

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
+using System.Windows;
 
 namespace CallView.FORMS.TablesForm.V6
 {
@@ -15,7 +17,12 @@ namespace CallView.FORMS.TablesForm.V6
             foreach (DataRow row in source.Rows)
             {
                 target.ImportRow(row);
-                target.Rows[target.Rows.Count - 1]["Nr"] = nr++;
+                DataRow added = target.Rows[target.Rows.Count - 1];
+                added["Nr"] = nr++;
+                // The evaluation column holds the mark's key; show its text as a freshly marked row does.
+                if (target.Columns.Contains("subjectvecallresult") && Core.Core.evaluations != null
+                    && Core.Core.evaluations.AsEnumerable().Any(e => e["name"].ToString() == added["subjectvecallresult"].ToString()))
+                    added["subjectvecallresult"] = Application.Current.FindResource(added["subjectvecallresult"].ToString()).ToString();
             }
             target.AcceptChanges();
             ParametersHelpers.PopulateColumnsWidthList(target, colWidthes);
