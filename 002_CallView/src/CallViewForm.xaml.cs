@@ -1131,8 +1131,8 @@ namespace CallView
         }
 
         /// <summary>
-        /// This handler casts to TableV6Form, so it is only attached to V6 forms. The older
-        /// TableForm is never subscribed here.
+        /// This handler casts to TableV6Form. Only the forms of the ServerVersion >= 6 branches are
+        /// subscribed here; the branches for older servers open TableV6Form without it.
         /// </summary>
         private void AllCallsTable_Closed(object sender, EventArgs e)
         {

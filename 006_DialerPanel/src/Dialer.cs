@@ -400,7 +400,7 @@ namespace DialerPanel
         }
 
         /// <summary>
-        /// Only acknowledgements from the Dialer or Core senders are handled. A negative
+        /// Only acknowledgements from the DLR or Core senders are handled. A negative
         /// acknowledgement is ignored entirely, so state stays WAIT_ACK until ack_wait expires. An
         /// acknowledgement without shortConnectionID only sets state to GOT_ACK.
         /// </summary>

@@ -93,8 +93,7 @@ namespace Core
         Percents = 10,
         durations = 11,
         Outbound = 12,
-        Inbound = 13,
-        ExtType = 14
+        Inbound = 13
     }
     public enum UserRigths
     {

@@ -27,7 +27,6 @@ namespace Core
             switch (command.sender)
             {
                 case CmdSender.CmdSenderCategory.DialerWindow:
-                case CmdSender.CmdSenderCategory.Dialer:
                 case CmdSender.CmdSenderCategory.DLR:
                     DialerCmds.Command_Execute(core, tcpClient, core.socketID, command);
                     break;

@@ -35,7 +35,7 @@ namespace ComState
     {
         public enum CmdSenderCategory
         {
-            Core, CallView, Dialer, DLR, DialerWindow, DSS, DssWindow, SKT, LANserver, ExternalApp
+            Core, CallView, DLR, DialerWindow, DSS, DssWindow, SKT, LANserver, ExternalApp
         }
     }
 }

@@ -38,7 +38,6 @@ namespace LaChat.Commands
     public class ChatCommand
     {
         public ChatControlCommands Command;
-        public CommandOrigin Origin;
         public CommandRoute Route = new CommandRoute();
         public string ExtraMessage;
         public Dictionary<string, string> Contacts;
@@ -46,7 +45,6 @@ namespace LaChat.Commands
         public ChatCommand(ChatControlCommands command, CommandOrigin origin)
         {
             Command = command;
-            Origin = origin;
         }
     }
 }

@@ -4,11 +4,6 @@ using System;
 
 namespace LaNet.Contact
 {
-    public enum Action
-    {
-        reject
-    }
-
     /// <summary>A phone book entry as the server sends it.</summary>
     [Serializable]
     public class SimplifiedContact

@@ -49,14 +49,11 @@ namespace LaNet.Utilits
         }
     }
 
-    /// <summary>Event data of a language change: the new culture.</summary>
+    /// <summary>Event data of a language change.</summary>
     public class ExtendedEventArgs : EventArgs
     {
-        public CultureInfo culture { get; private set; }
-
         public ExtendedEventArgs(CultureInfo culture)
         {
-            this.culture = culture;
         }
     }
 }

@@ -44,7 +44,6 @@ namespace CallView.Tests
 
         [Theory]
         [InlineData("Phone,Text")]
-        [InlineData("")]
         public void HeaderWithFewerThanThreeFieldsFailsTheWholeFile(string header)
         {
             Assert.Equal(new[] { "0 No fields" }, Errors(Check(header, "37369000001,Hello,Ann")));

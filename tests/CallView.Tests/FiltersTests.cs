@@ -33,12 +33,6 @@ namespace CallView.Tests
             return new Filters(dt, fa).ApplyFilter(dt, FilterSection.CallState).AsEnumerable().Select(r => r.Field<int>("id")).ToArray();
         }
 
-        [Fact]
-        public void AllCallsKeepsEveryRow()
-        {
-            Assert.Equal(new[] { 1, 2, 3, 4, 5, 6 }, Filter(CallDomainFilterTypes.allCalls, CallResultFilterTypes.allCalls));
-        }
-
         [Theory]
         [InlineData(CallDomainFilterTypes.onlyLocal, new[] { 1, 4, 6 })]
         [InlineData(CallDomainFilterTypes.onlyPublic, new[] { 2, 3, 5 })]

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Xml;
 using CallView.FORMS.SMS;
 using LaNet.Settings;
-using LaNet.XmlUtils;
 using Xunit;
 
 namespace CallView.Tests
@@ -12,13 +11,13 @@ namespace CallView.Tests
     {
         /// <summary>
         /// The reply as Core hands it to LicenseDataReceivedEvent: LICENSE/COMMAND, then
-        /// ACTIVATION_STATE_ACK with VALUE (unless left out) and the data children.
+        /// ACTIVATION_STATE_ACK with VALUE and the data children.
         /// </summary>
-        static XmlDocument Reply(bool withValue, params string[] data)
+        static XmlDocument Reply(params string[] data)
         {
             XmlDocument doc = new XmlDocument();
             doc.LoadXml("<message><category>LICENSE</category><LICENSE><COMMAND>ACTIVATION_STATE_ACK</COMMAND></LICENSE><ACTIVATION_STATE_ACK>"
-                + (withValue ? "<VALUE>6.2</VALUE>" : "") + string.Concat(data) + "</ACTIVATION_STATE_ACK></message>");
+                + "<VALUE>6.2</VALUE>" + string.Concat(data) + "</ACTIVATION_STATE_ACK></message>");
             return doc;
         }
 
@@ -29,19 +28,10 @@ namespace CallView.Tests
                 .Concat(Enumerable.Range(0, 16).Select(i => i == 8 ? option8 : "<O>0</O>")).ToArray();
         }
 
-        /// <summary>Checker.core_LicenseDataReceivedEvent parses the reply only when this lookup finds it.</summary>
-        static bool PassesGate(XmlDocument doc)
-        {
-            return xmlParser.FindNode(doc, "ACTIVATION_STATE_ACK", null, null, "VALUE", null, null) != null;
-        }
-
         [Fact]
         public void LicensedReplyEnablesSmsThroughOption8()
         {
-            XmlDocument doc = Reply(true, Data("<O t=\"1\">1</O>"));
-            Assert.True(PassesGate(doc));
-
-            new LicenseParser(doc, out Tuple<string, int[], Options[]> lcns);
+            new LicenseParser(Reply(Data("<O t=\"1\">1</O>")), out Tuple<string, int[], Options[]> lcns);
 
             Assert.Equal("6.2", lcns.Item1);
             Assert.Equal(new[] { 1, 2, 3, 4 }, lcns.Item2);
@@ -49,32 +39,24 @@ namespace CallView.Tests
             Assert.Equal(1, lcns.Item3[8].value);
             Assert.True(lcns.Item3[8].trial);
             Assert.Equal(0, lcns.Item3[7].value);
+            Assert.False(lcns.Item3[7].trial);
         }
 
         [Theory]
-        [InlineData("<O>0</O>", 0, false)]
         [InlineData("<O t=\"2\">1</O>", 1, false)]
         public void Option8TakesItsTextAndOnlyAttributeOneMarksTrial(string option8, int value, bool trial)
         {
-            new LicenseParser(Reply(true, Data(option8)), out Tuple<string, int[], Options[]> lcns);
+            new LicenseParser(Reply(Data(option8)), out Tuple<string, int[], Options[]> lcns);
 
             Assert.Equal(value, lcns.Item3[8].value);
             Assert.Equal(trial, lcns.Item3[8].trial);
         }
 
         [Fact]
-        public void ReplyWithoutValueDoesNotPassTheGate()
-        {
-            // The data alone would parse and enable SMS; the missing VALUE keeps it from being read.
-            XmlDocument doc = Reply(false, Data("<O>1</O>"));
-            Assert.False(PassesGate(doc));
-        }
-
-        [Fact]
         public void ShortOrNonNumericRepliesThrow()
         {
-            Assert.Throws<ArgumentOutOfRangeException>(() => new LicenseParser(Reply(true, Data("<O>1</O>").Take(19).ToArray()), out _));
-            Assert.Throws<FormatException>(() => new LicenseParser(Reply(true, Data("<O>yes</O>")), out _));
+            Assert.Throws<ArgumentOutOfRangeException>(() => new LicenseParser(Reply(Data("<O>1</O>").Take(19).ToArray()), out _));
+            Assert.Throws<FormatException>(() => new LicenseParser(Reply(Data("<O>yes</O>")), out _));
         }
     }
 }

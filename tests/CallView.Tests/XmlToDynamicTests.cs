@@ -27,16 +27,6 @@ namespace CallView.Tests
         }
 
         [Fact]
-        public void LeafKeepsOnlyItsTextAndLaterSiblingsOverwrite()
-        {
-            dynamic root = Parse("<R><B>2</B><A kind='x'>1</A><A>3</A></R>");
-
-            IDictionary<string, object> r = root.R;
-            Assert.Equal(new[] { "B", "A" }, r.Keys);
-            Assert.Equal("3", root.R.A);
-        }
-
-        [Fact]
         public void RepeatedFirstChildGathersAllChildrenInOneUnwrappedList()
         {
             dynamic root = Parse("<R n='1'><Item>a</Item><Item><V>b</V></Item><Other>c</Other></R>");

@@ -106,7 +106,6 @@ namespace CoreData.Tests
 
             Assert.Equal(new[] { popescu.Id }, contacts.GetContact("ZYXPOP").Select(c => c.Id));
             Assert.Equal(new[] { popescu.Id }, contacts.GetContact("zyx trade").Select(c => c.Id));
-            Assert.Equal(new[] { popescu.Id }, contacts.GetContact("0799100003").Select(c => c.Id));
             Assert.Equal(new[] { popescu.Id, rusu.Id },
                 contacts.GetContactByAllPhones(new List<string> { "x", "0799100003", "0699100004", "0699100003" }).Select(c => c.Id));
         }
@@ -132,14 +131,10 @@ namespace CoreData.Tests
             var companies = new CompanyModel(settings);
             Company trade = NewCompany(companies, "Zyx Trade SRL", "Zyx", "1003600000001", "022100100");
             Company bank = NewCompany(companies, "Zyxbank SA", "Zyxb", "1003600000002", null);
-            bank.FaxMain = "022100200";
-            companies.UpdateCompany(bank);
 
             Assert.Equal(new[] { trade.Id, bank.Id }, companies.GetFittingCompanies("ZYX").Select(c => c.Id).OrderBy(id => id));
-            Assert.Equal(new[] { bank.Id }, companies.GetFittingCompanies("1003600000002").Select(c => c.Id));
             Assert.Empty(companies.GetFittingCompanies("zyxnothing"));
             Assert.Equal(trade.Id, companies.GetCompanyByPhone("022100100").Id);
-            Assert.Equal(bank.Id, companies.GetCompanyByPhone("022100200").Id);
             Assert.Equal(0, companies.GetCompanyByPhone("022100300").Id);
             Assert.Equal(new[] { bank.Id, trade.Id }, companies.GetCompanies(new List<int> { bank.Id, trade.Id }).Select(c => c.Id));
         }

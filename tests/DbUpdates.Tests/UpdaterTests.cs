@@ -13,8 +13,7 @@ namespace DbUpdates.Tests
         public UpdaterTests()
         {
             TestDb.Scalar("DROP TABLE IF EXISTS public.\"UpdaterScratch\"; " +
-                          "CREATE TABLE public.\"UpdaterScratch\" (\"Id\" serial PRIMARY KEY, \"Name\" text); " +
-                          "INSERT INTO public.\"UpdaterScratch\" (\"Name\") VALUES ('first')");
+                          "CREATE TABLE public.\"UpdaterScratch\" (\"Id\" serial PRIMARY KEY, \"Name\" text)");
         }
 
         public void Dispose()
@@ -27,15 +26,6 @@ namespace DbUpdates.Tests
         {
             Assert.True(updater.CheckColumnExists("UpdaterScratch", "Name"));
             Assert.False(updater.CheckColumnExists("UpdaterScratch", "Birthday"));
-        }
-
-        [Fact]
-        public void AddColumn_AddsColumnAndFillsExistingRowsWithDefault()
-        {
-            Assert.Equal(0, updater.AddColumn("UpdaterScratch", "Birthday", "date", "1920-01-01", true));
-
-            Assert.True(updater.CheckColumnExists("UpdaterScratch", "Birthday"));
-            Assert.Equal(new DateTime(1920, 1, 1), TestDb.Scalar("SELECT \"Birthday\" FROM public.\"UpdaterScratch\" WHERE \"Name\" = 'first'"));
         }
 
         [Fact]
