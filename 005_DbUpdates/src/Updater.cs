@@ -51,10 +51,10 @@ namespace DbUpdates
             // Returns 0 when the ALTER succeeds and -1 when it throws; the exception is not passed
             // on.
             int ret = -1;
-            // The column is always NOT NULL, whatever notNull says, so the default is required to
-            // fill existing rows; identifiers are double-quoted and the default single-quoted,
+            // The column is NOT NULL only when notNull is set; the default fills existing rows;
+            // identifiers are double-quoted and the default single-quoted,
             // with embedded quotes doubled, while columnType goes in as written.
-            string sql = "ALTER TABLE public.\"" + EscapeIdentifier(tableName) + "\" ADD COLUMN \"" + EscapeIdentifier(columnName) + "\" " + columnType + " NOT NULL DEFAULT '" + EscapeLiteral(defaultValue) + "';";
+            string sql = "ALTER TABLE public.\"" + EscapeIdentifier(tableName) + "\" ADD COLUMN \"" + EscapeIdentifier(columnName) + "\" " + columnType + (notNull ? " NOT NULL" : "") + " DEFAULT '" + EscapeLiteral(defaultValue) + "';";
             using (NpgsqlConnection connection = new NpgsqlConnection(GetConnetionStringBuilder(pg_ip, pg_port, callsDbName, pg_login, pg_psw).ToString()))
             {
                 connection.Open();

@@ -33,7 +33,7 @@ CREATE TABLE public."Contacts" (
     "Postindex" text,
     "City" text,
     "Address" text,
-    -- the three columns Core.CheckDbUpdates adds to an older table, as it adds them
+    -- the three columns Core.CheckDbUpdates adds to an older table, with its defaults (it adds Comment and Idno nullable)
     "Birthday" date NOT NULL DEFAULT '1920-01-01',
     "Comment" text NOT NULL DEFAULT '',
     "Idno" text NOT NULL DEFAULT ''

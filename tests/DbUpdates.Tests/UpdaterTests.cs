@@ -33,5 +33,15 @@ namespace DbUpdates.Tests
         {
             Assert.Equal(-1, updater.AddColumn("NoSuchTable", "Comment", "text", "", false));
         }
+
+        [Fact]
+        public void AddColumn_NotNullFlagDecidesWhetherTheColumnTakesNull()
+        {
+            Assert.Equal(0, updater.AddColumn("UpdaterScratch", "Comment", "text", "", false));
+            Assert.Equal(0, updater.AddColumn("UpdaterScratch", "Birthday", "date", "1920-01-01", true));
+            TestDb.Scalar("INSERT INTO public.\"UpdaterScratch\" (\"Comment\") VALUES (NULL)");
+            Assert.Throws<Npgsql.PostgresException>(() =>
+                TestDb.Scalar("INSERT INTO public.\"UpdaterScratch\" (\"Birthday\") VALUES (NULL)"));
+        }
     }
 }
