@@ -33,10 +33,10 @@ CREATE TABLE public."Contacts" (
     "Postindex" text,
     "City" text,
     "Address" text,
-    -- the three columns Core.CheckDbUpdates adds to an older table, with its defaults (it adds Comment and Idno nullable)
+    -- the three columns Core.CheckDbUpdates adds to an older table, as it adds them
     "Birthday" date NOT NULL DEFAULT '1920-01-01',
-    "Comment" text NOT NULL DEFAULT '',
-    "Idno" text NOT NULL DEFAULT ''
+    "Comment" text DEFAULT '',
+    "Idno" text DEFAULT ''
 );
 
 CREATE TABLE public."Companies" (
