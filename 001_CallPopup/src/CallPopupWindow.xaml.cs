@@ -88,7 +88,8 @@ namespace CallPopup
             SetCurrentPosition(true);
             
             RegistryKey key = Registry.CurrentUser.CreateSubKey(registryKeyLocation, RegistryKeyPermissionCheck.ReadWriteSubTree);
-            key.SetValue("Position", 0);
+            key.SetValue("Position", Math.Max(position - 1, 0));
+            key.Close();
 
             Close();
 
@@ -108,9 +109,10 @@ namespace CallPopup
                 SetCurrentPosition(true);
 
                 RegistryKey key = Registry.CurrentUser.CreateSubKey(registryKeyLocation, RegistryKeyPermissionCheck.ReadWriteSubTree);
-                // The stored count is reset to 0 on any close, so later pop-ups start again from
-                // the bottom slot.
-                key.SetValue("Position", 0);
+                // The stored count, just read into position, drops by one for this closing pop-up,
+                // so the others still open keep their slots.
+                key.SetValue("Position", Math.Max(position - 1, 0));
+                key.Close();
 
                 Close();
             }));
@@ -129,6 +131,7 @@ namespace CallPopup
 
                 position = IsClosed ? 0 : 1;
                 keyNew.SetValue("Position", position);
+                keyNew.Close();
 
             }
             else
@@ -142,6 +145,7 @@ namespace CallPopup
                     position++;
                 }
                 key.SetValue("Position", position);
+                key.Close();
             }
 
             // Each stacked pop-up sits 70 units higher than the last; e.g. on a 1040-high working

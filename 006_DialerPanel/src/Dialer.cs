@@ -209,6 +209,9 @@ namespace DialerPanel
                 );
             }
 
+            // Reload runs again for each new connection, so the handler is removed before it is
+            // added, leaving one subscription.
+            ack_wait.Elapsed -= ack_wait_Elapsed;
             ack_wait.Elapsed += ack_wait_Elapsed;
 
         }

@@ -343,9 +343,8 @@ namespace SettingsWindow
             string missingDevice = CheckDeviceExists();
             if (!String.IsNullOrEmpty(missingDevice))
             {
-                // The text of core.settings.allowedExts is appended straight after "doesn't
-                // exists!" with no separator, so the two run together in the message.
-                MessageBox.Show("Device " + missingDevice + " doesn't exists!" + core.settings.allowedExts, Application.Current.FindResource("CHECKALLOWED").ToString());
+                // The allowed extensions follow on their own line, as in the messages below.
+                MessageBox.Show("Device " + missingDevice + " doesn't exists!" + "\r\n" + core.settings.allowedExts, Application.Current.FindResource("CHECKALLOWED").ToString());
                 return;
             }
             else if (!CheckAllowedExts())
