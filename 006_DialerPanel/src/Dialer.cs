@@ -209,8 +209,8 @@ namespace DialerPanel
                 );
             }
 
-            // Reload runs again for each new connection, so the handler is removed before it is
-            // added, leaving one subscription.
+            // Reload runs again on each transfer, redirect, hold or picked number, so the handler is
+            // removed before it is added, leaving one subscription.
             ack_wait.Elapsed -= ack_wait_Elapsed;
             ack_wait.Elapsed += ack_wait_Elapsed;
 
