@@ -215,7 +215,7 @@ namespace DSS_Panel
                 if (dss_parms_list[_dss_block_nr * 10 + i][2] == "group") { btn_dss.Background = colorSettings.groupBrush; }
                 if (dss_parms_list[_dss_block_nr * 10 + i][2] == "none" || string.IsNullOrEmpty(dss_parms_list[_dss_block_nr * 10 + i][2])) { btn_dss.Background = colorSettings.noneBrush; }
                 if (dss_parms_list[_dss_block_nr * 10 + i][2] == "onetouch") { btn_dss.Background = colorSettings.oneTouchBrush; }
-                if (dss_parms_list[_dss_block_nr * 10 + i][2] == "function") { btn_dss.Background = colorSettings.featureBrush; }
+                if (dss_parms_list[_dss_block_nr * 10 + i][2] == "feature") { btn_dss.Background = colorSettings.featureBrush; }
 
                 if (dss_parms_list[_dss_block_nr * 10 + i][3] == "ous") { btn_dss.Background = colorSettings.ousBrush; }
                 if (dss_parms_list[_dss_block_nr * 10 + i][3] == "notExists") { btn_dss.Background = colorSettings.notExistsBrush; }
@@ -265,12 +265,12 @@ namespace DSS_Panel
                     color = DevStates[index] == "canceling" ? colorSettings.groupBrush : colorSettings.inUseBrush;
                 if (item[2] == "onetouch")
                     color = colorSettings.oneTouchBrush;
+                if (item[2] == "feature")
+                    color = colorSettings.featureBrush;
                 if (item[3] == "ous")
                     color = colorSettings.ousBrush;
                 if (item[3] == "notExists")
                     color = colorSettings.notExistsBrush;
-                if (item[3] == "feature")
-                    color = colorSettings.featureBrush;
 
                 foreach (var itemChild in DSS_MainGrid.Children)
                 {

@@ -42,12 +42,12 @@ namespace DSS_Panel
                         buttonBrush = colorSettings.groupBrush;
                     if (itemState[2] == "onetouch")
                         buttonBrush = colorSettings.oneTouchBrush;
+                    if (itemState[2] == "feature")
+                        buttonBrush = colorSettings.featureBrush;
                     if (itemState[3] == "ous")
                         buttonBrush = colorSettings.ousBrush;
                     if (itemState[3] == "notExists")
                         buttonBrush = colorSettings.notExistsBrush;
-                    if (itemState[3] == "feature")
-                        buttonBrush = colorSettings.featureBrush;
 
                     foreach (var itemChild in DSS_MainGrid.Children)
                     {
@@ -86,7 +86,7 @@ namespace DSS_Panel
                                 if (dss_parms_list[index][2] == "group")
                                     BtnDssBackColor = colorSettings.groupBrush;
                                 if (dss_parms_list[index][2] == "onetouch")
-                                    BtnDssBackColor = System.Windows.Media.Brushes.Aquamarine;
+                                    BtnDssBackColor = colorSettings.oneTouchBrush;
                                 if (dss_parms_list[index][2] == "feature")
                                     BtnDssBackColor = colorSettings.featureBrush;
                                 if (dss_parms_list[index][3] == "notExists")

@@ -16,7 +16,7 @@ namespace DSS_Panel
 
         public ColorSettings colorSettings;
 
-        public static CfgManager cfgManager;
+        public CfgManager cfgManager;
 
         private string fileName;        
 
@@ -65,8 +65,7 @@ namespace DSS_Panel
 
             // desterilaizarea color_settings
             colorSettings = new ColorSettings();
-            // cfgManager is static, so every DSS_Config shares it and Start uses the one set by
-            // the last constructor.
+            // Each read makes its own manager for this instance's file, as the using block disposes it.
             using (cfgManager = new CfgManager(AppDomain.CurrentDomain.BaseDirectory + "dssColors" + fileName + ".xml", colorSettings))
             {
                 cfgManager.DeserializeObjSettings();
@@ -83,8 +82,12 @@ namespace DSS_Panel
         public List<string[]> Start()
         {
             // desterilaizarea color_settings
-            cfgManager.DeserializeObjSettings();
-            colorSettings = (ColorSettings)cfgManager.obj_settings;           
+            using (cfgManager = new CfgManager(AppDomain.CurrentDomain.BaseDirectory + "dssColors" + fileName + ".xml", colorSettings))
+            {
+                cfgManager.DeserializeObjSettings();
+                colorSettings = (ColorSettings)cfgManager.obj_settings;           
+            }
+            colorSettings.SetBrushes();
             // end
 
             if (!System.IO.File.Exists(cfgPath))

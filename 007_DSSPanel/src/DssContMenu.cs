@@ -631,6 +631,7 @@ namespace DSS_Panel
             //Apply
             initial_tag[1] = ((String[])parent.Tag)[1];
             initial_tag[2] = ((String[])parent.Tag)[2];
+            initial_tag[3] = ((String[])parent.Tag)[3];
             initial_tag[4] = dss_NameBox.Text;
             Array.Copy(initial_tag, ((String[])parent.Tag), 5);
             parent.Background = Brushes.LightCyan;
@@ -805,9 +806,8 @@ namespace DSS_Panel
                         foreach (string[] item2 in avail_dev_list)
                         {
 
-                            // Every device row that does not match sets the state to "ins".
-                            // Because of this, the final state depends on the last row in the
-                            // list, not on the matching row.
+                            // Rows before the matching one set the state to "ins"; the search
+                            // stops at the matching row, so no later row can undo its "ous".
                             if (item2[1] == ((String[])parent.Tag)[1])
                             {
 
@@ -824,6 +824,7 @@ namespace DSS_Panel
                                     ((String[])parent.Tag)[3] = "ous";
                                     bt.Background = dssPanel.colorSettings.ousBrush;
                                 }
+                                break;
 
 
                             }
@@ -922,8 +923,9 @@ namespace DSS_Panel
             }
 
 
-            // The label text is restored from the DN captured when the editor opened.
+            // The label text and tag are restored from the fields captured when the editor opened.
             parent.Content = initial_tag[1] + ":";
+            Array.Copy(initial_tag, (String[])parent.Tag, 5);
 
             foreach (var item in dssPanel.DSS_MainGrid.Children)
             {
