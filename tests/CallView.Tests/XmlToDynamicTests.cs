@@ -39,5 +39,17 @@ namespace CallView.Tests
             Assert.Equal("b", items[1].V);
             Assert.Equal("c", items[2]);
         }
+
+        [Fact]
+        public void RepeatedLaterChildrenGatherIntoOneListUnderTheirName()
+        {
+            dynamic root = Parse("<R><Id>1</Id><Phone>a</Phone><Phone><V>b</V></Phone></R>");
+
+            Assert.Equal("1", root.R.Id);
+            List<dynamic> phones = root.R.Phone;
+            Assert.Equal(2, phones.Count);
+            Assert.Equal("a", phones[0]);
+            Assert.Equal("b", phones[1].V);
+        }
     }
 }

@@ -48,7 +48,20 @@ namespace CallView.FORMS.CustomerCard
 
                     foreach (var element in node.Elements())
                     {
-                        Parse(exo, element);
+                        // Children that share a name are gathered, in order, into one list under
+                        // that name, so none overwrites another.
+                        if (node.Elements(element.Name).Count() > 1)
+                        {
+                            if (!element.ElementsBeforeSelf(element.Name).Any())
+                            {
+                                AddProperty(exo, element.Name.ToString(), new List<dynamic>());
+                            }
+                            Parse(((IDictionary<String, dynamic>)exo)[element.Name.ToString()], element);
+                        }
+                        else
+                        {
+                            Parse(exo, element);
+                        }
                     }
 
                     AddProperty(parent, node.Name.ToString(), exo);
