@@ -149,8 +149,8 @@ namespace CallView.FORMS.CustomerCard
 
         #region Contact Actions
         /// <summary>
-        /// Returns false for a null or empty phone. With the web lookup on, a result with Code 0
-        /// appends the current CardContact to the existing foundContacts rather than replacing it.
+        /// Returns false for a null or empty phone. With the web lookup on, foundContacts is
+        /// replaced by a new list that holds the current CardContact only for a result with Code 0.
         /// Otherwise the database is searched by phone. A hit shows the first contact; no hit
         /// clears the card.
         /// </summary>
@@ -162,6 +162,7 @@ namespace CallView.FORMS.CustomerCard
             }
             if (customerCard.core.settings.CustomerCardSetts.GetDataFromWebServer)
             {
+                foundContacts = new List<Contact>();
                 if (customerCard.webDataGetter.IsReady)
                 {
                     ResultStatus tmpRes = customerCard.webDataGetter.GetClientInfo(customerCard, phone, customerCard.core);

@@ -58,10 +58,9 @@ namespace CallView.FORMS.CustomerCard
                     {
                         foreach (var m in q.Value as IDictionary<string, dynamic>)
                         {
-                            // Each field name is also searched across the whole map, not only
-                            // inside the group found above, so a name used in two groups always
-                            // resolves to its first occurrence.
-                            var attrnode = (XElement)FindNode(map, null, m.Key);
+                            // Each field name is searched only inside the group found above, so
+                            // a name used in two groups resolves to its own group's mapping.
+                            var attrnode = (XElement)FindNode(map, (XElement)node, m.Key);
                             if (attrnode != null)
                             {
                                 var attrname = ((XElement)attrnode).Name.LocalName;
@@ -73,10 +72,6 @@ namespace CallView.FORMS.CustomerCard
                                     {
                                         Console.WriteLine("Property Name: " + m.Key + " Poperty Value: " + m.Value + " Mapped Property Name: " + attrnode.Value);
                                         SetProperty(customerCard, attrnode.Value, m.Value);
-                                        // The caller's phone number overwrites Phonemobile1 after
-                                        // every mapped field, so a mapped value for that property
-                                        // never survives.
-                                        customerCard.ContactUI.CardContact.Phonemobile1 = phone;
                                     }
                                 }
                             }
@@ -88,6 +83,9 @@ namespace CallView.FORMS.CustomerCard
                     }
                 }
             }
+            // The caller's phone number is stored once, after the mapped fields, so it is kept
+            // even when no field maps and it overrides a mapped Phonemobile1.
+            customerCard.ContactUI.CardContact.Phonemobile1 = phone;
         }
         /// <summary>
         /// Sets the first public property whose name matches exactly, case-sensitive. An unknown

@@ -26,9 +26,8 @@ namespace CallView.FORMS.CustomerCard
 
                     foreach (var element in node.Elements())
                     {
-                        // Passing the list makes AddProperty append each child, so each item is
-                        // wrapped under its own name. For example, two <Item> elements give a list
-                        // of two objects, each holding one Item property.
+                        // Passing the list makes AddProperty append each child's value without its
+                        // name. For example, <Item>a</Item><Item>b</Item> give the list "a", "b".
                         Parse(list, element);
                     }
 

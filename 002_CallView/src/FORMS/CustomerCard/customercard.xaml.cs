@@ -324,6 +324,8 @@ namespace CallView.FORMS.CustomerCard
         private void CustomerCard_Closed(object sender, EventArgs e)
         {
             ContactModel.EventAddExistingContactRequest -= ContactModel_EventAddExistingContactRequest;
+            core.EventExpandCustomerCardRequest -= Core_EventExpandCustomerCardRequest;
+            closeTimer?.Dispose();
             EventCustomerCardClosed?.Invoke(this.inforowId);
         }
 

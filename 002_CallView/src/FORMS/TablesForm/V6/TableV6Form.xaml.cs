@@ -266,10 +266,10 @@ namespace CallView.FORMS.TablesForm.V6
 
         private void RefreshUI()
         {
-                // Nothing here restores the cursor if the query throws, so an exception leaves the
-                // wait cursor in place.
+                // The finally below restores the cursor even if the query throws.
                 Mouse.OverrideCursor = Cursors.Wait;
-
+            try
+            {
                 reportDataGrid.ItemsSource = new object[] {};
                 // Refresh opens its own connection from the settings and closes it when done,
                 // instead of reusing the one passed to the constructor.
@@ -290,8 +290,11 @@ namespace CallView.FORMS.TablesForm.V6
 
                     SetupUI(group, agent, start, end, reportType, gReportType);                
                 }
-
+            }
+            finally
+            {
                 Mouse.OverrideCursor = null;
+            }
          }
 
 
