@@ -22,9 +22,9 @@ namespace Core
             }
             catch (Exception)
             {
-                return null;
+                return conn;
             }
-            return null;
+            return conn;
         }
 
         public static NpgsqlConnectionStringBuilder GetConnetionStringBuilder(string server, int port, string dataBase, string user, string password)
@@ -748,9 +748,9 @@ namespace Core
             {
                 dr.Read();
                 result = dr.GetDateTime(0);
-                dr.Dispose();
-                cmd.Dispose();
             }
+            dr.Dispose();
+            cmd.Dispose();
             return result;
         }
 
@@ -821,8 +821,8 @@ namespace Core
                         }
                     }
                 }
-                else
-                { // not members in interval start
+                // not members in interval start, or the snapshot is newer than the last logged state
+                {
                     var states = laststatesdate[0].ToString().Split(':').ToList();
                     foreach (string state in states)
                     {

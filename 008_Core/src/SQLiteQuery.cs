@@ -632,9 +632,9 @@ namespace Core
             {
                 reader.Read();
                 result = reader.GetDateTime(0);
-                reader.Dispose();
-                command.Dispose();
             }
+            reader.Dispose();
+            command.Dispose();
 
             return result;
         }

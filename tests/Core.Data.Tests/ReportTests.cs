@@ -98,6 +98,23 @@ namespace CoreData.Tests
             Assert.Equal("Acme", table.Select("id = " + lost).Single()["contact"]);
         }
 
+        [Fact]
+        public void GroupLostAndNotServed_TakesEachGroupOfAList_AndAQuoteAsText()
+        {
+            const string cols = "timestamp, parentcall, callingdev, callee, prevcallstatus, moncrossid, dirzone, forwardstate, answeredstate";
+            long lost601 = Data.Call(cols, Data.At, 9211, "0221234567", "601", "601", "1 49 51", "INC_PUBLIC", 500, false);
+            long lost602 = Data.Call(cols, Data.At, 9212, "0221234568", "602", "602", "1 49 52", "INC_PUBLIC", 500, false);
+            long quoted = Data.Call(cols, Data.At, 9213, "0221234569", "O'Neil", "O'Neil", "1 49 53", "INC_PUBLIC", 500, false);
+
+            var table = new DataTable();
+            PG_Group.GetGroupLostAndNotServedt("601,602", "7101", Data.Day, Data.Day.AddDays(1), conn, ref table);
+            Assert.Equal(new[] { lost601, lost602 }, Ids(table));
+
+            table = new DataTable();
+            PG_Group.GetGroupLostAndNotServedt("O'Neil", "O'Neil", Data.Day, Data.Day.AddDays(1), conn, ref table);
+            Assert.Equal(new[] { quoted }, Ids(table));
+        }
+
         [Theory]
         [InlineData("evaluation1", "Called back", "evaluation1")]
         [InlineData(null, "a comment", "a comment")]
@@ -128,6 +145,18 @@ namespace CoreData.Tests
         }
 
         [Fact]
+        public void SetLostCallsCalledBack_WithoutTheDatabase_ThrowsTheDatabasesCause()
+        {
+            var core = Data.NewCore();
+            core.settings.calllsDbName = "coredata_no_such_db";
+            var table = new DataTable();
+
+            var ex = Assert.Throws<PostgresException>(() =>
+                PG_Query.SetLostCallsCalledBackByAgent(ref table, "601", "7101", null, "a comment", Data.At, 1, core));
+            Assert.Equal("3D000", ex.SqlState);
+        }
+
+        [Fact]
         public void GetFirstRecordDate_IsTheOldestTimestamp_OrDateOneOnAnEmptyTable()
         {
             var oldest = new DateTime(1990, 5, 6, 7, 8, 9);
@@ -148,6 +177,13 @@ namespace CoreData.Tests
             {
                 Data.Scalar("DROP SCHEMA coredata_empty CASCADE");
             }
+        }
+
+        [Fact]
+        public void GetLastArchivationDate_IsDateOneWithoutTheRow_AndLeavesTheConnectionFree()
+        {
+            Assert.Equal(new DateTime(1, 1, 1), PG_Query.GetLastArchivationDate(conn));
+            Assert.Equal("Acme", PG_Query.GetCustomerName("0221234567", conn));
         }
 
         [Fact]
