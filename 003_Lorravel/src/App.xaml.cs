@@ -53,8 +53,10 @@ namespace Lorravel
             {
                 if ((value == null))
                     throw new ArgumentNullException("value");
-                // Setting the culture already in use returns early, so no dictionary swap happens
-                // and EvtLanguageChanged is not raised.
+                // Setting the CultureInfo instance already in use returns early, so no dictionary
+                // swap happens and EvtLanguageChanged is not raised. The check is by reference: the
+                // first set at startup merges the dictionary even when the system culture has the
+                // same name.
                 if ((value == Thread.CurrentThread.CurrentUICulture))
                     return;
 
@@ -190,8 +192,8 @@ namespace Lorravel
                 if (connectionWindow.core != null)
                 {
                     App.core = connectionWindow.core;
-                    // These handlers subscribe to static events on every login, so repeated logins
-                    // through RestartConnection add further subscriptions to the same events.
+                    // RestartConnection takes the previous core's handlers off these static events
+                    // before a new login subscribes the new core.
                     ViewUI_LoadedEvent += new ViewUI_Loaded(core.ViewUI_Loaded);
                     EvtLanguageChanged += new EventHandler(core.LanguageChanged);
                     // When the database check fails, the window is closed but connectionWindow
@@ -236,7 +238,9 @@ namespace Lorravel
 
 
             // A fresh Core replaces the static one, and login always starts here with false for
-            // the first ConnectionWindow argument.
+            // the first ConnectionWindow argument. The replaced core leaves the static events first.
+            ViewUI_LoadedEvent -= new ViewUI_Loaded(core.ViewUI_Loaded);
+            EvtLanguageChanged -= new EventHandler(core.LanguageChanged);
             core = new Core.Core();
             connectionWindow = new ConnectionWindow(false, core);
             connectionWindow.LoginCompletedEvent += LoginCompleted;

@@ -424,10 +424,10 @@ namespace Lorravel
             btnApply.SetResourceReference(Button.ContentProperty, "Apply");
         }
         /// <summary>
-        /// Returns false with no message when any field is empty. A value made only of digits is
-        /// rejected as a bad format. A host name is resolved, and the first IPv4 address that
-        /// accepts a TCP connection replaces serverIP. If none accepts, serverIP keeps the name and
-        /// the connection still goes ahead.
+        /// Returns false with no message when any field is empty. A port that is not a number from
+        /// 0 to 65535, or an address made only of digits, is rejected as a bad format. A host name
+        /// is resolved, and the first IPv4 address that accepts a TCP connection replaces serverIP.
+        /// If none accepts, serverIP keeps the name and the connection still goes ahead.
         /// </summary>
         private bool ValidateIP()
         {
@@ -438,10 +438,21 @@ namespace Lorravel
             if (!string.IsNullOrEmpty(selectedLogin) && !string.IsNullOrEmpty(password) && !string.IsNullOrEmpty(serverIP) && !string.IsNullOrEmpty(serverPort))
             {
                 long outlong;
+                ushort outport;
+                if (!ushort.TryParse(serverPort, out outport))
+                {
+                    lblConnecting.Visibility = Visibility.Visible;
+                    lblConnecting.Foreground = Brushes.Red;
+                    lblConnecting.FontWeight = FontWeights.DemiBold;
+                    HideDataInputUI("Wrong port format \r\n" + cmbPort.Text);
+                    return false;
+                }
                 // long.TryParse catches plain numbers such as "3232235777", which
                 // IPAddress.TryParse would otherwise accept as an address.
                 if (!long.TryParse(serverIP, out outlong))
                 {
+                    // A host name kept from an earlier attempt must not be saved for this one.
+                    connectionArgs.ServerHostName = null;
                     IPAddress address;
                     if (!IPAddress.TryParse(serverIP, out address))
                     {
@@ -499,7 +510,8 @@ namespace Lorravel
             }
         }
         /// <summary>
-        /// Gives the TCP connect 200 ms. Any exception, or a slow reply, counts as not listening.
+        /// Gives the TCP connect 200 ms. Any exception, a refused connect or a slow reply counts as
+        /// not listening.
         /// </summary>
         private bool CheckIsServerListening(string ipAddress, int port)
         {
@@ -514,7 +526,7 @@ namespace Lorravel
                 {
                     IAsyncResult result = checkSocket.BeginConnect(ipAddress, port, null, null);
                     //if it take more than 200ms
-                    isConnected = result.AsyncWaitHandle.WaitOne(ms_delay, true);
+                    isConnected = result.AsyncWaitHandle.WaitOne(ms_delay, true) && checkSocket.Connected;
                     checkSocket.Close();
                 }
                 return isConnected;
