@@ -36,7 +36,7 @@ namespace CallView
                     break;
                 case LostInGroupFilterTypes.callsLeftBeforeAnswer:
                     //Покидарики - внутр. номера, локальные. 13 КД и exit
-                    dt.AsEnumerable().Where(dr => dr.Field<string>("cdl") == null && dr.Field<string>("MonCrossID").StartsWith("1 49") && dr.Field<int?>("forwardState") >= 1000000 && dr.Field<int?>("forwardState") <= 1100000 || (dr.Field<int?>("forwardState") >= 5000000 && dr.Field<int?>("forwardState") < 6000000)).CopyToDataTable(filteredDataTable, LoadOption.Upsert);
+                    dt.AsEnumerable().Where(dr => dr.Field<string>("cdl") == null && dr.Field<string>("MonCrossID").StartsWith("1 49") && ((dr.Field<int?>("forwardState") >= 1000000 && dr.Field<int?>("forwardState") <= 1100000) || (dr.Field<int?>("forwardState") >= 5000000 && dr.Field<int?>("forwardState") < 6000000))).CopyToDataTable(filteredDataTable, LoadOption.Upsert);
                     break;
             }
             return filteredDataTable;

@@ -49,9 +49,10 @@ namespace CallView
                 if (ext[2] == deviceCategory && ext[1] == deviceDN)   //2-category of device   1-DN
                 {
                     // Drops the first character of each member, e.g. "a12:b34" gives "12" and
-                    // "34". An empty field 9 or member makes Remove throw.
-                    foreach (string s in ext[9].Split(':'))
-                        membersResult.Add(s.Remove(0, 1));
+                    // "34"; an empty field 9 gives no members.
+                    if (!string.IsNullOrEmpty(ext[9]))
+                        foreach (string s in ext[9].Split(':'))
+                            membersResult.Add(s.Remove(0, 1));
                     return membersResult;
                 }
             }

@@ -64,5 +64,21 @@ namespace CallView.Tests
             // Row 3 rang 2010 in 601 and 201 only in 602; row 1 rang 201 but was answered.
             Assert.Equal(new[] { 4 }, Filter(CallDomainFilterTypes.allCalls, CallResultFilterTypes.onlyMyCalls, "601", "201"));
         }
+
+        [Fact]
+        public void LeftBeforeAnswerKeepsOnlyLocalCallsInBothRanges()
+        {
+            DataTable dt = new DataTable("groupCalls");
+            dt.Columns.Add("id", typeof(int));
+            dt.Columns.Add("cdl", typeof(string));
+            dt.Columns.Add("MonCrossID", typeof(string));
+            dt.Columns.Add("forwardState", typeof(int));
+            dt.Rows.Add(1, null, "1 49 7", 1050000);
+            dt.Rows.Add(2, null, "1 49 8", 5500000);
+            dt.Rows.Add(3, "201", "1 49 9", 5500000);
+            dt.Rows.Add(4, null, "2 11 3", 5500000);
+            FilterArguments fa = new FilterArguments { LostCallFilterType = LostInGroupFilterTypes.callsLeftBeforeAnswer };
+            Assert.Equal(new[] { 1, 2 }, new Filters(dt, fa).ApplyFilter(dt).AsEnumerable().Select(r => r.Field<int>("id")).ToArray());
+        }
     }
 }
