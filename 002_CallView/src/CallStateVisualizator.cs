@@ -1321,7 +1321,7 @@ namespace CallView
                             indicator_talk = true;
                             calling_dev_held = true;
                         }
-                        else if (local_state == "parkced")
+                        else if (local_state == "parked")
                         {
                             Called_dev = "Parked in: " + ParkCell;
                             first_sign = String.Empty;
@@ -1601,8 +1601,9 @@ namespace CallView
 
                 // After a retrieve, Color_Restore has already put back the colours saved on hold,
                 // and RefreshLabels would overwrite them, so it is skipped for that one pass; an
-                // "update" pass also skips it so the previous look is kept.
-                if (!retrived && CurrCallState.callUpdateState != "update")
+                // "update" pass also skips it so the previous look is kept, and a "canceling" pass
+                // so the timers that Close disposed are not started again.
+                if (!retrived && CurrCallState.callUpdateState != "update" && status != "canceling")
                 {
                     RefreshLabels(width);
                 }

@@ -56,7 +56,7 @@ namespace CallView
                             // get an assign box when answering.
                             System.Data.DataRow rules = Core.Core.rights.Rows[0];
                             UserRigths code = UserRigths.DoorOpen;
-                            if (Convert.ToBoolean(rules[code.ToString()]) == true)
+                            if (Convert.ToBoolean(rules[code.ToString()]) == true && !CheckMyExtIsConnected())
                             {
                                 Assigner = new AssignBox(cvf.InfoRowsList[yPos].Calling_dev, cvf);
                                 Assigner.Show();
@@ -73,6 +73,11 @@ namespace CallView
                             cvf.On_CallCommandReceived(cState);
                             break;
                         case "RETRIEVE":
+                            if (CheckMyExtIsConnected())
+                            {
+                                MessageBox.Show("Please HOLD current call before!");
+                                return;
+                            }
                             cState.Command = CommandsTypes.CmdsType.new_answer;
                             cState.shortConnectionID = shortConnectionID;
                             cvf.On_CallCommandReceived(cState);

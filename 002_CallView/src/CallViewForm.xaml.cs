@@ -193,7 +193,8 @@ namespace CallView
             // attached before construction ends get the initial culture.
             this.LanguageChanged(this, null);
             SetupLostGroupsList();
-            SetupChatController(core);
+            if (core.gd != null)
+                SetupChatController(core);
             SetupWebDataGetter();
             this.Start();
         }
@@ -308,8 +309,8 @@ namespace CallView
         {
             // While the tray menu is open the panel must not hide, so the timer is re-armed for
             // another showTime period instead of hiding. This repeats every period until the menu
-            // closes.
-            if (contMenu.IsVisible)
+            // closes. The menu is read on the UI thread, as Elapsed runs on a pool thread.
+            if (this.Dispatcher.Invoke(() => contMenu.IsVisible))
             {
                 show_timer.Interval = 1000 * Convert.ToDouble(settings.showTime);
                 show_timer.AutoReset = true;
@@ -810,10 +811,10 @@ namespace CallView
 
             }
             // The order matters: child windows are closed first, then the controller disconnects,
-            // then the core closes, and the closed event is raised last. Unlike On_ReconnectEvent,
-            // core.cController is not null-checked here, so closing while cController is null
-            // throws.
+            // then the core closes, and the closed event is raised last. As in On_ReconnectEvent,
+            // the controller disconnects only when there is one.
             if (dialer != null) dialer.Close();
+            if (core.cController != null)
                 core.cController.SayByAndDisconnect();
             core.Close();
 
@@ -1851,7 +1852,8 @@ namespace CallView
             // with "SET" before the connection is dropped.
             UpdateCaption("Logged-In as ", "", "offline", "", true);
             ClearPanel();
-            core.cController.requestTransmitter.SendRequest(null, null, null, SettingsUpdate.Settings_Update(core.settings, core.userDbID, "SET").message);
+            if (core.cController != null)
+                core.cController.requestTransmitter.SendRequest(null, null, null, SettingsUpdate.Settings_Update(core.settings, core.userDbID, "SET").message);
 
             // Handlers must be detached before core is closed and replaced, so the old core stops
             // calling into this form. CoreUpdate attaches them again to the new core.

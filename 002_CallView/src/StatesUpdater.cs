@@ -105,7 +105,7 @@ namespace CallView
                             cState.sender = CmdSender.CmdSenderCategory.CallView;
                             cState.shortConnectionID = CallSt.shortConnectionID;
                             cState.Command = CommandsTypes.CmdsType.show_failed_call;
-                            cState.Arg03 = a.CurrCallState.failState;
+                            cState.Arg03 = CallSt.failState;
                             cState.Ack = true;
                             callView.AckRecieved(cState);
                         }
