@@ -165,7 +165,9 @@ namespace CallPopup
     {
         public static Screen CurrentScreen(Window window)
         {
-            return Screen.FromPoint(new System.Drawing.Point((int)window.Left, (int)window.Top));
+            // The corner is in device-independent units; Screen works in pixels.
+            DpiScale dpi = System.Windows.Media.VisualTreeHelper.GetDpi(window);
+            return Screen.FromPoint(new System.Drawing.Point((int)(window.Left * dpi.DpiScaleX), (int)(window.Top * dpi.DpiScaleY)));
         }
     }
 }

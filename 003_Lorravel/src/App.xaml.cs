@@ -259,8 +259,8 @@ namespace Lorravel
         {
             using (NpgsqlConnection pg_connection = PG_Query.OpenConnection(core.settings.pg_ip,core.settings.pg_port,core.settings.calllsDbName, core.settings.pg_login, core.settings.pg_psw))
 {
-                // A null connection from OpenConnection is treated as a failed check, just like a
-                // connection that is not Open.
+                // OpenConnection gives the connection back unopened when it cannot open it, so a
+                // connection that is not Open is a failed check.
                 if (pg_connection != null)
                 {
                  return pg_connection.State == System.Data.ConnectionState.Open;

@@ -77,6 +77,10 @@ namespace CoreData.Tests
             Assert.Equal("Nr", table.Columns[0].ColumnName);
             Assert.Equal(new[] { answered, lost, local }, Ids(table));
             Assert.Equal("Acme", table.Select("id = " + answered).Single()["contact"]);
+
+            table = new DataTable();
+            PG_Global.GetTableAllIncCallsByAgent("", GetDeviceData.GetQuotedGroups("O'Neil"), Data.Day, Data.Day.AddDays(1), conn, ref table);
+            Assert.Empty(Ids(table));
         }
 
         [Fact]

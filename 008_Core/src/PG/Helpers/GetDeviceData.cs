@@ -6,7 +6,8 @@ namespace Core.PG.Helpers
     public static class GetDeviceData
     {
         /// <summary>
-        /// "201,202" gives "'201','202'"; empty items are left out.
+        /// "201,202" gives "'201','202'"; empty items are left out, and a quote inside an item is
+        /// doubled, so each item stays one SQL text literal.
         /// </summary>
         public static string GetQuotedGroups(string commaList)
         {
@@ -14,7 +15,7 @@ namespace Core.PG.Helpers
             foreach (var device in commaList.Split(','))
             {
                 if (!string.IsNullOrEmpty(device))
-                    quoted += "'" + device + "',";
+                    quoted += "'" + device.Replace("'", "''") + "',";
             }
             return quoted.TrimEnd(',');
         }
