@@ -7,7 +7,7 @@ namespace Core
 {
     public class AreaCodes
     {
-        public static Dictionary<string, string> areasDic;
+        public static Dictionary<string, string> areasDic = new Dictionary<string, string>();
 
         StreamReader sr;
         public AreaCodes()
@@ -16,17 +16,25 @@ namespace Core
                 return;
             sr = new StreamReader(AppDomain.CurrentDomain.BaseDirectory + "rmcode1.txt", Encoding.Default);
             areasDic = new Dictionary<string, string>();
-            while (!sr.EndOfStream)
+            try
             {
-                string str = sr.ReadLine();
-                areasDic.Add(str.Split('\t')[0], str.Split('\t')[1]);
+                while (!sr.EndOfStream)
+                {
+                    string str = sr.ReadLine();
+                    areasDic.Add(str.Split('\t')[0], str.Split('\t')[1]);
+                }
             }
-            sr.Close();
+            finally
+            {
+                sr.Close();
+            }
         }
 
         public static string AreaName(string caller)
         {
             string str = null;
+            // Extensions and other numbers too short to hold an area code have no area.
+            if (caller.Length < 8) return str;
             caller = caller.Length == 10 ? caller.Remove(0, 1) : caller;
             if (areasDic.ContainsKey(caller.Remove(0, 1).Remove(6)))
             {

@@ -26,12 +26,12 @@ namespace Core
             if (cmdAck.Command == ComState.CommandsTypes.CmdsType.CmdIsAgentLocked)
             {
                 isLocked = Convert.ToBoolean(cmdAck.Arg01);
-                lockedBy = cmdAck.Arg02 ?? cmdAck.Arg02;
-            }
-            waitForReply.Set();
-            if (core != null)
-            {
-                core.ackMessProcessor.AgentStateChangeDoneAckEvent -= new CmdAckAgentStateReceivedHandler(AckMessProcessor_EvtCommandAckReceived);
+                lockedBy = cmdAck.Arg02 ?? string.Empty;
+                waitForReply.Set();
+                if (core != null)
+                {
+                    core.ackMessProcessor.AgentStateChangeDoneAckEvent -= new CmdAckAgentStateReceivedHandler(AckMessProcessor_EvtCommandAckReceived);
+                }
             }
         }
 

@@ -700,13 +700,16 @@ namespace Core
 		/// <returns></returns>
 		public bool StartConnection()
 		{
-      // The controller is created once. Later calls return true without reconnecting.
+      // The controller is kept once it connects; later calls return true without reconnecting.
+      // A controller that failed to connect is dropped, so the next call connects anew.
       if (cController == null)
       {
         cController = new ConnectionController(this, gd);
         cController.ConnectionStateChangedEvent += new ConnectionStateChangedHandler(CController_ConnectionStateChangedEvent);
         cController.ConnectionControllerDisposedEvent += new ConnectionConrollerDisposed(CController_Evt_ConnectionControllerDisposed);
-				return cController.Connect();
+				if (cController.Connect()) return true;
+				cController = null;
+				return false;
 
 			}
       else

@@ -46,7 +46,7 @@ namespace Core
             {
                 if (item[2] == deviceCategory && item[1] == deviceDN)
                 {
-                    foreach (string agent in item[9].Split(':'))
+                    foreach (string agent in item[9].Split(new char[] { ':' }, StringSplitOptions.RemoveEmptyEntries))
                         result.Add(agent.Remove(0,1));
                     return result;
                 }
@@ -100,11 +100,11 @@ namespace Core
 
         public static bool CheckControlAbility(CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType portType)
         {
-            if (Core.MyPortType == CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType.loudspeaker)
+            if (portType == CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType.loudspeaker)
             {
                 return false;
             }
-            if (Core.MyPortType == CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType.ipagent)
+            if (portType == CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType.ipagent)
             {
                 if (Core.PbxModel.ToUpper() == "NSSERIES")
                 {

@@ -58,7 +58,7 @@ namespace Core {
 
 					var serverCultureInfoStr = MessReceived.FindNode("Settings", null, null, "servercultureinfo", null, null);
 
-					core.settings.ServerVersion = Convert.ToInt16((MessReceived.FindNode("Settings", null, null, " serverVersion", null, null).Split(new char[] { '.' })[0]));
+					core.settings.ServerVersion = Convert.ToInt16((MessReceived.FindNode("Settings", null, null, "serverVersion", null, null).Split(new char[] { '.' })[0]));
 
 					if (!string.IsNullOrEmpty(serverCultureInfoStr)) {
 						object bce = new object();
@@ -153,14 +153,14 @@ namespace Core {
 					switch (Path.GetExtension(fileName).ToLower()) {
 						case ".xml":
 							if (string.IsNullOrEmpty(Path.GetDirectoryName(fileName))) {
-								fileName = AppDomain.CurrentDomain.BaseDirectory + fileName;
+								fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, fileName);
 							}
 
 							if (Path.GetFileName(fileName).ToLower() == "fieldsmap.xml") {
 
 								XmlDocument doc = new XmlDocument();
 								doc.LoadXml(MessReceived.FindNode("FILE_CONTENT", null, null, null, null, null));
-								doc.Save("wcfclientconfig.config");
+								doc.Save(fileName);
 
 								core.fieldsMap = XDocument.Parse(MessReceived.FindNode("FILE_CONTENT", null, null, null, null, null));
                                 if (core.fieldsMap != null)

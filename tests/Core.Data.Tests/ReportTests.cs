@@ -119,6 +119,21 @@ namespace CoreData.Tests
             Assert.Equal(new[] { quoted }, Ids(table));
         }
 
+        [Fact]
+        public void AgentsLoggedStates_OfAGroupWithNoMembers_HasNoRows()
+        {
+            string[] group = { null, "699", "group", "ins", "Empty", null, null, null, null, "" };
+            global::Core.Core.pbx_dss_parms_list.Add(group);
+            try
+            {
+                Assert.Equal(0, PG_Query.GetTable_AgentsLoggedStates("699", Data.Day, Data.Day.AddDays(1), conn).Rows.Count);
+            }
+            finally
+            {
+                global::Core.Core.pbx_dss_parms_list.Remove(group);
+            }
+        }
+
         [Theory]
         [InlineData("evaluation1", "Called back", "evaluation1")]
         [InlineData(null, "a comment", "a comment")]

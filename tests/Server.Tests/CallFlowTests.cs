@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ComState;
+using Core;
 using Xunit;
 
 namespace Server.Tests
@@ -28,6 +30,22 @@ namespace Server.Tests
                 c.Type("end " + id);
                 ServerClient.WaitFor(() => c.Core.CallStArray[0] == null, "the row cleared");
                 Assert.Same(c.Core.empty, c.Core.room[0]);
+            }
+        }
+
+        [Fact]
+        public void FailedForwardMovesTheRowToItsNewReference()
+        {
+            using (ServerClient c = new ServerClient())
+            {
+                string status = null;
+                c.Core.EvtCallStateReceived += (state, room, user, connection) => status = state.CallStatus;
+                string id = c.Type("call 37322123456 201").Split(' ')[1];
+                ServerClient.WaitFor(() => status == "alerting", "the call row");
+                byte[] newRef = { 1, 2, 3, 4 };
+                c.Type("ev " + id + " alerting_fwd_failed NewCallRef=" + Convert.ToBase64String(newRef));
+                ServerClient.WaitFor(() => status == "alerting_fwd_failed", "the failed forward");
+                Assert.Equal(newRef, c.Core.room[0]);
             }
         }
 
@@ -106,6 +124,26 @@ namespace Server.Tests
                 Assert.Equal("[37322123456] [201] [CO 1] ", File.ReadAllText(output));
                 File.Delete(script);
                 File.Delete(output);
+            }
+        }
+
+        [Fact]
+        public void CallerAreaIsNoneWithoutTheCodesFileAndForAnExtension()
+        {
+            // No rmcode1.txt lies beside the tests.
+            DeviceState device = new DeviceState(new global::Core.Core()) { dirZone = "INC_PUBLIC", caller = "90212345678" };
+            Assert.Null(device.SetCallerArea());
+
+            AreaCodes.areasDic = new Dictionary<string, string> { { "021", "Bucuresti" } };
+            try
+            {
+                Assert.Equal("Bucuresti", device.SetCallerArea());
+                device.caller = "202";
+                Assert.Null(device.SetCallerArea());
+            }
+            finally
+            {
+                AreaCodes.areasDic = new Dictionary<string, string>();
             }
         }
 

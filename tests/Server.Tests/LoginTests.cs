@@ -1,5 +1,8 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Xml.Linq;
 using Xunit;
 
 namespace Server.Tests
@@ -26,6 +29,31 @@ namespace Server.Tests
 
                 Thread.Sleep(1700); // past the 1.5 s fallback of SettingsMessagesProcessor
                 Assert.Equal(1, c.SettingsCompleted);
+            }
+        }
+
+        [Fact]
+        public void FieldsMapIsSavedAsItsOwnFileBesideTheProgram()
+        {
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "fieldsmap.xml");
+            DateTime old = new DateTime(2001, 1, 1);
+            File.SetLastWriteTimeUtc(path, old);
+            File.Delete("wcfclientconfig.config");
+            using (ServerClient c = new ServerClient())
+            {
+                ServerClient.WaitFor(() => c.Core.fieldsMap != null, "the fields map");
+                Assert.True(File.GetLastWriteTimeUtc(path) > old);
+                Assert.Equal(c.Core.fieldsMap.ToString(), XDocument.Load(path).ToString());
+                Assert.False(File.Exists("wcfclientconfig.config"));
+            }
+        }
+
+        [Fact]
+        public void ConnectingAgainAfterARefusedConnectionLogsIn()
+        {
+            using (ServerClient c = new ServerClient(refusedFirst: true))
+            {
+                Assert.True(c.LoginResult.startJob);
             }
         }
 

@@ -1,7 +1,12 @@
 using System;
 using System.Linq;
+using System.Threading;
 using System.Xml;
+using ComState;
+using Core;
+using LaNet.Serialization;
 using LaNet.Settings;
+using LaNet.XmlUtils;
 using Xunit;
 
 namespace Server.Tests
@@ -43,6 +48,32 @@ namespace Server.Tests
                     Arg01 = "2"
                 });
                 ServerClient.WaitFor(() => global::Core.Core.MyContainerInfo.activeDevice == 2, "the active device");
+            }
+        }
+
+        [Fact]
+        public void LockCheckWaitsPastOtherAgentStateAcksForItsReply()
+        {
+            using (ServerClient c = new ServerClient())
+            {
+                // The lock reply (locked by agent2) comes half a second after the other ack.
+                xmlBuilder reply = new xmlBuilder();
+                reply.xmlBaseMess(c.Core.socketID, "CALL_SERVICE_ACK", "CmdIsAgentLocked", null, null, 0, "", -1);
+                reply.AddNode("InfoElement", null, "ReqCommand", null, BinaryObjectSerialization.Serialization(new CommandState
+                    { Command = CommandsTypes.CmdsType.CmdIsAgentLocked, Arg01 = "True", Arg02 = "agent2", Ack = true }));
+                ThreadPool.QueueUserWorkItem(_ => { Thread.Sleep(500); c.Server.SendAll(s => reply.message); });
+
+                // A group login is sent: the server acks it at once with an agent-state ack that is not the lock reply.
+                CheckSystemDataLocked check = new CheckSystemDataLocked(new CommandState
+                {
+                    Command = CommandsTypes.CmdsType.dlrLogin,
+                    CmdCat = CommandsTypes.CmdCategory.Disp,
+                    sender = CmdSender.CmdSenderCategory.DSS,
+                    device = "201",
+                    dialed = "600"
+                }, c.Core);
+                Assert.True(check.isLocked);
+                Assert.Equal("agent2", check.lockedBy);
             }
         }
 

@@ -28,7 +28,8 @@ namespace Server.Tests
             NoDbInitializer.Use();
         }
 
-        public ServerClient(string login = "agent1", string psw = "1111", bool waitSettings = true, string pbxModel = null)
+        public ServerClient(string login = "agent1", string psw = "1111", bool waitSettings = true, string pbxModel = null,
+            bool refusedFirst = false)
         {
             ServerConfig config = ServerConfig.Load(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "server.config"));
             config.PbxModel = pbxModel ?? config.PbxModel;
@@ -60,6 +61,13 @@ namespace Server.Tests
             Core.LoginHandlerEvent += gd => LoginResult = gd;
             Core.SettingsCompletedHandlerEvent += () => Interlocked.Increment(ref SettingsCompleted);
 
+            if (refusedFirst)
+            {
+                // A first try at a port where nothing listens.
+                Core.gd.serverPort = "1";
+                Assert(!Core.StartConnection(), "refused");
+                Core.gd.serverPort = Server.Port.ToString();
+            }
             Assert(Core.StartConnection(), "connected");
             WaitFor(() => LoginResult != null, "login result");
             if (waitSettings) WaitFor(() => SettingsCompleted > 0, "settings");
