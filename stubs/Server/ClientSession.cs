@@ -199,10 +199,8 @@ namespace Server
             foreach (Evaluation e in c.Evaluations) marks.Rows.Add(e.Name, e.NameEn, e.NameRu, e.NameRo, e.Id);
             SendValue("SYSTEM_EVALUATIONS", "evaluation_marks_datatable64", marks);
 
-            // The fields map doubles as the client's WCF config: its endpoint is pointed at this server's service.
             XmlDocument map = new XmlDocument();
             map.Load(c.FullPath(c.FieldsMapFile));
-            foreach (XmlAttribute address in map.SelectNodes("//endpoint/@address")) address.Value = c.ToolsServiceAddress;
             xmlBuilder fields = Settings("FIELDS_MAP");
             fields.AddNode("FILE", null, "FILE_NAME", null, "fieldsmap.xml");
             fields.AddNode("FILE", null, "FILE_CONTENT", null, map.OuterXml);
