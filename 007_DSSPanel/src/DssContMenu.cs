@@ -1034,6 +1034,8 @@ namespace DSS_Panel
             // This uses the button's Tag as an index into dss_parms_list, which assumes the list
             // is ordered by button number.
             SetToNone(_dss_btn);
+            // The label keeps the cleared record too, so the editor does not bring the old DN back.
+            if (_dss_btn != -1) Array.Copy(dss_parms_list[_dss_btn], (String[])parent.Tag, 5);
             
             dssPanel.dss_cfg.Save(dss_parms_list);
         }
