@@ -86,7 +86,8 @@ namespace Server.Tests
                 c.Type("name 202 Boris Petrov");
                 c.Type("ous 203");
                 c.Type("logoff 202 600");
-                ServerClient.WaitFor(() => device("600")[9] == "i201:o202", "the agent state");
+                // Core writes the group's member list before the station's group list, so both are waited for.
+                ServerClient.WaitFor(() => device("600")[9] == "i201:o202" && device("202")[8] == "o600", "the agent state");
                 Assert.Equal("Boris Petrov", device("202")[4]);
                 Assert.Equal("ous", device("203")[3]);
                 Assert.Equal("o600", device("202")[8]);
