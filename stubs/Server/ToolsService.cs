@@ -1,5 +1,5 @@
 // Telephony-server stand-in (stubs/Server): stands in for the customer-card web service (IToolsService of
-// 002_CallView/src/CallCenterService, only OCM_ClientInfo), hosted by TelephonyServer on loopback. The phone is
+// CallView/src/CallCenterService, only OCM_ClientInfo), hosted by TelephonyServer on loopback. The phone is
 // looked up in a small data file: a CSV (';') whose first field is the phone, and whose header names the columns
 // of the answer's one table "Client" (the group names of the fields map).
 using System.Data;
