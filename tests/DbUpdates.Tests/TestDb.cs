@@ -4,7 +4,7 @@ using Npgsql;
 namespace DbUpdates.Tests
 {
     /// <summary>
-    /// The PostgreSQL database that .ci/run prepares with 008_Core/sql loaded, read from PGHOST, PGPORT,
+    /// The PostgreSQL database that .ci/run prepares with Core/sql loaded, read from PGHOST, PGPORT,
     /// PGUSER, PGPASSWORD and PGDATABASE, with loopback defaults.
     /// </summary>
     public static class TestDb

@@ -6,7 +6,7 @@ using System.Data.Entity.Infrastructure.DependencyResolution;
 namespace DbUpdates.Tests
 {
     /// <summary>
-    /// Null initializers for every EF context: the schema comes from 008_Core/sql. EF's check of an existing
+    /// Null initializers for every EF context: the schema comes from Core/sql. EF's check of an existing
     /// database (the default initializer) looks for a migrations configuration among all types of Core.dll,
     /// and under Mono its WPF-typed ones do not load. Linked by the test projects that reach Core's models.
     /// </summary>
