@@ -46,7 +46,7 @@ namespace CRM_Types
                         {
                             // Skips duplicates, so "3,3" adds 3 only once.
                             if (CompanyIDList.Contains(result) == false)
-                                CompanyIDList.Add(Convert.ToInt32(comp));
+                                CompanyIDList.Add(result);
                         }
                     }
                 }
