@@ -24,7 +24,7 @@ namespace DbUpdates
             // Matches on table and column name in any schema the login can see, so a same-named
             // table outside public also counts.
             string sql = "SELECT 1 FROM information_schema.columns WHERE table_name = @tableName and column_name = @columnName";
-            using (NpgsqlConnection connection = new NpgsqlConnection(GetConnetionStringBuilder(pg_ip, pg_port, callsDbName, pg_login, pg_psw).ToString()))
+            using (NpgsqlConnection connection = new NpgsqlConnection(GetConnectionStringBuilder(pg_ip, pg_port, callsDbName, pg_login, pg_psw).ToString()))
             {
                 connection.Open();
                 using (var command = new NpgsqlCommand(sql, connection))
@@ -55,7 +55,7 @@ namespace DbUpdates
             // identifiers are double-quoted and the default single-quoted,
             // with embedded quotes doubled, while columnType goes in as written.
             string sql = "ALTER TABLE public.\"" + EscapeIdentifier(tableName) + "\" ADD COLUMN \"" + EscapeIdentifier(columnName) + "\" " + columnType + (notNull ? " NOT NULL" : "") + " DEFAULT '" + EscapeLiteral(defaultValue) + "';";
-            using (NpgsqlConnection connection = new NpgsqlConnection(GetConnetionStringBuilder(pg_ip, pg_port, callsDbName, pg_login, pg_psw).ToString()))
+            using (NpgsqlConnection connection = new NpgsqlConnection(GetConnectionStringBuilder(pg_ip, pg_port, callsDbName, pg_login, pg_psw).ToString()))
             {
                 connection.Open();
                 try
@@ -85,7 +85,7 @@ namespace DbUpdates
             return value == null ? string.Empty : value.Replace("'", "''");
         }
 
-        public NpgsqlConnectionStringBuilder GetConnetionStringBuilder(string server, int port, string dataBase, string user, string password)
+        public NpgsqlConnectionStringBuilder GetConnectionStringBuilder(string server, int port, string dataBase, string user, string password)
         {
             NpgsqlConnectionStringBuilder csb = new NpgsqlConnectionStringBuilder();
             csb.Host = server;
