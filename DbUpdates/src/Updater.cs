@@ -93,7 +93,7 @@ namespace DbUpdates
             // Stored user and password are decrypted here, so the constructor must receive the
             // encrypted forms.
             csb.Username = LaNet.Utilits.EnrDcr.DcrResult(user);
-            csb.Password = LaNet.Utilits.EnrDcr.DcrResult(password); ;
+            csb.Password = LaNet.Utilits.EnrDcr.DcrResult(password);
             csb.Database = dataBase;
             csb.ApplicationName = "CCC Agent Pro v.0.1";
 
