@@ -77,8 +77,8 @@ namespace DialerPanel
         private System.Timers.Timer ack_wait = null;
         private System.Timers.Timer clearButtonPressedTimer = null;
 
-        public Dialer(Core.Core core, string _shortConnectionID, string _mode, double pos_left,
-                                                                  double pos_bott, double ipn_bott)
+        public Dialer(Core.Core core, string _shortConnectionID, string _mode, double parentLeft,
+                                                                  double parentTop, double parentBottom)
         {
             this.core = core;
 
@@ -91,7 +91,7 @@ namespace DialerPanel
             LCD_Screen.ItemsSource = null;
             LCD_Screen.ItemsSource = recentContactList;
 
-            SetDialerPosition(pos_left, pos_bott, ipn_bott);
+            SetDialerPosition(parentLeft, parentTop, parentBottom);
 
             OffHookBtnImage = new Image();
 
@@ -1166,10 +1166,10 @@ namespace DialerPanel
         }
 
         /// <summary>
-        /// A saved position wins. Otherwise, if pos_bott is over 380, Top = pos_bott − 350 (900
-        /// gives 550); if not, Top = ipn_bott + 20. Left is always pos_left + 20.
+        /// A saved position wins. Otherwise, if parentTop is over 380, Top = parentTop − 350 (900
+        /// gives 550); if not, Top = parentBottom + 20. Left is always parentLeft + 20.
         /// </summary>
-        private void SetDialerPosition(double pos_left, double pos_bott, double ipn_bott)
+        private void SetDialerPosition(double parentLeft, double parentTop, double parentBottom)
         {
             if (System.IO.File.Exists("dialer_xy.xml"))
             {
@@ -1183,13 +1183,13 @@ namespace DialerPanel
                 }
             }
 
-            if (pos_bott > 380)
+            if (parentTop > 380)
             {
-                Top = pos_bott - 350;
+                Top = parentTop - 350;
             }
-            else { Top = ipn_bott + 20; }
+            else { Top = parentBottom + 20; }
 
-            Left = pos_left + 20;
+            Left = parentLeft + 20;
         }
 
         /// <summary>
