@@ -120,7 +120,7 @@ namespace DialerPanel
             clearButtonPressedTimer = new System.Timers.Timer(500);
             clearButtonPressedTimer.Elapsed += ClearButtonPressedTimer_Elapsed;
 
-            LaNet.FORMS.TopmostSetter tmChange = new LaNet.FORMS.TopmostSetter(this);
+            new LaNet.FORMS.TopmostSetter(this);
         }
         /// <summary>
         /// Reloads the window for a new connection or mode. An id without ':' is treated as a phone
@@ -746,10 +746,7 @@ namespace DialerPanel
         {
             if (txbxPhone.Text.Length > 6)
             {
-                SpeedDialContact contact = null;
-                string displayName = string.Empty;
-
-                contact = FindContactByPhone(txbxPhone.Text);
+                SpeedDialContact contact = FindContactByPhone(txbxPhone.Text);
 
                 if (string.IsNullOrEmpty(contact.ContactPhone))
                 {
@@ -1205,10 +1202,7 @@ namespace DialerPanel
             // PlacementTarget is the ListViewItem the menu was opened on; ListViewItem derives
             // from ListBoxItem.
             ListBoxItem item = (menu.Parent as ContextMenu).PlacementTarget as ListBoxItem;
-            SpeedDialContact contact;
-            string displayName = string.Empty;
-
-            contact = FindContactByPhone(((SpeedDialContact)item.Content).ContactPhone);
+            SpeedDialContact contact = FindContactByPhone(((SpeedDialContact)item.Content).ContactPhone);
             ContactForm form = new ContactForm(contact.ContactPhone, contact, core.settings.coAccess, Left, Top, Top);
             form.ShowDialog();
 
@@ -1292,9 +1286,7 @@ namespace DialerPanel
         // Поиск контакта по номеру телефона
         public static SpeedDialContact FindContactByPhone(string phone)
         {
-            SpeedDialContact tempContact = new SpeedDialContact();
-
-            tempContact = GetContactFromList(phone, Core.Core.localSpeedDial);
+            SpeedDialContact tempContact = GetContactFromList(phone, Core.Core.localSpeedDial);
             if (!string.IsNullOrEmpty(tempContact.ContactPhone))
             {
                 return tempContact;
@@ -1333,24 +1325,20 @@ namespace DialerPanel
                 if (phone == (contact.Prefix + contact.ContactPhone
                     + contact.Postfix))
                 {
-                    tempContact = contact;
-                    return tempContact;
+                    return contact;
                 }
                 else if (phone == (contact.Prefix + contact.ContactPhone)) // Для приёма звонка, извещение получается без префикса
                 {
-                    tempContact = contact;
-                    return tempContact;
+                    return contact;
                 }
                 else if (phone == (contact.ContactPhone
                     + contact.Postfix))
                 {
-                    tempContact = contact;
-                    return tempContact;
+                    return contact;
                 }
                 else if (phone == contact.ContactPhone)
                 {
-                    tempContact = contact;
-                    return tempContact;
+                    return contact;
                 }
             }
             return tempContact;
@@ -1366,8 +1354,7 @@ namespace DialerPanel
             {
                 if ((comboboxItem) == contact.DisplayString)
                 {
-                    tempContact = contact;
-                    return tempContact;
+                    return contact;
                 }
             }
             return tempContact;
