@@ -38,7 +38,7 @@ namespace SettingsWindow
             // Both event combos list the call events by index, as CallEventsToRunCard numbers them.
             cmbOnEvent.ItemsSource = cmbRunCardOnEvent.ItemsSource = Enum.GetNames(typeof(CallEventsToRunCard));
             SetUpBindings();
-            TopmostSetter a = new TopmostSetter(this);
+            new TopmostSetter(this);
         }
 
         void SetupShowModes()
