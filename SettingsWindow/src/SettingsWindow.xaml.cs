@@ -261,10 +261,10 @@ namespace SettingsWindow
             chbxRunOnSipIVR.SetBinding(CheckBox.IsCheckedProperty, bind_runOnCallFromSipIVR);
 
 
-            Binding bind_showInSInOnly = new Binding();
-            bind_showInSInOnly.Path = new PropertyPath("ShowUndefinedPhonesInStationsList");
-            bind_showInSInOnly.Source = settings;
-            chbxShowInsOnly.SetBinding(CheckBox.IsCheckedProperty, bind_showInSInOnly);
+            Binding bind_showUndefinedPhones = new Binding();
+            bind_showUndefinedPhones.Path = new PropertyPath("ShowUndefinedPhonesInStationsList");
+            bind_showUndefinedPhones.Source = settings;
+            chbxShowInsOnly.SetBinding(CheckBox.IsCheckedProperty, bind_showUndefinedPhones);
 
             Binding bind_orderOfParms = new Binding();
             bind_orderOfParms.Path = new PropertyPath("OrderOfParameters");
