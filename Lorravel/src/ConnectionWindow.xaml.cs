@@ -45,16 +45,16 @@ namespace Lorravel
 
         #region Ctors
         /// <summary>
-        /// When skipAutorization is true, the window goes straight to the connecting view and
+        /// When skipAuthorization is true, the window goes straight to the connecting view and
         /// connects with the stored values, and the input fields come back only if validation
         /// fails.
         /// </summary>
-        public ConnectionWindow(bool skipAutorization, Core.Core core)
+        public ConnectionWindow(bool skipAuthorization, Core.Core core)
         {
             this.core = core;
             // This must be set before ProgramLogin runs, because that method reads it to choose
             // between filling the login combo and only taking the first saved login.
-            this.skipAutorization = skipAutorization;
+            this.skipAuthorization = skipAuthorization;
             this.Loaded += new RoutedEventHandler(App.Application_LoadCompleted);
             // Settings must be loaded before InitializeComponent and ProgramLogin, because both
             // read settings.
@@ -72,7 +72,7 @@ namespace Lorravel
             progressTimer.Enabled = false;
             progressTimer.Elapsed += ProgressTimer_Elapsed;
 
-            if (skipAutorization)
+            if (skipAuthorization)
             {
                 btnApply.Tag = false;
                 HideDataInputUI();
@@ -88,7 +88,7 @@ namespace Lorravel
 
         #region Private Methods
 
-        private bool skipAutorization = false;
+        private bool skipAuthorization = false;
         /// <summary>
         /// Selecting a language index here raises cmbLang_SelectionChanged, which writes
         /// settings.xml and sets App.language again.
@@ -215,7 +215,7 @@ namespace Lorravel
             password = EnrDcr.DcrResult(settings.lastPsw);
             connectionArgs.Password = EnrDcr.DcrResult(settings.lastPsw);
 
-            if (skipAutorization)
+            if (skipAuthorization)
             {
                 // For auto sign-in, the login is taken only when a stored password also exists, so
                 // an empty selectedLogin makes ValidateIP return false.
