@@ -700,20 +700,20 @@ namespace Lorravel
             CultureInfo newUiCulture = null;
             // For an unknown item, the index stays 0 and English is chosen, but the locale is left
             // unchanged.
-            int cmbStatsIndex = 0;
+            int languageIndex = 0;
             switch (cmbLang.SelectedItem.ToString())
             {
                 case "English":
                     settings.locale = "en";
-                    cmbStatsIndex = 0;
+                    languageIndex = 0;
                     break;
                 case "Русский":
                     settings.locale = "ru";
-                    cmbStatsIndex = 1;
+                    languageIndex = 1;
                     break;
                 case "Romanian":
                     settings.locale = "ro";
-                    cmbStatsIndex = 2;
+                    languageIndex = 2;
                     break;
                 default:
                     break;
@@ -721,7 +721,7 @@ namespace Lorravel
 
             CfgManager cfgManager = new CfgManager(AppDomain.CurrentDomain.BaseDirectory + "settings.xml", settings);
             cfgManager.SerializeObjSettings(settings);
-            newUiCulture = App.m_Languages[cmbStatsIndex];
+            newUiCulture = App.m_Languages[languageIndex];
 
             if (newUiCulture != null)
                 App.language = newUiCulture;
