@@ -377,8 +377,7 @@ namespace Lorravel
             else
             {
                 // FindResource throws if "connectingTo" is missing from the application resources.
-                string maybeConnecting = App.Current.FindResource("connectingTo").ToString();
-                lblConnecting.Content = maybeConnecting + " " + cmbIP.Text;
+                lblConnecting.Content = App.Current.FindResource("connectingTo").ToString() + " " + cmbIP.Text;
                 pgbConnection.Visibility = Visibility.Visible;
                 pgbConnection.Background = Brushes.Transparent;
                 pgbConnection.Foreground = Brushes.Yellow;
