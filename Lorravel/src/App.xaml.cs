@@ -103,7 +103,7 @@ namespace Lorravel
 
                 if (Core.Core.evaluations != null)
                 {
-                    UpdateDictionaryForEvaluations up = new UpdateDictionaryForEvaluations(Core.Core.evaluations);
+                    new UpdateDictionaryForEvaluations(Core.Core.evaluations);
 
                 }
 

@@ -63,8 +63,6 @@ namespace Lorravel
             ProgramLogin();
             App.EvtLanguageChanged += new EventHandler(LanguageChanged);
 
-            CultureInfo currentUICulture = App.language;
-
             // The timer is created after ProgramLogin but before the auto-connect branch, because
             // HideDataInputUI starts it.
             progressTimer = new Timer(500);
@@ -109,8 +107,6 @@ namespace Lorravel
                 default:
                     break;
             }
-
-            CultureInfo currentUICulture = App.language;
 
             btnApply.Tag = false;
             this.Topmost = true;
@@ -668,9 +664,6 @@ namespace Lorravel
             password = pswPassword.Password;
             if (!Convert.ToBoolean(btnApply.Tag))
             {
-                int iname = cmbIP.SelectedIndex;
-                int pname = cmbPort.SelectedIndex;
-
                 if (ValidateIP())
                 {
                     SetupCore();
@@ -747,8 +740,6 @@ namespace Lorravel
                 default:
                     break;
             }
-
-            CultureInfo newUiCulture = App.language;
         }
         #endregion
 
