@@ -21,7 +21,7 @@ namespace CallView.FORMS.SMS
                 Send_SMS_CommandEvent(doc);
         }
 
-        public event Server_SMS_Replyes Server_SMS_ReplyEvent;
+        public event Server_SMS_Replies Server_SMS_ReplyEvent;
         public void On_Server_SMS_ReplyEvent(string status, CommonTypes.Sms sms, long dbID)
         {
             if (Server_SMS_ReplyEvent != null)

@@ -55,7 +55,7 @@ namespace CallView.FORMS.SMS
             this.cmbxContacts.DisplayMemberPath = "DisplayString";
             // A per-window ID lets status replies be matched to the window that sent the message.
             windowID = Guid.NewGuid();
-            callView.smsController.events.Server_SMS_ReplyEvent += new Server_SMS_Replyes(events_Server_SMS_ReplyEvent);
+            callView.smsController.events.Server_SMS_ReplyEvent += new Server_SMS_Replies(events_Server_SMS_ReplyEvent);
             if (smsNumber != null)
             {
                 txbPhone.SetCurrentValue(System.Windows.Controls.TextBox.TextProperty, smsNumber);
@@ -174,7 +174,7 @@ namespace CallView.FORMS.SMS
         {
             // Unsubscribing from the shared controller keeps the closed window from receiving
             // replies.
-            callView.smsController.events.Server_SMS_ReplyEvent -= new Server_SMS_Replyes(events_Server_SMS_ReplyEvent);
+            callView.smsController.events.Server_SMS_ReplyEvent -= new Server_SMS_Replies(events_Server_SMS_ReplyEvent);
             RemoveHandlers();
             Close();
         }
@@ -251,7 +251,7 @@ namespace CallView.FORMS.SMS
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            callView.smsController.events.Server_SMS_ReplyEvent -= new Server_SMS_Replyes(events_Server_SMS_ReplyEvent);
+            callView.smsController.events.Server_SMS_ReplyEvent -= new Server_SMS_Replies(events_Server_SMS_ReplyEvent);
             RemoveHandlers();
         }
 
