@@ -25,13 +25,13 @@ namespace CallView.Tests
             File.Delete(file);
         }
 
-        List<CsvErrorDescriiption> Check(params string[] lines)
+        List<CsvErrorDescription> Check(params string[] lines)
         {
             File.WriteAllText(file, string.Join("\n", lines));
             return CSV_Check.CheckFile(file);
         }
 
-        static string[] Errors(List<CsvErrorDescriiption> errors)
+        static string[] Errors(List<CsvErrorDescription> errors)
         {
             return errors.Select(e => e.RowNr + " " + e.MissMatchedField).ToArray();
         }
@@ -59,7 +59,7 @@ namespace CallView.Tests
         [Fact]
         public void CheckingStopsOnceMoreThanTenErrorsAreFound()
         {
-            List<CsvErrorDescriiption> errors = Check(new[] { "Phone,Text,Name" }.Concat(Enumerable.Repeat(",,", 20)).ToArray());
+            List<CsvErrorDescription> errors = Check(new[] { "Phone,Text,Name" }.Concat(Enumerable.Repeat(",,", 20)).ToArray());
             Assert.Equal(12, errors.Count);
             Assert.Equal(6, errors.Last().RowNr);
         }

@@ -13,23 +13,23 @@ namespace CallView.FORMS.SMS
     public class CSV_Check
     {
         private static string[] fieldNames;
-        private static List<CsvErrorDescriiption> errorList;
+        private static List<CsvErrorDescription> errorList;
         private static char ciSeparator;
 
         /// <summary>
         /// Returns an empty list when valid; RowNr 0 means the header is unusable, other rows count
         /// from 1 after the header.
         /// </summary>
-        public static List<CsvErrorDescriiption> CheckFile(string fileName)
+        public static List<CsvErrorDescription> CheckFile(string fileName)
         {
             ciSeparator = CultureInfo.CurrentCulture.TextInfo.ListSeparator[0];
-            errorList = new List<CsvErrorDescriiption>();
+            errorList = new List<CsvErrorDescription>();
             GetFields(fileName, ciSeparator);
             
             // A header with fewer than three columns fails the whole file with a single error.
             if (fieldNames == null) 
             {
-                CsvErrorDescriiption error = new CsvErrorDescriiption() { RowNr = 0, MissMatchedField = "No fields" };
+                CsvErrorDescription error = new CsvErrorDescription() { RowNr = 0, MissMatchedField = "No fields" };
                 errorList.Add(error);
                 return errorList;
             }
@@ -46,14 +46,14 @@ namespace CallView.FORMS.SMS
                         string[] values = currLine.Split(ciSeparator);
                         if (string.IsNullOrEmpty(values[0]))
                         {
-                            CsvErrorDescriiption error = new CsvErrorDescriiption() { RowNr = lineNr, MissMatchedField = "Field: " + fieldNames[0] };
+                            CsvErrorDescription error = new CsvErrorDescription() { RowNr = lineNr, MissMatchedField = "Field: " + fieldNames[0] };
                             errorList.Add(error);
                         }
                         // A line with no separator yields one value, so the length check guards
                         // the second field.
                         if (values.Length < 2 || string.IsNullOrEmpty(values[1]))
                         {
-                            CsvErrorDescriiption error = new CsvErrorDescriiption() { RowNr = lineNr, MissMatchedField = "Field: " + fieldNames[1] };
+                            CsvErrorDescription error = new CsvErrorDescription() { RowNr = lineNr, MissMatchedField = "Field: " + fieldNames[1] };
                             errorList.Add(error);
                         }
                         // Stops after more than ten errors, so at most eleven are listed.

@@ -204,7 +204,7 @@ namespace CallView.FORMS.SMS
             {
                 // Only a file with no errors is loaded; otherwise up to eleven problems are
                 // listed.
-                List< CsvErrorDescriiption> errorList = CSV_Check.CheckFile(openFileDialog.FileName);
+                List< CsvErrorDescription> errorList = CSV_Check.CheckFile(openFileDialog.FileName);
                 if (errorList.Count == 0)
                 {
                     errorList = CSV_Check.CheckFile(openFileDialog.FileName);
@@ -223,7 +223,7 @@ namespace CallView.FORMS.SMS
                 else
                 {
                     StringBuilder errorSB = new StringBuilder("Missing data :\r\n");
-                    foreach (CsvErrorDescriiption err in errorList)
+                    foreach (CsvErrorDescription err in errorList)
                     {
                         errorSB.AppendLine("Row Number: " + err.RowNr +" " +  err.MissMatchedField);
                     }

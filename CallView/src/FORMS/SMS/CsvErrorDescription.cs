@@ -3,7 +3,7 @@ namespace CallView.FORMS.SMS
     /// <summary>
     /// One problem found in a CSV list: the row and the field name that is empty.
     /// </summary>
-    public class CsvErrorDescriiption
+    public class CsvErrorDescription
     {
         public int RowNr { set; get; }
         public string MissMatchedField { set; get; }
