@@ -52,7 +52,7 @@ namespace CallView.FORMS.CustomerCard
 
         /// <summary>
         /// Returns true on one or more matches. With several, the result list is shown and the pick
-        /// is finished in LvSerchResults_SelectionChanged. With exactly one, it loads at once.
+        /// is finished in LvSearchResults_SelectionChanged. With exactly one, it loads at once.
         /// Null, empty or no match returns false and leaves CardCompany as it was.
         /// </summary>
         public bool FindCompany(string somethingToFind)
@@ -64,7 +64,7 @@ namespace CallView.FORMS.CustomerCard
                 {
                     customerCard.lvCompanySearchResults.ItemsSource = null;
                     customerCard.lvCompanySearchResults.ItemsSource = found;
-                    customerCard.lvCompanySearchResults.SelectionChanged += LvSerchResults_SelectionChanged;
+                    customerCard.lvCompanySearchResults.SelectionChanged += LvSearchResults_SelectionChanged;
                     customerCard.lvCompanySearchResults.Visibility = Visibility.Visible;
                     return true;
                 }
@@ -79,11 +79,11 @@ namespace CallView.FORMS.CustomerCard
             }
             else return false;
         }
-        private void LvSerchResults_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void LvSearchResults_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // The handler unhooks itself, so only the first selection after a search loads a
             // company.
-            customerCard.lvCompanySearchResults.SelectionChanged -= LvSerchResults_SelectionChanged;
+            customerCard.lvCompanySearchResults.SelectionChanged -= LvSearchResults_SelectionChanged;
             customerCard.lvCompanySearchResults.Visibility = Visibility.Hidden;
             CardCompany = (Company)customerCard.lvCompanySearchResults.SelectedItem;
             PublishCompanyAccounts();

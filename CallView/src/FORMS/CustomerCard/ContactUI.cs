@@ -129,7 +129,7 @@ namespace CallView.FORMS.CustomerCard
         /// Phone2, 2 HomePhone, 3 Phonemobile1 and 4 Phonemobile2. Any other number changes
         /// nothing, and a non-numeric Tag makes Convert.ToInt16 throw.
         /// </summary>
-        public void AsignPhone(object sender, RoutedEventArgs e)
+        public void AssignPhone(object sender, RoutedEventArgs e)
         {
             if (CardContact == null) { CardContact = new Contact(); }
             short tag = Convert.ToInt16(((MenuItem)sender).Tag);
@@ -237,7 +237,7 @@ namespace CallView.FORMS.CustomerCard
                 // company's name is taken.
                 if (GetContactByAny(somethingToFind) > 1)
                 {
-                    customerCard.lvContactSearchResults.SelectionChanged += LvSerchResults_SelectionChanged;
+                    customerCard.lvContactSearchResults.SelectionChanged += LvSearchResults_SelectionChanged;
                     customerCard.lvContactSearchResults.Visibility = Visibility.Visible;
                     List<Company> company = customerCard.companyModel.GetCompanies(CardContact.CompanyIDList);
                     if (company.Count > 0) CardContact.Company = company[0].Name;
@@ -256,11 +256,11 @@ namespace CallView.FORMS.CustomerCard
             }
         }
 
-        public void LvSerchResults_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        public void LvSearchResults_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // Unhooks itself like the company search. Both controls are bound to the same
             // foundContacts, so the search list index is valid in the incoming combo.
-            customerCard.lvContactSearchResults.SelectionChanged -= LvSerchResults_SelectionChanged;
+            customerCard.lvContactSearchResults.SelectionChanged -= LvSearchResults_SelectionChanged;
             customerCard.lvContactSearchResults.Visibility = Visibility.Hidden;
             CardContact = (Contact)customerCard.lvContactSearchResults.SelectedItem;
             customerCard.cmbxIncomingContacts.SelectedIndex = customerCard.lvContactSearchResults.SelectedIndex;

@@ -450,7 +450,7 @@ namespace CallView.FORMS.CustomerCard
             {
 
             }
-            else ContactUI.AsignPhone(sender, e);
+            else ContactUI.AssignPhone(sender, e);
         }
         private void BtnCall_Click(object sender, RoutedEventArgs e)
         {
