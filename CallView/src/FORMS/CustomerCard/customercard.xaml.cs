@@ -59,7 +59,7 @@ namespace CallView.FORMS.CustomerCard
         /// lower than the saved position (nr = 2 → +160 px). inforowId identifies this card in
         /// expand requests and in EventCustomerCardClosed.
         /// </summary>
-        public CustomerCard(WebDataGetter webDataGetter, string phone, Core.Core core, int callStateNr, Guid inforowId, bool openManualy = true)
+        public CustomerCard(WebDataGetter webDataGetter, string phone, Core.Core core, int callStateNr, Guid inforowId, bool openManually = true)
         {
             this.core = core;
             this.inforowId = inforowId;
@@ -82,7 +82,7 @@ namespace CallView.FORMS.CustomerCard
             this.webDataGetter = webDataGetter;
             // Minimalist mode only applies to cards opened automatically for a call. A card opened
             // by hand always starts expanded.
-            if (core.settings.CustomerCardSetts.MinimalistMode && !openManualy)
+            if (core.settings.CustomerCardSetts.MinimalistMode && !openManually)
             {
                 imgCollapse.Source = new BitmapImage(new Uri("pack://application:,,,/CallView;component/Resources/Expand-WF.png", UriKind.RelativeOrAbsolute));
                 this.Height = collapsedHeight;
@@ -105,24 +105,24 @@ namespace CallView.FORMS.CustomerCard
             else
             {
 
-                int phonesNptNumberIndex = -1;
+                int phonesNotNumberIndex = -1;
                 foreach (char ch in phone)
                 {
                     if (ch < 48 || ch > 57)
                     {
                         // IndexOf finds the first occurrence of ch. That is this same position,
                         // because every earlier character is a digit.
-                        phonesNptNumberIndex = phone.IndexOf(ch);
+                        phonesNotNumberIndex = phone.IndexOf(ch);
                         break;
                     }
                 }
-                if (phonesNptNumberIndex == -1)
+                if (phonesNotNumberIndex == -1)
                 {
                     return phone;
                 }
                 else
                 {
-                    return phone.Remove(phonesNptNumberIndex);
+                    return phone.Remove(phonesNotNumberIndex);
                 }
             }
         }
