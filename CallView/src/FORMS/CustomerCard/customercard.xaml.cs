@@ -528,7 +528,7 @@ namespace CallView.FORMS.CustomerCard
             {
                 if ((e.OriginalSource as TabControl).Name == "tabCtrl")
                 {
-                    if (tabCtrl.SelectedIndex == 1) //company tab
+                    if (tabCtrl.SelectedIndex == COMPANY_TAB)
                     {
                         if (cmbxCompany.SelectedItem != null)
                         {
@@ -547,7 +547,7 @@ namespace CallView.FORMS.CustomerCard
                         }
                         this.btnAssign.Visibility = Visibility.Hidden;
                     }
-                    if (tabCtrl.SelectedIndex == 0) // contact tab
+                    if (tabCtrl.SelectedIndex == CONTACT_TAB)
                     {
                         this.btnAssign.Visibility = Visibility.Visible;
                     }
@@ -609,7 +609,7 @@ namespace CallView.FORMS.CustomerCard
         {
             this.txblIncomingCompany.Text = string.Empty;
             string curPhone = string.IsNullOrEmpty(_phone) ? phone : _phone;
-            if (tabCtrl.SelectedIndex == 0) // contact tab
+            if (tabCtrl.SelectedIndex == CONTACT_TAB)
             {
                 List<string> phones = new List<string>();
                 if (!string.IsNullOrEmpty(ContactUI.CardContact.Phone1))
@@ -659,7 +659,7 @@ namespace CallView.FORMS.CustomerCard
                 }
 
             }
-            if (tabCtrl.SelectedIndex == 1) // company tab
+            if (tabCtrl.SelectedIndex == COMPANY_TAB)
             {
                 if (ContactUI.CardContact.Id != 0)
                 {
@@ -762,7 +762,7 @@ namespace CallView.FORMS.CustomerCard
                 // reloads CardContact from the combo and reruns SetupCardOnFormLoaded.
                 this.customerCard.cmbxIncomingContacts.SelectedIndex = selectedContactIndex;
                 ContactUI.PublishCompanyComboboxByCompany(CompanyUI.CardCompany);
-                this.tabCtrl.SelectedIndex = 0;
+                this.tabCtrl.SelectedIndex = CONTACT_TAB;
                 ContactUI.NotifyPropertyChanged("CardContact");
             }
         }
