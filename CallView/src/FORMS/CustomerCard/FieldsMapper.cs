@@ -63,7 +63,7 @@ namespace CallView.FORMS.CustomerCard
                             var attrnode = (XElement)FindNode(map, (XElement)node, m.Key);
                             if (attrnode != null)
                             {
-                                var attrname = ((XElement)attrnode).Name.LocalName;
+                                var attrname = attrnode.Name.LocalName;
                                 // FindNode only returns elements whose local name equals the key,
                                 // so this check always passes.
                                 if (m.Key == attrname)

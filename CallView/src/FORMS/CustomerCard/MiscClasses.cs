@@ -84,7 +84,7 @@ namespace CallView.FORMS.CustomerCard
 
             // Users starts from a null array, so each entry carries the current user's database
             // ID, converted to long, and no users from elsewhere.
-            sdContact.Users = UsersArray.Add((long[])null, Convert.ToInt64(core.userDbID));
+            sdContact.Users = UsersArray.Add(null, Convert.ToInt64(core.userDbID));
         }
     }
 }

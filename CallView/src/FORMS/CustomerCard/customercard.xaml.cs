@@ -637,7 +637,7 @@ namespace CallView.FORMS.CustomerCard
                 if (phones.Count == 0)
                 {
                     txblIncomingPhone.Text = curPhone;
-                    txblIncomingPhone.Foreground = (SolidColorBrush)Brushes.Red;
+                    txblIncomingPhone.Foreground = Brushes.Red;
                 }
                 else
                 {
@@ -650,7 +650,7 @@ namespace CallView.FORMS.CustomerCard
                     }
                     else txblIncomingPhone.Text = phones[0];
 
-                    txblIncomingPhone.Foreground = (SolidColorBrush)Brushes.Black;
+                    txblIncomingPhone.Foreground = Brushes.Black;
                 }
                 txblIncomingPhone.Visibility = Visibility.Visible;
                 if (this.ContactUI.CardContact.CompanyIDList.Count > 0)
