@@ -101,7 +101,7 @@ namespace CallView.FORMS.CustomerCard
                             if (!string.IsNullOrEmpty(xmlData))
                             {
 
-                                FieldsMapper fieldsMapper = new FieldsMapper(phone, xmlData, customerCard,core.fieldsMap);
+                                new FieldsMapper(phone, xmlData, customerCard,core.fieldsMap);
                             }
                             else
                             {

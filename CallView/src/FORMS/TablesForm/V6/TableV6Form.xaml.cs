@@ -740,8 +740,7 @@ namespace CallView.FORMS.TablesForm.V6
                     if (dg.Name != "outgoingCalls"
                         && ((DataRowView) e.AddedCells.Last().Item).Row["subjectvecallresult"] != DBNull.Value)
                     {
-                        string s = ((DataRowView) e.AddedCells.Last().Item).Row["subjectvecallresult"].ToString();                        
-                        txbxEvaluationComment.Text = s;
+                        txbxEvaluationComment.Text = ((DataRowView) e.AddedCells.Last().Item).Row["subjectvecallresult"].ToString();
                     }
                     else
                     {
