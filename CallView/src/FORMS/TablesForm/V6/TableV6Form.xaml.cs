@@ -125,7 +125,7 @@ namespace CallView.FORMS.TablesForm.V6
                 // настраиваем связку выбранных столбцов и отбираем подходящие из общей таблицы
                 // затем сохраняем итоговую таблицу в объект 'dtResult'
 
-                if (reportType != 0)
+                if (reportType != AgentPropsEnum.None)
                 {
                     // A non-zero agent report type selects the agent table; when a group report
                     // type is also given, the group table below is built last and its dtResult
@@ -156,7 +156,7 @@ namespace CallView.FORMS.TablesForm.V6
             // ".cws" settings file is named after it.
             reportDataGrid.Name = dtResult.TableName;
 
-            if (reportType != 0)
+            if (reportType != AgentPropsEnum.None)
                 titleFirstPart = Application.Current.FindResource(reportType.ToString()).ToString();
 
             // When both report types are set, the group title overrides the agent title, in the
@@ -277,7 +277,7 @@ namespace CallView.FORMS.TablesForm.V6
                                                                             core.settings.calllsDbName,
                                                                             core.settings.pg_login, core.settings.pg_psw))
                 {
-                    if (reportType != 0)
+                    if (reportType != AgentPropsEnum.None)
                     {
                         SetupTableByAgentReportType(group, agent, start, end, conn, reportType);
                     }
