@@ -63,9 +63,9 @@ namespace CallView.FORMS.TablesForm.V6
         {
             button.ContextMenu = new ContextMenu();
 
-            // This covers domain filter values 0 to 2, starting at allCalls. The bound of 2 has to
+            // This covers domain filter values 0 to 2, starting at allCalls. The bound onlyPublic has to
             // change if values are added to the enum.
-            for (CallDomainFilterTypes dft = CallDomainFilterTypes.allCalls; (int)dft <= 2; dft++)
+            for (CallDomainFilterTypes dft = CallDomainFilterTypes.allCalls; dft <= CallDomainFilterTypes.onlyPublic; dft++)
             {
                 MenuItem mi = new MenuItem();
                 mi.Header = Application.Current.FindResource(dft.ToString());
@@ -98,7 +98,7 @@ namespace CallView.FORMS.TablesForm.V6
         /// </summary>
         private static void SetIncLevel_1_MenuItems(MenuItem mItem)
         {
-            for (CallResultFilterTypes crft = CallResultFilterTypes.allCalls; (int)crft <= 3; crft++)
+            for (CallResultFilterTypes crft = CallResultFilterTypes.allCalls; crft <= CallResultFilterTypes.notServed; crft++)
             {
                 MenuItem mi = new MenuItem();
                 mi.Header = Application.Current.FindResource(crft.ToString());
@@ -117,7 +117,7 @@ namespace CallView.FORMS.TablesForm.V6
 
         /// <summary>
         /// For outgoing calls, the submenu has allCalls followed by the range from outAnswered to
-        /// value 6.
+        /// outNotAnswered.
         /// </summary>
         private static void SetOutLevel_1_MenuItems(MenuItem mItem)
         {
@@ -133,7 +133,7 @@ namespace CallView.FORMS.TablesForm.V6
 
             mItem.Items.Add(mi);
 
-            for (CallResultFilterTypes crft = CallResultFilterTypes.outAnswered; (int)crft <= 6; crft++)
+            for (CallResultFilterTypes crft = CallResultFilterTypes.outAnswered; crft <= CallResultFilterTypes.outNotAnswered; crft++)
             {
                 MenuItem mi_Level_2 = new MenuItem();
                 mi_Level_2.Header = Application.Current.FindResource(crft.ToString());
@@ -153,7 +153,7 @@ namespace CallView.FORMS.TablesForm.V6
         }
 
         /// <summary>
-        /// For lost calls, the submenu has allCalls followed by the range from lost to value 4.
+        /// For lost calls, the submenu has allCalls followed by the range from lost to onlyMyCalls.
         /// </summary>
         private static void SetLostLevel_1_MenuItems(MenuItem mItem)
         {
@@ -169,7 +169,7 @@ namespace CallView.FORMS.TablesForm.V6
 
             mItem.Items.Add(mi);
 
-            for (CallResultFilterTypes crft = CallResultFilterTypes.lost; (int)crft <= 4; crft++)
+            for (CallResultFilterTypes crft = CallResultFilterTypes.lost; crft <= CallResultFilterTypes.onlyMyCalls; crft++)
             {
                 MenuItem mi_Level_2 = new MenuItem();
                 mi_Level_2.Header = Application.Current.FindResource(crft.ToString());
