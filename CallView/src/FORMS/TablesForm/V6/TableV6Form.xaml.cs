@@ -546,7 +546,7 @@ namespace CallView.FORMS.TablesForm.V6
             reportDataGrid.Focus();
         }
 
-        #region Constacts Event Handlers
+        #region Contacts Event Handlers
         private void miContact0_Click(object sender, RoutedEventArgs e)
         {
             Actions.AddToServerPhonesList(this, sender, e);
