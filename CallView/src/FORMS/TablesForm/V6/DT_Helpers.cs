@@ -9,9 +9,9 @@ namespace CallView.FORMS.TablesForm.V6
     {
         /// <summary>
         /// Copies the rows of source into target (a clone of it), numbers them in the column "Nr",
-        /// reads the saved layout of the table ("TableName.cws") into colWidthes and applies its sort.
+        /// reads the saved layout of the table ("TableName.cws") into colWidths and applies its sort.
         /// </summary>
-        public static void FormatFillDataTable(List<string> colWidthes, DataTable source, ref DataTable target)
+        public static void FormatFillDataTable(List<string> colWidths, DataTable source, ref DataTable target)
         {
             int nr = 1;
             foreach (DataRow row in source.Rows)
@@ -25,8 +25,8 @@ namespace CallView.FORMS.TablesForm.V6
                     added["subjectvecallresult"] = Application.Current.FindResource(added["subjectvecallresult"].ToString()).ToString();
             }
             target.AcceptChanges();
-            ParametersHelpers.PopulateColumnsWidthList(target, colWidthes);
-            target.DefaultView.Sort = ParametersHelpers.GetSortDescription(colWidthes);
+            ParametersHelpers.PopulateColumnsWidthList(target, colWidths);
+            target.DefaultView.Sort = ParametersHelpers.GetSortDescription(colWidths);
         }
     }
 }

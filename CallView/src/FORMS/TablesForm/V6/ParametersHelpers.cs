@@ -15,30 +15,30 @@ namespace CallView.FORMS.TablesForm.V6
     /// </summary>
     class ParametersHelpers
     {
-        public static void PopulateColumnsWidthList(DataTable dtResult, List<string> colWidthes)
+        public static void PopulateColumnsWidthList(DataTable dtResult, List<string> colWidths)
         {
             // A missing file leaves the list untouched, so any defaults already in it stay in
             // place.
             if (File.Exists(dtResult.TableName + ".cws"))
             {
-                colWidthes.Clear();
+                colWidths.Clear();
                 using (StreamReader sr = new StreamReader(dtResult.TableName + ".cws"))
                 {
                     while (!sr.EndOfStream)
                     {
                         string line = sr.ReadLine();
-                        colWidthes.Add(line);
+                        colWidths.Add(line);
                     }
                 }
             }
         }
 
-        public static void SetColumnsWidthFromList(TableV6Form tf, DataGrid reportDataGrid, List<string> colWidthes)
+        public static void SetColumnsWidthFromList(TableV6Form tf, DataGrid reportDataGrid, List<string> colWidths)
         {
             ContextMenu columnsVisibilityContextMenu;
             // With no saved parameters, the column visibility menu is not built and the button's
             // existing menu is kept.
-            if (colWidthes.Count == 0) return;
+            if (colWidths.Count == 0) return;
 
             columnsVisibilityContextMenu = new ContextMenu();
             // StaysOpen, together with StaysOpenOnClick on the items, lets several columns be
@@ -56,7 +56,7 @@ namespace CallView.FORMS.TablesForm.V6
                         reportDataGrid.Columns[colId].Visibility = Visibility.Visible;
                 }
             };
-            foreach (string ci in colWidthes)
+            foreach (string ci in colWidths)
             {
                 for (int i = 0; i < reportDataGrid.Columns.Count; i++)
                 {
@@ -140,7 +140,7 @@ namespace CallView.FORMS.TablesForm.V6
             tf.btnColumnsVisibility.ContextMenu = columnsVisibilityContextMenu;
         }
 
-        public static void SaveTableParameters(TableV6Form tf, DataGrid reportDataGrid, List<string> colWidthes)
+        public static void SaveTableParameters(TableV6Form tf, DataGrid reportDataGrid, List<string> colWidths)
         {
             // The file is named from the grid's Name, but it is read back from the DataTable's
             // TableName. Both must be the same for the saved settings to be restored.
@@ -170,7 +170,7 @@ namespace CallView.FORMS.TablesForm.V6
                 {
                     // If the grid has no active sort, the previously loaded sort string is written
                     // again so it survives the save.
-                    sw.WriteLine("sdv:" + GetSortDescription(colWidthes));
+                    sw.WriteLine("sdv:" + GetSortDescription(colWidths));
                 }
 
                 sw.WriteLine("x:" + tf.Left);
@@ -184,9 +184,9 @@ namespace CallView.FORMS.TablesForm.V6
         /// Returns the text after the first colon of the first "sdv" line, or an empty string if
         /// there is none.
         /// </summary>
-        public static string GetSortDescription(List<string> colWidthes)
+        public static string GetSortDescription(List<string> colWidths)
         {
-            foreach (string ci in colWidthes)
+            foreach (string ci in colWidths)
             {
                 if (ci.Split(':')[0] == "sdv")
                 {

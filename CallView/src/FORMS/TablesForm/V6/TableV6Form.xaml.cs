@@ -26,7 +26,7 @@ namespace CallView.FORMS.TablesForm.V6
     {
         #region Fields
         Binding colorBinding = new Binding();
-        List<string> colWidthes = new List<string>();
+        List<string> colWidths = new List<string>();
         DivertTypesDictionary ddic = new DivertTypesDictionary();
         public Core.Core core { get; set; }
 
@@ -199,7 +199,7 @@ namespace CallView.FORMS.TablesForm.V6
                         // and column formatting into the empty copy.
                         dtResult = dtPrimary.Clone();
                         dtResult.TableName = "outgoingCalls";                        
-                        DT_Helpers.FormatFillDataTable(colWidthes, dtPrimary, ref dtResult);
+                        DT_Helpers.FormatFillDataTable(colWidths, dtPrimary, ref dtResult);
                         
                         // The filter button's Tag carries the table name, so the filter menu
                         // builds options for this kind of report.
@@ -218,7 +218,7 @@ namespace CallView.FORMS.TablesForm.V6
                         PG_Global.GetTableAllIncCallsByAgent(groups, agents, start, end, conn, ref dtPrimary);
                         dtResult = dtPrimary.Clone();
                         dtResult.TableName = "incomingCalls";
-                        DT_Helpers.FormatFillDataTable(colWidthes, dtPrimary, ref dtResult);
+                        DT_Helpers.FormatFillDataTable(colWidths, dtPrimary, ref dtResult);
 
                         btnFilter.Tag = dtResult.TableName;
                         MenuItemHelpers.SetFilterOptions(btnFilter, this);
@@ -247,7 +247,7 @@ namespace CallView.FORMS.TablesForm.V6
                             dtResult = dtPrimary.Clone();
                             dtResult.TableName = "lostCalls";
                             
-                            DT_Helpers.FormatFillDataTable(colWidthes, dtPrimary, ref dtResult);
+                            DT_Helpers.FormatFillDataTable(colWidths, dtPrimary, ref dtResult);
 
                             btnFilter.Tag = dtResult.TableName;
                             MenuItemHelpers.SetFilterOptions(btnFilter, this);                        
@@ -306,13 +306,13 @@ namespace CallView.FORMS.TablesForm.V6
         private void btnRefresh_Click(object sender, RoutedEventArgs e)
         {
             // сохраняем параметры столбцов в файл и список
-            ParametersHelpers.SaveTableParameters(this, reportDataGrid, colWidthes);
+            ParametersHelpers.SaveTableParameters(this, reportDataGrid, colWidths);
             
             // обновляем данные
             RefreshUI();
             
             // восстанавливаем параметры столбцов             
-            ParametersHelpers.SetColumnsWidthFromList(this, reportDataGrid, colWidthes);
+            ParametersHelpers.SetColumnsWidthFromList(this, reportDataGrid, colWidths);
         }
 
         private void btnCallBack_Click(object sender, RoutedEventArgs e)
@@ -369,7 +369,7 @@ namespace CallView.FORMS.TablesForm.V6
         {
             // Widths are saved before filtering, since the filter handler rebinds the grid and
             // restores widths from this list.
-            ParametersHelpers.SaveTableParameters(this, reportDataGrid, colWidthes);
+            ParametersHelpers.SaveTableParameters(this, reportDataGrid, colWidths);
             OpenButtonContextMenu(sender);
         }
 
@@ -611,13 +611,13 @@ namespace CallView.FORMS.TablesForm.V6
             // computed from the data, and applied.
             if (File.Exists(reportDataGrid.Name + ".cws"))
             {
-                ParametersHelpers.SetColumnsWidthFromList(this, reportDataGrid, colWidthes);
+                ParametersHelpers.SetColumnsWidthFromList(this, reportDataGrid, colWidths);
             }
             else
             {
-                ParametersHelpers.SaveTableParameters(this, reportDataGrid, colWidthes);
-                ParametersHelpers.PopulateColumnsWidthList(dtResult, colWidthes);
-                ParametersHelpers.SetColumnsWidthFromList(this, reportDataGrid, colWidthes);
+                ParametersHelpers.SaveTableParameters(this, reportDataGrid, colWidths);
+                ParametersHelpers.PopulateColumnsWidthList(dtResult, colWidths);
+                ParametersHelpers.SetColumnsWidthFromList(this, reportDataGrid, colWidths);
             }
 
         }
@@ -629,7 +629,7 @@ namespace CallView.FORMS.TablesForm.V6
             core.ClosingCallViewEvent -= Core_ClosingSupervisorEvent;
             MenuItemHelpers.FilterArgumentsReadyEvent -= MenuItemHelpers_FilterArgumentsReadyEvent;
 
-            ParametersHelpers.SaveTableParameters(this, reportDataGrid, colWidthes);
+            ParametersHelpers.SaveTableParameters(this, reportDataGrid, colWidths);
 
             reportDataGrid.ItemsSource = null;
             // dtPrimary is null if no report type built a table, and then this line throws.
@@ -821,11 +821,11 @@ namespace CallView.FORMS.TablesForm.V6
             // Filtering always starts from the unfiltered dtPrimary, so successive filters replace
             // each other instead of stacking.
             dtResult.Clear();
-            DT_Helpers.FormatFillDataTable(colWidthes,
+            DT_Helpers.FormatFillDataTable(colWidths,
                 filter.ApplyFilter(dtPrimary, FilterSection.CallState).Copy(), ref dtResult);
 
             SetupUI(group, agent, start, end, reportType, gReportType);
-            ParametersHelpers.SetColumnsWidthFromList(this, reportDataGrid, colWidthes);
+            ParametersHelpers.SetColumnsWidthFromList(this, reportDataGrid, colWidths);
 
         }
 
