@@ -238,7 +238,7 @@ namespace DSS_Panel
                 System.Windows.Controls.Grid.SetRow(btn_dss, i);
 
                 dss_nm.MouseDoubleClick += new System.Windows.Input.MouseButtonEventHandler(dss_nm_DoubleClick);
-                btn_dss.Click += new System.Windows.RoutedEventHandler(btn_dss1_Click);
+                btn_dss.Click += new System.Windows.RoutedEventHandler(btn_dss_Click);
             }
 
             dss_block_nr = _dss_block_nr;

@@ -14,7 +14,7 @@ namespace DSS_Panel
                 {
                     if (dss_nm_edit.Equals(el))
                     {
-                        dss_nm_edit.KeyDown += new System.Windows.Input.KeyEventHandler(dsss_nm_KeyDown);
+                        dss_nm_edit.KeyDown += new System.Windows.Input.KeyEventHandler(dss_nm_KeyDown);
                         dss_nm_edit.Background = System.Windows.Media.Brushes.LightSkyBlue;
                         dss_nm_edit.Focusable = true;
                         dss_nm_edit.Focus();
@@ -24,7 +24,7 @@ namespace DSS_Panel
             }
         }
 
-        private void dsss_nm_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        private void dss_nm_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
             System.Windows.Controls.TextBox tb_dss = (System.Windows.Controls.TextBox)sender;
             if (e.Key == System.Windows.Input.Key.Return)
@@ -37,7 +37,7 @@ namespace DSS_Panel
                 tb_dss.Clear();
                 tb_dss.Text = cur_tag_[4];
                 tb_dss.Background = System.Windows.Media.Brushes.Transparent;
-                tb_dss.KeyDown -= new System.Windows.Input.KeyEventHandler(dsss_nm_KeyDown);
+                tb_dss.KeyDown -= new System.Windows.Input.KeyEventHandler(dss_nm_KeyDown);
                 tb_dss.Focusable = false;
                 System.Windows.Input.Keyboard.Focus(rect);
 
@@ -69,14 +69,14 @@ namespace DSS_Panel
                 string[] cur_tag_ = (string[])tb_dss.Tag;
                 System.Array.Copy(cur_tag_, (string[])tb_dss.Tag, 5);
                 tb_dss.Background = System.Windows.Media.Brushes.Transparent;
-                tb_dss.KeyDown -= new System.Windows.Input.KeyEventHandler(dsss_nm_KeyDown);
+                tb_dss.KeyDown -= new System.Windows.Input.KeyEventHandler(dss_nm_KeyDown);
                 tb_dss.Focusable = false;
                 tb_dss.Text = cur_tag_[4];
                 System.Windows.Input.Keyboard.Focus(rect);
             }
         }
 
-        private void btn_dss1_Click(object sender, System.Windows.RoutedEventArgs e)
+        private void btn_dss_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             if (!Core.GetFromDN.CheckControlAbility(Core.Core.MyPortType))
                 return;
