@@ -97,12 +97,12 @@ namespace DSS_Panel
                 Save(dss_settings);
             }
 
-            // SettSerialize loads only when dss_settings is null, so clearing it forces a fresh
+            // SettDeserialize loads only when dss_settings is null, so clearing it forces a fresh
             // read of the file.
             dss_settings = null;
 
             // desterilaizarea setarilor cu extensii si grupuri
-            SettSerialize();
+            SettDeserialize();
             // end            
 
             return dss_settings;
@@ -112,7 +112,7 @@ namespace DSS_Panel
         /// Reads the layout file. Any open or parse failure yields an empty list instead of an
         /// exception.
         /// </summary>
-        public void SettSerialize()
+        public void SettDeserialize()
         {
             if (dss_settings == null)
             {
