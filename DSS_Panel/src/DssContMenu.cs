@@ -478,14 +478,14 @@ namespace DSS_Panel
 
 
         //DEVICES LIST
-        private List<string> ChoosedDeviceList(string choise)
+        private List<string> ChoosedDeviceList(string choice)
         {
             // Both lists are cleared on every category change. choosed_parms_list is also filled
             // here but is cleared again in FillListBox.
             choosedDN.Clear();
             selectedDN.Clear();
 
-            switch (choise)
+            switch (choice)
             {
                 case "EXT":
                     foreach (string[] item in avail_dev_list)

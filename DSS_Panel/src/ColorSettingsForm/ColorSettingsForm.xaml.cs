@@ -177,9 +177,9 @@ namespace DSS_Panel.ColorSettingsForm
         /// Seeds the picker with the current colour, for example "#FFFF0000", and opens it in
         /// canvas mode.
         /// </summary>
-        private void OpenColorPicker(string idleColor)
+        private void OpenColorPicker(string color)
         {
-            colorPicker.SelectedColor = (Color)(ColorConverter.ConvertFromString(idleColor));
+            colorPicker.SelectedColor = (Color)(ColorConverter.ConvertFromString(color));
             colorPicker.ColorMode = ColorMode.ColorCanvas;
             colorPicker.IsOpen = true;
         }
