@@ -124,7 +124,7 @@ namespace DSS_Panel
             }
 
             colDef = new System.Windows.Controls.ColumnDefinition();
-            colDef.Width = (System.Windows.GridLength)new System.Windows.GridLengthConverter().ConvertFromString("34");
+            colDef.Width = (System.Windows.GridLength)gl_converter.ConvertFromString("34");
             DSS_MainGrid.ColumnDefinitions.Add(colDef);
 
             colDef = new System.Windows.Controls.ColumnDefinition();
@@ -256,11 +256,7 @@ namespace DSS_Panel
                 if (item[2] == "station")
                     color = item[1] == myExt ? DevStates[index] == "canceling" ? colorSettings.myExtIdleBrush : colorSettings.myExtInUseBrush : DevStates[index] == "canceling" ? colorSettings.extIdleBrush : colorSettings.inUseBrush;
                 if (item[2] == "networkInterface")
-                {
-                    System.Windows.Media.SolidColorBrush col = DevStates[index] == "canceling" ? colorSettings.coLineBrush : colorSettings.inUseBrush;
-                    color = col;
-                    color = col;
-                }
+                    color = DevStates[index] == "canceling" ? colorSettings.coLineBrush : colorSettings.inUseBrush;
                 if (item[2] == "group")
                     color = DevStates[index] == "canceling" ? colorSettings.groupBrush : colorSettings.inUseBrush;
                 if (item[2] == "onetouch")

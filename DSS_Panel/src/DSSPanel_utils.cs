@@ -7,8 +7,7 @@ namespace DSS_Panel
         {
             this.Dispatcher.Invoke(new System.Action(() =>
             {
-                string device = deviceState.device; string deviceCallState = deviceState.deviceCallState; string CallID = deviceState.callID; string newCallID = deviceState.newCallID; string scID = deviceState.scID;
-                this.DeviceStateReceived(device, deviceCallState, CallID, newCallID, scID);
+                this.DeviceStateReceived(deviceState.device, deviceState.deviceCallState, deviceState.callID, deviceState.newCallID, deviceState.scID);
             }));
         }
 
@@ -17,8 +16,7 @@ namespace DSS_Panel
 
             this.Dispatcher.Invoke(new System.Action(() =>
             {
-                string device = deviceState.device; string deviceCallState = deviceState.deviceServiceState; string CallID = null;  string newCallID = null;  string scID = null;
-                this.DeviceStateReceived(device, deviceCallState, CallID, newCallID,  scID);
+                this.DeviceStateReceived(deviceState.device, deviceState.deviceServiceState, null, null, null);
             }));
         }
 
@@ -206,7 +204,7 @@ namespace DSS_Panel
                             if (itemChild is System.Windows.Controls.Button)
                             {
                                 System.Windows.Controls.Button child = (System.Windows.Controls.Button)itemChild;
-                                if ((int)child.Tag == dss_parms_list.IndexOf((string[])item))
+                                if ((int)child.Tag == dss_parms_list.IndexOf(item))
                                 {
                                     child.ToolTip = null;
                                     child.Background = BtnDssBackColor;
