@@ -382,7 +382,7 @@ namespace DSS_Panel
                 if(i >= lowerlimit & i< upperlimit) { colRemainder = i - lowerlimit; break; }
             }
 
-            Grid.SetColumn(element, column * 5 +2);// fixed * 5 + 2. 2  empty column lefttop  added package contains Butoons
+            Grid.SetColumn(element, column * 5 +2);
             Grid.SetRow(element, 5);
             if (colRemainder > 4) Grid.SetRow(element, 0);
             Grid.SetRowSpan(element, 5);
