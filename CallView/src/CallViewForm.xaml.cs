@@ -414,7 +414,7 @@ namespace CallView
                     // Commands raised through On_CallCommandReceived reach the PBX only through
                     // this subscription. When cController is null at assignment,
                     // EvtSendCallCommand stays empty and every call command is silently dropped.
-                    EvtSendCallCommand += new SendRequestdHandler(core.cController.requestTransmitter.ProsessCommand);
+                    EvtSendCallCommand += new SendRequestHandler(core.cController.requestTransmitter.ProsessCommand);
                 }
                 ChatOpenRequestEvent += core.callViewForm_ChatOpenRequestEvent;
                 core.EventCustomerCardCallRequest += Core_EventCustomerCardCallRequest;
@@ -437,7 +437,7 @@ namespace CallView
 
                 if (core.cController != null)
                 {
-                    EvtSendCallCommand -= new SendRequestdHandler(core.cController.requestTransmitter.ProsessCommand);
+                    EvtSendCallCommand -= new SendRequestHandler(core.cController.requestTransmitter.ProsessCommand);
                 }
                 ChatOpenRequestEvent -= core.callViewForm_ChatOpenRequestEvent;
                 core.EventCustomerCardCallRequest -= Core_EventCustomerCardCallRequest;
@@ -1814,7 +1814,7 @@ namespace CallView
         /// <summary>
         /// Event invoked when a call command is to be sent
         /// </summary>
-        public event SendRequestdHandler EvtSendCallCommand;
+        public event SendRequestHandler EvtSendCallCommand;
         public void On_CallCommandReceived(CommandState command)
         {
             if (EvtSendCallCommand != null)

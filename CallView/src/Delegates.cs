@@ -68,7 +68,7 @@ namespace CallView
     public delegate void CommandSendingHandler(CommandState cli_command);
 
     /// <summary>
-    /// Defines the <see cref="SendRequestdHandler" />
+    /// Defines the <see cref="SendRequestHandler" />
     /// </summary>
-    public delegate void SendRequestdHandler(CommandState command);
+    public delegate void SendRequestHandler(CommandState command);
 }

@@ -10,7 +10,7 @@ namespace CallView
     /// </summary>
     public partial class GroupLoginForm : Window
     {
-        public event SendRequestdHandler EvtSendCallCommand;
+        public event SendRequestHandler EvtSendCallCommand;
 
         private CallViewForm callView;
 
