@@ -7,8 +7,8 @@ namespace CallView
     public class FilterArguments
     {
         public LostInGroupFilterTypes LostCallFilterType{get;set;}
-        public CallDomainFilterTypes CallDomainFiterType{get;set;}
-        public CallResultFilterTypes CallStatetFilterType { get; set; }
+        public CallDomainFilterTypes CallDomainFilterType{get;set;}
+        public CallResultFilterTypes CallStateFilterType { get; set; }
 
         public string group = string.Empty;
         public string agent = string.Empty;

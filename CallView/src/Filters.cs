@@ -45,10 +45,10 @@ namespace CallView
         //2 - применим только direction и результат (звонит, лоч, не обслужено и т.д.)
         public DataTable ApplyFilter(DataTable dt, FilterSection args = FilterSection.CallState)
         {
-            // dts starts with the schema and no rows. If CallDomainFiterType matches no case, it
+            // dts starts with the schema and no rows. If CallDomainFilterType matches no case, it
             // stays empty and every result filter below sees nothing.
             DataTable dts = dt.Clone();
-            switch (filterArg.CallDomainFiterType)
+            switch (filterArg.CallDomainFilterType)
             {
                 case CallDomainFilterTypes.allCalls:
                     // нет фильтра
@@ -66,7 +66,7 @@ namespace CallView
             
             // The result filter reads dts, so it only sees rows that passed the direction filter
             // above.
-            switch (filterArg.CallStatetFilterType)
+            switch (filterArg.CallStateFilterType)
             {
                 case CallResultFilterTypes.allCalls:
                     //не применяем фильтр

@@ -29,7 +29,7 @@ namespace CallView.Tests
         static int[] Filter(CallDomainFilterTypes domain, CallResultFilterTypes result, string group = "", string agent = "")
         {
             DataTable dt = Report();
-            FilterArguments fa = new FilterArguments { CallDomainFiterType = domain, CallStatetFilterType = result, group = group, agent = agent };
+            FilterArguments fa = new FilterArguments { CallDomainFilterType = domain, CallStateFilterType = result, group = group, agent = agent };
             return new Filters(dt, fa).ApplyFilter(dt, FilterSection.CallState).AsEnumerable().Select(r => r.Field<int>("id")).ToArray();
         }
 

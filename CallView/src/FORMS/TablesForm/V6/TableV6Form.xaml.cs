@@ -811,7 +811,7 @@ namespace CallView.FORMS.TablesForm.V6
             if (menu != btnFilter.ContextMenu) return;
             // The lost-call report also filters by group and agent, so those are passed only for
             // that type.
-            var fa = new FilterArguments { CallDomainFiterType = domainArg, CallStatetFilterType = resultArg };
+            var fa = new FilterArguments { CallDomainFilterType = domainArg, CallStateFilterType = resultArg };
             if (gReportType == GroupPropsEnum.Lost)
             {
                 fa.group = group;
