@@ -16,7 +16,7 @@ namespace CallView
     public class CallStateVisualizator:InfoRow
     {
 
-        #region CALL TIMWERS
+        #region CALL TIMERS
 
         System.Windows.Forms.Timer incoming_timer;
         System.Windows.Forms.Timer hold_timer;

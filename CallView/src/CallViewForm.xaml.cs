@@ -559,7 +559,7 @@ namespace CallView
             }
         }
         #endregion
-        #region Customer card launch from CkientInfoModel
+        #region Customer card launch from ClientInfoModel
 
         private void ContactModel_EventContactModelInitialized()
         {
