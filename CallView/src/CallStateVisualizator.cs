@@ -1985,16 +1985,16 @@ namespace CallView
                     case "alerting":
                         // Answer and redirect are offered only for port types 2 to 13, excluding
                         // mkt; other port types get no buttons.
-                        if ((int)Core.Core.MyPortType >= 2 && 
-                                 (int)Core.Core.MyPortType < 14 && Core.Core.MyPortType!=CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType.mkt)
+                        if (Core.Core.MyPortType >= CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType.apt && 
+                                 Core.Core.MyPortType < CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType.sip && Core.Core.MyPortType!=CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType.mkt)
                                 ButtonsVisualization("ANSWER", "REDIRECT", "");
                         else 
                             ButtonsVisualization("", "", "");
                         break;
 
                     case "alerting_fwd":
-                        if ((int)Core.Core.MyPortType >= 2 && 
-                                (int)Core.Core.MyPortType < 14 && 
+                        if (Core.Core.MyPortType >= CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType.apt && 
+                                Core.Core.MyPortType < CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType.sip && 
                                 Core.Core.MyPortType != CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType.mkt)
                             ButtonsVisualization("ANSWER", "REDIRECT", "");
                         else
@@ -2002,8 +2002,8 @@ namespace CallView
                         break;
 
                     case "alerting_fwd_na":
-                        if ((int)Core.Core.MyPortType >= 2 && 
-                                (int)Core.Core.MyPortType < 14 && 
+                        if (Core.Core.MyPortType >= CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType.apt && 
+                                Core.Core.MyPortType < CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType.sip && 
                                 Core.Core.MyPortType != CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType.mkt)
                             ButtonsVisualization("ANSWER", "REDIRECT", "");
                         else
@@ -2139,8 +2139,8 @@ namespace CallView
                                 // other entry leaves just the action label.
                                 if (saa.Split(':')[0] == MyExt)
                                 {
-                                    if ((int)Core.Core.MyPortType >= 2 && 
-                                        (int)Core.Core.MyPortType < 14 && 
+                                    if (Core.Core.MyPortType >= CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType.apt && 
+                                        Core.Core.MyPortType < CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType.sip && 
                                         Core.Core.MyPortType != CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType.mkt)
                                         ButtonsVisualization("ANSWER GROUP", "", estGrButtonLabel);
                                     else
@@ -2160,8 +2160,8 @@ namespace CallView
                             ButtonsVisualization("", "", "");
                             if (alerting_dev == MyExt || alerting_dev == MyNamedExt)
                             {
-                                if ((int)Core.Core.MyPortType >= 2 &&
-                                (int)Core.Core.MyPortType < 14 && 
+                                if (Core.Core.MyPortType >= CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType.apt &&
+                                Core.Core.MyPortType < CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType.sip && 
                                 Core.Core.MyPortType !=
                                     CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType.mkt)
                                     ButtonsVisualization("ANSWER", "REDIRECT", estGrButtonLabel);
@@ -2185,8 +2185,8 @@ namespace CallView
 
                         if (grAlCheckResult.StartsWith("YES"))
                         {
-                            if ((int)Core.Core.MyPortType >= 2 &&
-                                (int)Core.Core.MyPortType < 14 && 
+                            if (Core.Core.MyPortType >= CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType.apt &&
+                                Core.Core.MyPortType < CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType.sip && 
                                 Core.Core.MyPortType!=CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType.mkt)
                                 ButtonsVisualization("ANSWER GROUP","",estGrButtonLabelFwdNa);
                             else 
@@ -2202,8 +2202,8 @@ namespace CallView
                             ButtonsVisualization("", "", "");
                             if (alerting_dev == MyExt || alerting_dev == MyNamedExt) 
                             {
-                                if ((int)Core.Core.MyPortType >= 2 && 
-                                    (int)Core.Core.MyPortType < 14 && 
+                                if (Core.Core.MyPortType >= CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType.apt && 
+                                    Core.Core.MyPortType < CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType.sip && 
                                     Core.Core.MyPortType != CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType.mkt)
                                     ButtonsVisualization("ANSWER", "REDIRECT", estGrButtonLabelFwdNa);
                                 else

@@ -124,7 +124,7 @@ namespace CallView
                     {
                         a.globStPanel.Visibility = Visibility.Visible;
                     }
-                    else if ((int)Core.Core.MyPortType != 20 && (int)Core.Core.MyPortType != 14)
+                    else if (Core.Core.MyPortType != CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType.sip_UT && Core.Core.MyPortType != CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType.sip)
                     {
                         a.globStPanel.Visibility = Visibility.Collapsed;
                     }
@@ -220,7 +220,7 @@ namespace CallView
             else
             {
                 // For port types 20 and 14, the panel stays visible even when the ringer is off.
-                if((int)Core.Core.MyPortType == 20 || (int)Core.Core.MyPortType == 14)
+                if(Core.Core.MyPortType == CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType.sip_UT || Core.Core.MyPortType == CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType.sip)
                     infoRowNew.globStPanel.Visibility = Visibility.Visible;
                 else
                     infoRowNew.globStPanel.Visibility = Visibility.Collapsed;
