@@ -129,7 +129,7 @@ namespace CallView
                         a.globStPanel.Visibility = Visibility.Collapsed;
                     }
                     // Refresh Customer Card
-                    if(core.settings.CustomerCardSetts.RunCardOnEvt == 3)
+                    if((CallEventsToRunCard)core.settings.CustomerCardSetts.RunCardOnEvt == CallEventsToRunCard.answeredCall)
                     { 
                         if(CallSt.CallStatus == "established" || CallSt.CallStatus == "co_to_ext_screened_transferred")
                         {
