@@ -321,10 +321,9 @@ namespace CallView
         /// first so a tick cannot flip a colour halfway through the reset, and started again at the
         /// end.
         /// </summary>
-        public int RefreshLabels(int _width)
+        public int RefreshLabels(int width)
         {
             
-            int width = _width;
             incoming_timer.Stop();
             hold_timer.Stop();
 
@@ -509,10 +508,8 @@ namespace CallView
         /// <summary>
         /// Applies the current call state to the row and returns the width it was given.
         /// </summary>
-        public int Stat_Check(int yPos, int _width, bool redraw = false)
+        public int Stat_Check(int yPos, int width, bool redraw = false)
         {
-            bool hv = true;
-            int width = _width;
 
 
             // Row slots are 24 units high with a 5-unit top offset, so row 0 sits at 5, row 3 at
@@ -973,7 +970,7 @@ namespace CallView
                                 connected_dev_held = true;
                             }
                         }
-                        else if (connectedIsCalled == hv)
+                        else if (connectedIsCalled)
                         {
                             if (dir_zone.Remove(5) == "INC_L")
                             {
@@ -1967,18 +1964,14 @@ namespace CallView
         /// </summary>
         void ButtonsVisualization()
         {
-            bool val = true;
-            
             btnStPanel.Visibility = Visibility.Visible;
 
             //fast check control - cancel if no control ability 
             if (Core.GetFromDN.CheckControlAbility(Core.Core.MyPortType) == false) return; 
 
 
-            bool va = (call_subj == MyExt || call_subj == MyNamedExt ? true : false);
-
             //Define buttons visualization for my call states
-            if(va==val) 
+            if (call_subj == MyExt || call_subj == MyNamedExt)
             {
                 switch (this.status)
                 {

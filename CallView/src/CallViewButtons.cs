@@ -54,9 +54,7 @@ namespace CallView
                         case "ANSWER":
                             // Only the first rights row is consulted. Users with door-open rights
                             // get an assign box when answering.
-                            System.Data.DataRow rules = Core.Core.rights.Rows[0];
-                            UserRigths code = UserRigths.DoorOpen;
-                            if (Convert.ToBoolean(rules[code.ToString()]) == true && !CheckMyExtIsConnected())
+                            if (Convert.ToBoolean(Core.Core.rights.Rows[0][UserRigths.DoorOpen.ToString()]) == true && !CheckMyExtIsConnected())
                             {
                                 Assigner = new AssignBox(cvf.InfoRowsList[yPos].Calling_dev, cvf);
                                 Assigner.Show();
@@ -196,18 +194,17 @@ namespace CallView
                             cvf.On_CallCommandReceived(cState);
                             break;
                         case "REDIRECT":
-                            string shortCon = shortConnectionID;
                             if (cvf.dialer != null)
                             {
                                 cvf.dialer.WindowState = WindowState.Normal;
-                                cvf.dialer.Reload(cvf.core, shortCon, "redirect");
+                                cvf.dialer.Reload(cvf.core, shortConnectionID, "redirect");
                                 return;
                             }
                             else
                             {
                                 // A dialer is created only once. Later uses reload the existing
                                 // window instead of opening a new one.
-                                cvf.dialer = new Dialer(cvf.core, shortCon, "redirect", cvf.Left, cvf.Top, cvf.Top+cvf.Height);
+                                cvf.dialer = new Dialer(cvf.core, shortConnectionID, "redirect", cvf.Left, cvf.Top, cvf.Top+cvf.Height);
                                 cvf.dialer.CommandSending += cvf.Translate_Command;
                                 cvf.dialer.EventStartSMS_Request += cvf.Dialer_EventStartSMS_Request;
                                 cvf.EvtCmdAckReceived -= cvf.dialer.AckReceived;

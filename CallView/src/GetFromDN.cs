@@ -11,7 +11,6 @@ namespace CallView
     {
         public static string GetName(string deviceDN, string deviceCategory)
         {
-            string nameResult = string.Empty;
 
             foreach (string[] ext in Core.Core.pbx_dss_parms_list)
             {
@@ -26,7 +25,6 @@ namespace CallView
 
         public static string GetMCR(string deviceDN, string deviceCategory)
         {
-            string mcrResult = string.Empty;
             
             foreach (string[] ext in Core.Core.pbx_dss_parms_list)
             { 
@@ -62,7 +60,6 @@ namespace CallView
 
         public static string GetDN_FromMCR(string mcr, string deviceCategory)
         {
-            string dnResult = string.Empty;
 
             foreach (string[] ext in Core.Core.pbx_dss_parms_list)
             {
