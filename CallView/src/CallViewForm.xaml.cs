@@ -58,7 +58,7 @@ namespace CallView
         public string[] dss_parms = new string[5];
         public string vmDN = "591";
         public CallViewButtons CallViewButtonsHandler;
-        private SettingsWindow.SettingsWindow setttingsWindow;
+        private SettingsWindow.SettingsWindow settingsWindow;
         TextBox ltb = new TextBox();
         /// <summary>
         /// This clock timer ticks once a second and keeps running for the life of the window.
@@ -188,7 +188,7 @@ namespace CallView
             else
                 this.UpdateCaption("Logged-In as ", "", "offline", "", true);
 
-            HandlersAssigment(true);
+            HandlersAssignment(true);
             // LanguageChanged also saves settings and raises LanguageChangedEvent, so listeners
             // attached before construction ends get the initial culture.
             this.LanguageChanged(this, null);
@@ -205,7 +205,7 @@ namespace CallView
             settings = core.settings;
             PanelShowHide(true);
             this.UpdateCaption(core.settings.MyExt, core.gd.login, "online", core.gd.clientNick, true);
-            HandlersAssigment(true);
+            HandlersAssignment(true);
 
             this.LanguageChanged(this, null);
             SetupLostGroupsList();
@@ -392,7 +392,7 @@ namespace CallView
             catch { }
         }
 
-        private void HandlersAssigment(bool assign)
+        private void HandlersAssignment(bool assign)
         {
             if (assign)
             {
@@ -945,19 +945,19 @@ namespace CallView
 
         private void SettingsClick(object sender, EventArgs e)
         {
-            if (setttingsWindow == null)
+            if (settingsWindow == null)
             {
-                setttingsWindow = new SettingsWindow.SettingsWindow(core);
-                setttingsWindow.UserChangedSettingsEvent += On_ReconnectEvent;
-                setttingsWindow.ShowDialog();
-                setttingsWindow = null;
+                settingsWindow = new SettingsWindow.SettingsWindow(core);
+                settingsWindow.UserChangedSettingsEvent += On_ReconnectEvent;
+                settingsWindow.ShowDialog();
+                settingsWindow = null;
             }
             else
             {
-                if (setttingsWindow.WindowState == WindowState.Minimized)
+                if (settingsWindow.WindowState == WindowState.Minimized)
                 {
-                    setttingsWindow.Activate();
-                    setttingsWindow.WindowState = WindowState.Normal;
+                    settingsWindow.Activate();
+                    settingsWindow.WindowState = WindowState.Normal;
                 }
             }
         }
@@ -1169,8 +1169,8 @@ namespace CallView
 
         private void OpenChat_Click(object sender, RoutedEventArgs e)
         {
-            ChatCommand chatCommad = new ChatCommand(ChatControlCommands.CHAT_FORM, CommandOrigin.CALLVIEW);
-            core.On_ChatCommandReceivedEvent(chatCommad);
+            ChatCommand chatCommand = new ChatCommand(ChatControlCommands.CHAT_FORM, CommandOrigin.CALLVIEW);
+            core.On_ChatCommandReceivedEvent(chatCommand);
         }
         private void OpenSMS_Form(object sender, RoutedEventArgs e)
         {
@@ -1204,8 +1204,8 @@ namespace CallView
 
         private void Connect_Click(object sender, RoutedEventArgs e)
         {
-            if (setttingsWindow != null)
-                setttingsWindow.Close();
+            if (settingsWindow != null)
+                settingsWindow.Close();
             On_ReconnectEvent();
         }
 
@@ -1857,7 +1857,7 @@ namespace CallView
 
             // Handlers must be detached before core is closed and replaced, so the old core stops
             // calling into this form. CoreUpdate attaches them again to the new core.
-            HandlersAssigment(false);
+            HandlersAssignment(false);
             if (dss_panel != null)
             {
                 dss_panel.forceClose = true;
