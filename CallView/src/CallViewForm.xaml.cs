@@ -63,7 +63,7 @@ namespace CallView
         /// <summary>
         /// This clock timer ticks once a second and keeps running for the life of the window.
         /// </summary>
-        System.Timers.Timer focuser = new System.Timers.Timer(1000);
+        System.Timers.Timer clockTimer = new System.Timers.Timer(1000);
         public int callsInFront = 0;
         public int width = 560; 
         private bool fade = false;
@@ -141,10 +141,10 @@ namespace CallView
             Grid.SetRow(stateIcon, 0);
             Grid.SetColumn(stateIcon, 0);
 
-            this.focuser.Elapsed += new ElapsedEventHandler(focuser_Elapsed);
-            this.focuser.Enabled = true;
-            this.focuser.AutoReset = true;
-            focuser.Start();
+            this.clockTimer.Elapsed += new ElapsedEventHandler(clockTimer_Elapsed);
+            this.clockTimer.Enabled = true;
+            this.clockTimer.AutoReset = true;
+            clockTimer.Start();
 
             ControlBoxGrid.Children.Add(ltb);
             Grid.SetRow(ltb, 0);
@@ -161,7 +161,7 @@ namespace CallView
             ltb.VerticalAlignment = VerticalAlignment.Top;
             ltb.HorizontalAlignment = HorizontalAlignment.Right;
             // The D2 format has no effect on string arguments, so this first value shows unpadded
-            // digits with no separators, for example 9:5:3 appears as "953". focuser_Elapsed
+            // digits with no separators, for example 9:5:3 appears as "953". clockTimer_Elapsed
             // replaces it with a padded HH:mm:ss value within the first second.
             ltb.Text = string.Format("{0:D2}", DateTime.Now.Hour.ToString()) + string.Format("{0:D2}", DateTime.Now.Minute.ToString()) + string.Format("{0:D2}", DateTime.Now.Second.ToString());
 
@@ -376,7 +376,7 @@ namespace CallView
             }
         }
 
-        private void focuser_Elapsed(object sender, ElapsedEventArgs e)
+        private void clockTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
 
             try
