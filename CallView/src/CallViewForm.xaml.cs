@@ -748,19 +748,19 @@ namespace CallView
                 // matching station entry exists, dnd_group stays null and nothing is sent.
                 for (int n = 0; dnd_group != null && n < dnd_group.Length; n++)
                 {
-                    CommandState recievedCall = new CommandState();
-                    recievedCall.sender = CmdSender.CmdSenderCategory.DSS;
-                    recievedCall.Command = CommandsTypes.CmdsType.dlrLogin;
-                    recievedCall.CmdCat = CommandsTypes.CmdCategory.Disp;
-                    recievedCall.device = settings.myExt;
+                    CommandState groupCommand = new CommandState();
+                    groupCommand.sender = CmdSender.CmdSenderCategory.DSS;
+                    groupCommand.Command = CommandsTypes.CmdsType.dlrLogin;
+                    groupCommand.CmdCat = CommandsTypes.CmdCategory.Disp;
+                    groupCommand.device = settings.myExt;
                     // Every group token starts with one prefix character that is stripped before
                     // the command is sent. An empty token from a doubled or trailing ':' makes
                     // Remove(0, 1) throw.
-                    recievedCall.dialed = dnd_group[n].Remove(0, 1);
-                    On_CallCommandReceived(recievedCall);
+                    groupCommand.dialed = dnd_group[n].Remove(0, 1);
+                    On_CallCommandReceived(groupCommand);
                     // The rewritten token, with an "i" prefix here and an "o" prefix on closing,
                     // is stored only in this local array and is never read after this loop.
-                    dnd_group[n] = "i" + recievedCall.dialed;
+                    dnd_group[n] = "i" + groupCommand.dialed;
                 }
 
             }
@@ -788,14 +788,14 @@ namespace CallView
 
                 for (int n = 0; dnd_group != null && n < dnd_group.Length; n++)
                 {
-                    CommandState recievedCall = new CommandState();
-                    recievedCall.sender = CmdSender.CmdSenderCategory.DSS;
-                    recievedCall.Command = CommandsTypes.CmdsType.dlrLogoff;
-                    recievedCall.CmdCat = CommandsTypes.CmdCategory.Disp;
-                    recievedCall.device = settings.myExt;
-                    recievedCall.dialed = dnd_group[n].Remove(0, 1);
-                    On_CallCommandReceived(recievedCall);
-                    dnd_group[n] = "o" + recievedCall.dialed;
+                    CommandState groupCommand = new CommandState();
+                    groupCommand.sender = CmdSender.CmdSenderCategory.DSS;
+                    groupCommand.Command = CommandsTypes.CmdsType.dlrLogoff;
+                    groupCommand.CmdCat = CommandsTypes.CmdCategory.Disp;
+                    groupCommand.device = settings.myExt;
+                    groupCommand.dialed = dnd_group[n].Remove(0, 1);
+                    On_CallCommandReceived(groupCommand);
+                    dnd_group[n] = "o" + groupCommand.dialed;
                 }
 
                 // The sleep gives the logoff commands time to leave before the core and its
