@@ -34,10 +34,10 @@ namespace CallView
         /// Until a mode button is pressed only the number is shown. mode starts as "operator" with
         /// an empty list, so Apply then sends nothing and just closes.
         /// </summary>
-        public AssignBox(string _calling_dev, CallViewForm _ipn)
+        public AssignBox(string _calling_dev, CallViewForm callViewForm)
         {
             InitializeComponent();
-            cvf = _ipn;
+            cvf = callViewForm;
             calling_device = _calling_dev;
             this.txbNumber.Text = calling_device;
             this.lblFor_Period.Visibility = Visibility.Collapsed;

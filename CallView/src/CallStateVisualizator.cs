@@ -1101,7 +1101,7 @@ namespace CallView
                         Color_Restore();
 
                         LocateLabels("", width);
-                        retrived = true;
+                        retrieved = true;
                         break;
 
                     case "parked":
@@ -1600,13 +1600,13 @@ namespace CallView
                 // and RefreshLabels would overwrite them, so it is skipped for that one pass; an
                 // "update" pass also skips it so the previous look is kept, and a "canceling" pass
                 // so the timers that Close disposed are not started again.
-                if (!retrived && CurrCallState.callUpdateState != "update" && status != "canceling")
+                if (!retrieved && CurrCallState.callUpdateState != "update" && status != "canceling")
                 {
                     RefreshLabels(width);
                 }
                 // The retrieve marker lasts a single pass, so the next refresh redraws the labels
                 // normally.
-                retrived = false;
+                retrieved = false;
                 // The subject chosen in the switch is written back to the shared call state, so
                 // the next pass and other readers of that call state see it.
                 CurrCallState.call_subj = call_subj;
@@ -1763,13 +1763,13 @@ namespace CallView
         {
             // A null count converts to 0 and the loop is skipped; text that is not a number throws
             // FormatException.
-            int xx = Convert.ToInt16(CallsInConf);
+            int partyCount = Convert.ToInt16(CallsInConf);
 
 
 
             // Party entries from index 2 on are compared with the call subject; the last match
             // becomes the shown party.
-            for (int i = 2; i < xx; i++)
+            for (int i = 2; i < partyCount; i++)
             {
                 string tmpCalledDev = call_subj;
 
@@ -1801,7 +1801,7 @@ namespace CallView
             if (Convert.ToInt16(CallsInConf) > 3)
             {
                 V_connected_dev = V_connected_dev + "+" + (Convert.ToInt16(CallsInConf) - 3);
-                string ss = "";
+                string partyList = "";
 
                 foreach (string ext in CurrCallState.ConfParties)
                 {
@@ -1809,15 +1809,15 @@ namespace CallView
 
                     //search & set confName
                     string confName = phCont.PhoneNameString;
-                    ss += "\r\n" +
+                    partyList += "\r\n" +
                         ((!string.IsNullOrEmpty(confName.Replace("<", "").Replace(">", ""))) ?
                         confName : ext); //trimming
                 };
                 //Trim trailing ":"
-                ss = ss.TrimEnd(':').TrimEnd(' ');
+                partyList = partyList.TrimEnd(':').TrimEnd(' ');
 
                 tt = new ToolTip();
-                tt.Content = "Conferenced devices: " + ss;
+                tt.Content = "Conferenced devices: " + partyList;
 
                 lblConnectedDev.ToolTip = tt;
                 lblConnectedDev.IsHitTestVisible = true;
@@ -2125,12 +2125,12 @@ namespace CallView
                             // With no ringing group entries the method returns, leaving the
                             // buttons set by earlier passes.
                             if (CurrCallState.ringingInGroupscID.Count == 0) return;
-                            foreach (string saa in CurrCallState.ringingInGroupscID)
+                            foreach (string ringingEntry in CurrCallState.ringingInGroupscID)
                             {
                                 // Each entry starts with an extension before the first colon; only
                                 // this user's own entry gets the answer-group button, and each
                                 // other entry leaves just the action label.
-                                if (saa.Split(':')[0] == MyExt)
+                                if (ringingEntry.Split(':')[0] == MyExt)
                                 {
                                     if (Core.Core.MyPortType >= CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType.apt && 
                                         Core.Core.MyPortType < CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType.sip && 
@@ -2384,9 +2384,9 @@ namespace CallView
         /// Three empty labels hide the whole panel; otherwise each button is shown with its label
         /// or hidden when its label is empty.
         /// </summary>
-        void ButtonsVisualization(string btnAckContent, string btnRedirContent, string btnActionContetnt)
+        void ButtonsVisualization(string btnAckContent, string btnRedirContent, string btnActionContent)
         {
-            if (btnAckContent == "" && btnRedirContent == "" && btnActionContetnt == "")
+            if (btnAckContent == "" && btnRedirContent == "" && btnActionContent == "")
             {
                 btnStPanel.Visibility = Visibility.Hidden;
             }
@@ -2415,9 +2415,9 @@ namespace CallView
                 }
                 else btnRedirect.Visibility = Visibility.Hidden;
 
-                if (btnActionContetnt != "")
+                if (btnActionContent != "")
                 {
-                    btnAction.Content = btnActionContetnt;
+                    btnAction.Content = btnActionContent;
                     btnAction.Visibility = Visibility.Visible;
                 }
                 else btnAction.Visibility = Visibility.Hidden;
@@ -2443,10 +2443,10 @@ namespace CallView
             if (!string.IsNullOrEmpty(callView.settings.groups))
             {
                 //if intersection
-                List<string> sss = callView.settings.groups.Split(':').ToList();
-                foreach (string zz in sss)
+                List<string> configuredGroups = callView.settings.groups.Split(':').ToList();
+                foreach (string configuredGroup in configuredGroups)
                 {
-                    if (device == zz)
+                    if (device == configuredGroup)
                     {
                         //Get Portnumber for later connId
                         foreach (string[] line in Core.Core.pbx_dss_parms_list)
@@ -2457,7 +2457,7 @@ namespace CallView
                             if (!string.IsNullOrEmpty(line[1]) && line[1] == MyExt)
                             {
                                 foreach (string pnOne in line[8].Split(':').ToList())
-                                        if (!string.IsNullOrEmpty(pnOne) && pnOne.Remove(0, 1) == zz)
+                                        if (!string.IsNullOrEmpty(pnOne) && pnOne.Remove(0, 1) == configuredGroup)
                                     {
                                         //count groups connIDs
                                         foreach (string[] grps in Core.Core.pbx_dss_parms_list)
@@ -2478,7 +2478,7 @@ namespace CallView
                                     }
                             };
                         };
-                        return "NOT_MY:" + zz;
+                        return "NOT_MY:" + configuredGroup;
                     }
                 }
             };

@@ -134,7 +134,7 @@ namespace CallView
         public Brush lblIndicatorBackColor;
         
         public int roomNr;
-        public bool retrived;
+        public bool retrieved;
         public MemoryStream DbData;
         public int yPosition;
         public Label lblCallingDev;
