@@ -1695,7 +1695,7 @@ namespace CallView
                     // Hiding both minimizes the window and sets its opacity to 0, and the tray
                     // icon takes over as the way back.
                     this.WindowState = WindowState.Minimized;
-                    this.Opacity = Convert.ToDouble(0);
+                    this.Opacity = 0;
                     this.nIcon.Visibility = Visibility.Visible;
                     this.Topmost = false;
                 }

@@ -75,7 +75,7 @@ namespace CallView
                                 {
                                     // Removing the item mid-enumeration is tolerated only because
                                     // of the break that follows it.
-                                    callView.btnCard.ContextMenu.Items.Remove((MenuItem)aa);
+                                    callView.btnCard.ContextMenu.Items.Remove(aa);
                                     break;
                                 }
                             }
