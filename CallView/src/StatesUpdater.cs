@@ -67,15 +67,15 @@ namespace CallView
                         // The list is modified inside its own foreach, which is allowed only
                         // because the method returns right after this step.
                         callView.InfoRowsList.Remove(a);
-                        foreach (var aa in callView.btnCard.ContextMenu.Items)
+                        foreach (var cardMenuItem in callView.btnCard.ContextMenu.Items)
                         {
-                            if (((MenuItem)aa).Tag != null)
+                            if (((MenuItem)cardMenuItem).Tag != null)
                             {
-                                if (((CIDLL.CallState)((MenuItem)aa).Tag).InforowID == a.CurrCallState.InforowID)
+                                if (((CIDLL.CallState)((MenuItem)cardMenuItem).Tag).InforowID == a.CurrCallState.InforowID)
                                 {
                                     // Removing the item mid-enumeration is tolerated only because
                                     // of the break that follows it.
-                                    callView.btnCard.ContextMenu.Items.Remove(aa);
+                                    callView.btnCard.ContextMenu.Items.Remove(cardMenuItem);
                                     break;
                                 }
                             }
