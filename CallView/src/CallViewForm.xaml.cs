@@ -1707,7 +1707,7 @@ namespace CallView
 
         private void SetupLostGroupsList()
         {
-            StatesUpdater stateupd = new StatesUpdater(core);
+            new StatesUpdater(core);
             // The first-record date is fetched only when the agent has groups, so
             // core.firstRecordDate stays unset otherwise. It is used as a bound in the call-log
             // range dialogs.
