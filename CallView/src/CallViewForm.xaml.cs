@@ -355,12 +355,9 @@ namespace CallView
             if (fade)
             {
 
-                double x = this.Left;
-                double y = this.Top;
-                double z = this.Opacity;
-                this.Opacity = z - 0.01;
-                this.Left = x + 1;
-                this.Top = y + 2;
+                this.Opacity = this.Opacity - 0.01;
+                this.Left = this.Left + 1;
+                this.Top = this.Top + 2;
                 // Comparing against 0.01 rather than 0 avoids floating-point drift, where repeated
                 // subtraction of 0.01 can leave a tiny positive value instead of exactly zero.
                 if (this.Opacity <= 0.01)
