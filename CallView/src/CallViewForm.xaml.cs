@@ -635,10 +635,10 @@ namespace CallView
                 txbMessage.Text += command.ExtraMessage;
                  // The current keepHidden value is saved, cleared for the single show, then put
                  // back, so the user's setting is unchanged after the alert.
-                 bool keepHidden1 = settings.keepHidden;
+                 bool savedKeepHidden = settings.keepHidden;
                 settings.keepHidden = false;
                 PanelShowHide(true);
-                settings.keepHidden = keepHidden1;
+                settings.keepHidden = savedKeepHidden;
             }
         }
         #endregion

@@ -249,8 +249,8 @@ namespace CallView
             // The menu item header is expected to hold a label, a space and then the number;
             // everything from the first space on is copied, trimmed. With no space, IndexOf
             // returns -1 and Remove throws.
-            var mi = ((MenuItem)sender).Header.ToString();
-            System.Windows.Clipboard.SetText(mi.Remove(0,mi.IndexOf(' ')).Trim());
+            var header = ((MenuItem)sender).Header.ToString();
+            System.Windows.Clipboard.SetText(header.Remove(0,header.IndexOf(' ')).Trim());
             }
 
         /// <summary>
