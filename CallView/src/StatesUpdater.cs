@@ -8,7 +8,7 @@ using System.Windows.Media;
 using ComState;
 using LaNet;
 using LaNet.Contact;
-using Core.Inrteraction;
+using Core.Interaction;
 
 using DialerPanel;
 using Core;

@@ -6,7 +6,7 @@ using LaChat.Commands;
 using LaNet.PROTOCOL;
 using LaNet.XmlUtils;
 
-namespace Core.Inrteraction
+namespace Core.Interaction
 {
     /// <summary>
     /// Carries one reply string.
