@@ -32,7 +32,7 @@ namespace Core
             ConnectionStateChangedEvent?.Invoke(status);
         }
 
-        public event ConnectionConrollerDisposed ConnectionControllerDisposedEvent;
+        public event ConnectionControllerDisposed ConnectionControllerDisposedEvent;
 
         public ConnectionController(Core core, GeneralData gd)
         {

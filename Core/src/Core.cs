@@ -43,10 +43,10 @@ namespace Core
 	{
 		#region Notifications
 
-		public event SecundaTick EvtSecundaTick;
-		protected virtual void On_EvtSecundaTick()
+		public event SecondTick EvtSecondTick;
+		protected virtual void On_EvtSecondTick()
 		{
-			if(EvtSecundaTick != null) EvtSecundaTick();
+			if(EvtSecondTick != null) EvtSecondTick();
 		}						
 
 		public event PresenterCaptionUpdater EvtUpdateAgentUiCaption;
@@ -706,7 +706,7 @@ namespace Core
       {
         cController = new ConnectionController(this, gd);
         cController.ConnectionStateChangedEvent += new ConnectionStateChangedHandler(CController_ConnectionStateChangedEvent);
-        cController.ConnectionControllerDisposedEvent += new ConnectionConrollerDisposed(CController_Evt_ConnectionControllerDisposed);
+        cController.ConnectionControllerDisposedEvent += new ConnectionControllerDisposed(CController_Evt_ConnectionControllerDisposed);
 				if (cController.Connect()) return true;
 				cController = null;
 				return false;

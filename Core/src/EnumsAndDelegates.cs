@@ -176,9 +176,9 @@ namespace Core
     public enum ColorModes { NONE, BACKGROUND, FOREGROUND }
     public delegate void CommandSendingHandler(CommandState cmd);
     public delegate void ConnectionAcceptedHandler();
-    public delegate void ConnectionConrollerDisposed();
+    public delegate void ConnectionControllerDisposed();
     public delegate void ConnectionRejected(string cause);
-    public delegate void ConnectionSatusChanged(int status, string cause);
+    public delegate void ConnectionStatusChanged(int status, string cause);
     /// <summary>
     /// No explicit values, so reordering members changes their numbers.
     /// </summary>
@@ -201,7 +201,7 @@ namespace Core
         closed
     };
     public delegate void ConnectionStateChangedHandler(ConnectionStates status);
-    public delegate void CoreComletetlyInitialized();
+    public delegate void CoreCompletelyInitialized();
     public delegate void CoreLanguageChanged(object sender, ExtendedEventArgs e);
     public delegate void CustomerCardCallRequestHandler(string phone);
     public delegate void DeviceInCallStateReceivedHandler(DeviceState deviceState);
@@ -214,7 +214,7 @@ namespace Core
     public delegate void NotificationReceivedHandler(NotificationArgument notificationArg);
     public delegate void PresenterCaptionUpdater(string caption, string user, string state, string nick, bool callControl);
     public delegate void RingerStateReceived(CallState callState);
-    public delegate void SecundaTick();
+    public delegate void SecondTick();
     public delegate void SettingsChangedHandler();
     public delegate void SettingsCompletedHandler();
     public delegate void SettingsUpdateHandler(Settings settings);
@@ -222,7 +222,7 @@ namespace Core
     public delegate void SettingsReceived();
     public delegate void SettingsReceiveCompleted(List<string[]> pbx_dss_parms_list, List<string> myCosSetts, Settings settings, string login, string socketID);
     public delegate void SettingsStatusHandler(int PrgBarValue, string StatusLabelText, string WndText);
-    public delegate void StartCustomerCardHandler(Core core, string phone, int roomNr, Guid inforeoId);
+    public delegate void StartCustomerCardHandler(Core core, string phone, int roomNr, Guid inforowId);
     public delegate void SMS_CommandAckReceived(SMS_Command smsCommandAck);
     public delegate void ExpandCustomerCardHandler(Guid inforowId);
     public delegate void ExtAppCommandSendingHandler(CommandState dss_cmd);
