@@ -1532,7 +1532,7 @@ namespace CallView
 
                         // The database card button appears only outside the "unconferenced" state
                         // and only for users holding the outer_contacts right.
-                        if (CurrCallState.local_state != "unconferenced" && CheckRights(Core.UserRigths.outer_contacts) == true)
+                        if (CurrCallState.local_state != "unconferenced" && CheckRights(Core.UserRights.outer_contacts) == true)
                         {
                             btnOpenDbCard.Visibility = Visibility.Visible;
                         };
@@ -1632,7 +1632,7 @@ namespace CallView
         /// Reads the current user's flag from the first row of the rights table; the column name
         /// equals the enum member name.
         /// </summary>
-        public bool CheckRights(Core.UserRigths right)
+        public bool CheckRights(Core.UserRights right)
         {
             return Convert.ToBoolean(Core.Core.rights.Rows[0][right.ToString()]);
         }

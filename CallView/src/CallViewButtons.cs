@@ -54,7 +54,7 @@ namespace CallView
                         case "ANSWER":
                             // Only the first rights row is consulted. Users with door-open rights
                             // get an assign box when answering.
-                            if (Convert.ToBoolean(Core.Core.rights.Rows[0][UserRigths.DoorOpen.ToString()]) == true && !CheckMyExtIsConnected())
+                            if (Convert.ToBoolean(Core.Core.rights.Rows[0][UserRights.DoorOpen.ToString()]) == true && !CheckMyExtIsConnected())
                             {
                                 Assigner = new AssignBox(cvf.InfoRowsList[yPos].Calling_dev, cvf);
                                 Assigner.Show();

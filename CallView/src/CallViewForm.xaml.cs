@@ -1474,7 +1474,7 @@ namespace CallView
                                 // This reads the first row of the rights table. An empty table
                                 // throws, and the bare catch then hides the exception, leaving the
                                 // icons partly updated.
-                                if (!Convert.ToBoolean(Core.Core.rights.Rows[0][UserRigths.MAKE_CALLS.ToString()]))
+                                if (!Convert.ToBoolean(Core.Core.rights.Rows[0][UserRights.MAKE_CALLS.ToString()]))
                                 {
                                     txbMessage.Foreground = System.Windows.Media.Brushes.Red;
                                     txbMessage.TextAlignment = TextAlignment.Center;

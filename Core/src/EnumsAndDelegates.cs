@@ -95,7 +95,7 @@ namespace Core
         Outbound = 12,
         Inbound = 13
     }
-    public enum UserRigths
+    public enum UserRights
     {
         addCustomer = 1,
         editCustomer = 2,

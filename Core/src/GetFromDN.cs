@@ -119,7 +119,7 @@ namespace Core
         }
 
 
-        public static bool CheckRights(UserRigths rightName)
+        public static bool CheckRights(UserRights rightName)
         {
             return Convert.ToBoolean(Core.rights.Rows[0][rightName.ToString()]);
         }
