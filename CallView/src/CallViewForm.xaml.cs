@@ -411,7 +411,7 @@ namespace CallView
                     // Commands raised through On_CallCommandReceived reach the PBX only through
                     // this subscription. When cController is null at assignment,
                     // EvtSendCallCommand stays empty and every call command is silently dropped.
-                    EvtSendCallCommand += new SendRequestHandler(core.cController.requestTransmitter.ProsessCommand);
+                    EvtSendCallCommand += new SendRequestHandler(core.cController.requestTransmitter.ProcessCommand);
                 }
                 ChatOpenRequestEvent += core.callViewForm_ChatOpenRequestEvent;
                 core.EventCustomerCardCallRequest += Core_EventCustomerCardCallRequest;
@@ -434,7 +434,7 @@ namespace CallView
 
                 if (core.cController != null)
                 {
-                    EvtSendCallCommand -= new SendRequestHandler(core.cController.requestTransmitter.ProsessCommand);
+                    EvtSendCallCommand -= new SendRequestHandler(core.cController.requestTransmitter.ProcessCommand);
                 }
                 ChatOpenRequestEvent -= core.callViewForm_ChatOpenRequestEvent;
                 core.EventCustomerCardCallRequest -= Core_EventCustomerCardCallRequest;

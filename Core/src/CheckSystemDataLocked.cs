@@ -17,7 +17,7 @@ namespace Core
             {
                 this.core = core;
                 core.ackMessProcessor.AgentStateChangeDoneAckEvent += new CmdAckAgentStateReceivedHandler(AckMessProcessor_EvtCommandAckReceived);
-                core.cController.requestTransmitter.ProsessCommand(command);
+                core.cController.requestTransmitter.ProcessCommand(command);
             }
             waitForReply.WaitOne(3500);
         }

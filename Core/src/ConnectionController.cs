@@ -23,7 +23,7 @@ namespace Core
         private Timer heartbeatTimer;
 
         public MessageReceiver messageReceiver;
-        public RequestTransmiter requestTransmitter;
+        public RequestTransmitter requestTransmitter;
         public int stepsToDie = 10;
 
         public event ConnectionStateChangedHandler ConnectionStateChangedEvent;
@@ -40,7 +40,7 @@ namespace Core
             this.gd = gd;
             tcpClient = new CarmonaAppsSyncClient();
             messageReceiver = new MessageReceiver(core, this, gd);
-            requestTransmitter = new RequestTransmiter(tcpClient, core);
+            requestTransmitter = new RequestTransmitter(tcpClient, core);
             tcpClient.MessageReceived += messageReceiver.Receive;
             tcpClient.Disconnected += TcpClient_Disconnected;
         }

@@ -722,7 +722,7 @@ namespace Core
 
 		public void SendCommandToPBX(CommandState command)
 		{
-			cController.requestTransmitter.ProsessCommand(command);
+			cController.requestTransmitter.ProcessCommand(command);
 		}
 		public void SendChatControlCommand(XmlDocument doc)
 		{
@@ -853,7 +853,7 @@ namespace Core
 			if(settings.ext_app)
 			{
 				extApp = new ExternalApp(settings);
-				extApp.EvtCommandSending += new ExtAppCommandSendingHandler(cController.requestTransmitter.ProsessCommand);
+				extApp.EvtCommandSending += new ExtAppCommandSendingHandler(cController.requestTransmitter.ProcessCommand);
 				ackMessProcessor.EvtCommandAckReceived += new CmdAckReceivedHandler(extApp.AckReceived);
 				EvtCallStateReceived += new CallStateReceivedHandler(extApp.CallStatusReceived);
 			}

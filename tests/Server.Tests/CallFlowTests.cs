@@ -150,7 +150,7 @@ namespace Server.Tests
         /// <summary>A call-view row button, sent as CallViewButtons sends it.</summary>
         private static void Press(ServerClient c, CommandsTypes.CmdsType command)
         {
-            c.Core.cController.requestTransmitter.ProsessCommand(new CommandState
+            c.Core.cController.requestTransmitter.ProcessCommand(new CommandState
             {
                 Command = command,
                 CmdCat = CommandsTypes.CmdCategory.From_Buttons,

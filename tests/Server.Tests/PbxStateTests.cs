@@ -39,7 +39,7 @@ namespace Server.Tests
             using (ServerClient c = new ServerClient(pbxModel: "NSX1000"))
             {
                 Assert.Equal("201", global::Core.Core.MyContainerInfo.dialingNumber.ToString());
-                c.Core.cController.requestTransmitter.ProsessCommand(new ComState.CommandState
+                c.Core.cController.requestTransmitter.ProcessCommand(new ComState.CommandState
                 {
                     Command = ComState.CommandsTypes.CmdsType.dlrDevActive,
                     CmdCat = ComState.CommandsTypes.CmdCategory.Disp,

@@ -6,7 +6,7 @@ using ComState;
 
 namespace Core
 {
-    public class RequestTransmiter
+    public class RequestTransmitter
     {
         private Core core;
         private static CarmonaAppsSyncClient tcpClient
@@ -15,13 +15,13 @@ namespace Core
             set;
         }
 
-        public RequestTransmiter(CarmonaAppsSyncClient _tcpClient, Core core)
+        public RequestTransmitter(CarmonaAppsSyncClient _tcpClient, Core core)
         {
             tcpClient = _tcpClient;
             this.core = core;
         }
 
-        public void ProsessCommand(CommandState command)
+        public void ProcessCommand(CommandState command)
         {
             if (string.IsNullOrEmpty(command.device)) command.device = core.settings.myExt;
             switch (command.sender)
