@@ -12,7 +12,7 @@ namespace Core
         #region Establish Connection
         public static NpgsqlConnection OpenConnection(string server, int port, string dataBase, string user, string password)
         {
-            NpgsqlConnectionStringBuilder connStrBuilder = GetConnetionStringBuilder(server, port, dataBase, user, password);
+            NpgsqlConnectionStringBuilder connStrBuilder = GetConnectionStringBuilder(server, port, dataBase, user, password);
             NpgsqlConnection conn = new NpgsqlConnection(connStrBuilder.ConnectionString);
             try
             {
@@ -27,7 +27,7 @@ namespace Core
             return conn;
         }
 
-        public static NpgsqlConnectionStringBuilder GetConnetionStringBuilder(string server, int port, string dataBase, string user, string password)
+        public static NpgsqlConnectionStringBuilder GetConnectionStringBuilder(string server, int port, string dataBase, string user, string password)
         {
             NpgsqlConnectionStringBuilder connStrBuilder = new NpgsqlConnectionStringBuilder();
             if (Core.PgUsePublicIp)

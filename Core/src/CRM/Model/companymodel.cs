@@ -10,7 +10,7 @@ namespace Core.CRM.Model
     /// <summary>
     /// Raised once at the end of every CompanyModel constructor.
     /// </summary>
-    public delegate void CompanyModeInitializedHandler();
+    public delegate void CompanyModelInitializedHandler();
     public class CompanyModel
     {
         public dbCompanyContext companyContext;
@@ -19,13 +19,13 @@ namespace Core.CRM.Model
         /// <summary>
         /// Static, so handlers fire for every CompanyModel created, not one instance.
         /// </summary>
-        public static event CompanyModeInitializedHandler EventCompanyModelInitialized;
+        public static event CompanyModelInitializedHandler EventCompanyModelInitialized;
 
 
         public CompanyModel(Settings settings)
         {
             this.settings = settings;
-            DbConnectionStringBuilder cs = PG_Query.GetConnetionStringBuilder(settings.pg_ip, settings.pg_port, settings.mainDbName, settings.pg_login, settings.pg_psw);
+            DbConnectionStringBuilder cs = PG_Query.GetConnectionStringBuilder(settings.pg_ip, settings.pg_port, settings.mainDbName, settings.pg_login, settings.pg_psw);
             this.connectionString = cs.ConnectionString;
             this.companyContext = new dbCompanyContext(this.connectionString);
             // Warm-up query before subscribers are told the model is ready.

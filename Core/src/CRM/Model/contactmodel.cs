@@ -15,7 +15,7 @@ namespace Core.CRM.Model
     /// <summary>
     /// Raised once at the end of every ContactModel constructor.
     /// </summary>
-    public delegate void ContactModeInitializedHandler();
+    public delegate void ContactModelInitializedHandler();
     /// <summary>
     /// Handler answers whether a contact sharing a phone should still be inserted; false cancels.
     /// </summary>
@@ -25,13 +25,13 @@ namespace Core.CRM.Model
         private dbContactContext contactContext;
         private Settings settings;
         private string connectionString;
-        public static event ContactModeInitializedHandler EventContactModelInitialized;
+        public static event ContactModelInitializedHandler EventContactModelInitialized;
         public static event AddExistingContactRequestHandler EventAddExistingContactRequest;
 
         public ContactModel(Settings settings)
         {
             this.settings = settings;
-            DbConnectionStringBuilder cs = PG_Query.GetConnetionStringBuilder(settings.pg_ip, settings.pg_port, settings.mainDbName, settings.pg_login, settings.pg_psw);
+            DbConnectionStringBuilder cs = PG_Query.GetConnectionStringBuilder(settings.pg_ip, settings.pg_port, settings.mainDbName, settings.pg_login, settings.pg_psw);
             this.connectionString = cs.ConnectionString;
 
            // Registers Npgsql as the EF provider; constructing this DbConfiguration has to happen

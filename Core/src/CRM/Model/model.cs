@@ -52,7 +52,7 @@ namespace Core.CRM.Model
         public BankModel(Settings settings)
         {
             this.settings = settings;
-            DbConnectionStringBuilder cs = PG_Query.GetConnetionStringBuilder(settings.pg_ip, settings.pg_port, settings.mainDbName, settings.pg_login, settings.pg_psw);
+            DbConnectionStringBuilder cs = PG_Query.GetConnectionStringBuilder(settings.pg_ip, settings.pg_port, settings.mainDbName, settings.pg_login, settings.pg_psw);
             this.connectionString = cs.ConnectionString;
             this.bankContext = new dbBanksContext(this.connectionString);
             // Runs one query at construction to warm up the EF model and connection; the result is
