@@ -241,7 +241,7 @@ namespace CallView
             // subscribed. CoreUpdate calls this again, so a previous controller stays attached
             // unless the core object itself is new.
             core.ChatCommandReceivedEvent += new ChatCommandReceived(chatController.ProcessRecievedCommand);
-            core._LangugeChangedEvent += new CoreLanguageChanged(chatController.LanguageChanged);
+            core._LanguageChangedEvent += new CoreLanguageChanged(chatController.LanguageChanged);
             chatController.SendChatCommandEvent += new SendChatCommand(core.SendChatControlCommand);
             core.ClosingCallViewEvent += new ClosingAll(chatController.SupervisorClosed);
             chatController.ExtraMessagetReceivedEvent += NotifyOpenChatRequest;
@@ -401,7 +401,7 @@ namespace CallView
                 core.EvtDeviceStateReceived           += new DeviceInCallStateReceivedHandler(DeviceStateReceived);
                 core.EvtCallStateReceived             += new CallStateReceivedHandler(CallStateReceived);
                 core.EvtRingerStateReceived           += new RingerStateReceived(RingerStateReceivedHandler);
-                core.EvtNotficationReceived           += new NotificationReceivedHandler(ProcessNotification);
+                core.EvtNotificationReceived           += new NotificationReceivedHandler(ProcessNotification);
                 core.EventCustomerCardLaunchRequest   += Core_EventCustomerCardLaunchRequest;
                 Core.CRM.Model.ContactModel.EventContactModelInitialized += ContactModel_EventContactModelInitialized;
 
@@ -425,7 +425,7 @@ namespace CallView
                 core.EvtDeviceStateReceived           -= new DeviceInCallStateReceivedHandler(DeviceStateReceived);
                 core.EvtCallStateReceived             -= new CallStateReceivedHandler(CallStateReceived);
                 core.EvtRingerStateReceived           -= new RingerStateReceived(RingerStateReceivedHandler);
-                core.EvtNotficationReceived           -= new NotificationReceivedHandler(ProcessNotification);
+                core.EvtNotificationReceived           -= new NotificationReceivedHandler(ProcessNotification);
                 // This runs unconditionally, whereas the matching subscription happens only when
                 // cController is non-null. If core.ackMessProcessor is null, this line throws.
                 core.ackMessProcessor.EvtCommandAckReceived -= new CmdAckReceivedHandler(AckRecieved);
@@ -536,7 +536,7 @@ namespace CallView
                     }
                 }));
             }
-            core.SaveSettingsEvenHandler();
+            core.SaveSettings();
             // This assumes `languages` is ordered English, Russian, Romanian, matching langNumber
             // 0, 1 and 2. A shorter list throws here and in the three *_Click handlers.
             On_LanguageChangedEvent(languages[langNumber]);
@@ -812,7 +812,7 @@ namespace CallView
             // the controller disconnects only when there is one.
             if (dialer != null) dialer.Close();
             if (core.cController != null)
-                core.cController.SayByAndDisconnect();
+                core.cController.SayByeAndDisconnect();
             core.Close();
 
 
@@ -836,7 +836,7 @@ namespace CallView
                 {
                     settings.loc_x = loc_x = (int)this.Left;
                     settings.loc_y = loc_y = (int)this.Top;
-                    core.SaveSettingsEvenHandler();
+                    core.SaveSettings();
                 }
             }
             else
@@ -1214,7 +1214,7 @@ namespace CallView
             // Unlike LanguageChanged, this raises LanguageChangedEvent directly without refreshing
             // the minimized menu headers.
             core.settings.locale = "en";
-            core.SaveSettingsEvenHandler();
+            core.SaveSettings();
             if (LanguageChangedEvent != null)
                 LanguageChangedEvent(languages[0]);
         }
@@ -1225,7 +1225,7 @@ namespace CallView
             English.IsChecked = Romanian.IsChecked = false;
             Russian.IsChecked = true;
             core.settings.locale = "ru";
-            core.SaveSettingsEvenHandler();
+            core.SaveSettings();
             if (LanguageChangedEvent != null)
                 LanguageChangedEvent(languages[1]);
         }
@@ -1235,7 +1235,7 @@ namespace CallView
             English.IsChecked = Russian.IsChecked = false;
             Romanian.IsChecked = true;
             core.settings.locale = "ro";
-            core.SaveSettingsEvenHandler();
+            core.SaveSettings();
             if (LanguageChangedEvent != null)
                 LanguageChangedEvent(languages[2]);
         }
@@ -1869,7 +1869,7 @@ namespace CallView
             if (dialer != null) dialer.Close();
             if (core != null && core.cController != null)
             {
-                core.cController.SayByAndDisconnect();
+                core.cController.SayByeAndDisconnect();
                 core.Close();
             }
 

@@ -69,7 +69,7 @@ namespace Core
         private void HeartbeatCallback(object state)
         {
             Send("HEARTBEAT", "HEARTBEAT", null);
-            if (stepsToDie > 0 && --stepsToDie == 0) SayByAndDisconnect();
+            if (stepsToDie > 0 && --stepsToDie == 0) SayByeAndDisconnect();
         }
 
         /// <summary>
@@ -86,7 +86,7 @@ namespace Core
         /// <summary>
         /// Tells the server this client is leaving (LOGOUT/COMMAND = BYE), then closes.
         /// </summary>
-        public void SayByAndDisconnect()
+        public void SayByeAndDisconnect()
         {
             Send("LOGOUT", "BYE", null);
             Close();

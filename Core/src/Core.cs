@@ -55,10 +55,10 @@ namespace Core
 			if(EvtUpdateAgentUiCaption != null) EvtUpdateAgentUiCaption(caption, user, state, nick, callControl);
 		}
 
-		public event BlinkerHandler EvtBlinkerRequiered;
-		protected virtual void ON_EvtBlinkerRequiered(int blinks)
+		public event BlinkerHandler EvtBlinkerRequired;
+		protected virtual void ON_EvtBlinkerRequired(int blinks)
 		{
-			if(EvtBlinkerRequiered != null) EvtBlinkerRequiered(blinks);
+			if(EvtBlinkerRequired != null) EvtBlinkerRequired(blinks);
 		}
 
 		public event SMS_CommandAckReceived SMS_CommandAckReceivedEvent;
@@ -109,10 +109,10 @@ namespace Core
 			SetupEntityModels();
 		}
 
-		public event NotificationReceivedHandler EvtNotficationReceived;
-		public void On_EvtNotficationReceived(NotificationArgument notificationArg)
+		public event NotificationReceivedHandler EvtNotificationReceived;
+		public void On_EvtNotificationReceived(NotificationArgument notificationArg)
 		{			
-			if(EvtNotficationReceived != null) EvtNotficationReceived(notificationArg);
+			if(EvtNotificationReceived != null) EvtNotificationReceived(notificationArg);
 		}
 
 		public event ChatCommandReceived ChatCommandReceivedEvent;
@@ -583,8 +583,8 @@ namespace Core
 				case ConnectionStates.connectionAccepted:
 					// The login result handler is attached only once the server accepts the
 					// connection.
-					cController.messageReceiver.LoginResultEvent -= new LoginResultHandler(LoginResulRecievedHandler);
-					cController.messageReceiver.LoginResultEvent += new LoginResultHandler(LoginResulRecievedHandler);
+					cController.messageReceiver.LoginResultEvent -= new LoginResultHandler(LoginResultReceivedHandler);
+					cController.messageReceiver.LoginResultEvent += new LoginResultHandler(LoginResultReceivedHandler);
 					if(ConnectionAcceptedEvent != null) ConnectionAcceptedEvent();
 					break;
 
@@ -614,7 +614,7 @@ namespace Core
 			cController.ConnectionControllerDisposedEvent -= CController_Evt_ConnectionControllerDisposed;
 		}
 
-		private void LoginResulRecievedHandler(GeneralData gd)
+		private void LoginResultReceivedHandler(GeneralData gd)
 		{			
 			// Login history is saved and settings are requested only when the server allowed work
 			// to start. LoginHandlerEvent is raised either way.
@@ -685,10 +685,10 @@ namespace Core
 			settings.svrPort = gd.serverPort;
 			settings.lastPort = Convert.ToInt32(gd.serverPort);
 
-			SaveSettingsEvenHandler();
+			SaveSettings();
 		}
 
-		public void SaveSettingsEvenHandler()
+		public void SaveSettings()
 		{
 			CfgManager cfgmngr = new CfgManager(AppDomain.CurrentDomain.BaseDirectory + "settings.xml", settings);
 			cfgmngr.SerializeObjSettings(settings);
@@ -734,10 +734,10 @@ namespace Core
 			cController.requestTransmitter.SendRequest(null, null, null, doc);
 		}
 
-		public event CoreLanguageChanged _LangugeChangedEvent;
+		public event CoreLanguageChanged _LanguageChangedEvent;
 		public void LanguageChanged(object sender, ExtendedEventArgs e)
 		{
-			if(_LangugeChangedEvent != null) _LangugeChangedEvent(sender, e);
+			if(_LanguageChangedEvent != null) _LanguageChangedEvent(sender, e);
 		}
 
 		#endregion EVENTS invokers

@@ -56,7 +56,7 @@ namespace Core {
 						}
 						case UpdateKinds.UpdateName: {
 							UpdatePbxParameters.ChangeName(xmlParser.FindNode(doc, "agent", null, null, null, null, null), xmlParser.FindNode(doc, "newName", null, null, null, null, null));
-							core.On_EvtNotficationReceived(new NotificationArgument {
+							core.On_EvtNotificationReceived(new NotificationArgument {
 								UpdateKind = UpdateKinds.UpdateName,
 								agent = xmlParser.FindNode(doc, "agent", null, null, null, null, null),
 								NewName = xmlParser.FindNode(doc, "newName", null, null, null, null, null),
@@ -67,7 +67,7 @@ namespace Core {
 						case UpdateKinds.ChangeActiveDevice: {
 							if (UpdatePbxParameters.ActiveDeviceChanged(xmlParser.FindNode(doc, "ActiveDeviceContainer", null, null, null, null, null),
 								Convert.ToInt16(xmlParser.FindNode(doc, "ActiveDevice", null, null, null, null, null)))) {
-								core.On_EvtNotficationReceived(new NotificationArgument {
+								core.On_EvtNotificationReceived(new NotificationArgument {
 									UpdateKind = UpdateKinds.ChangeActiveDevice,
 									ActiveDevice = Convert.ToInt16(xmlParser.FindNode(doc, "ActiveDevice", null, null, null, null, null))
 								});

@@ -381,7 +381,7 @@ namespace SettingsWindow
             // The dialog's copy is cloned again before it is handed to core. Later edits to this
             // window's settings object therefore cannot reach the live settings.
             core.settings = (Settings)settings.Clone();
-            core.SaveSettingsEvenHandler();
+            core.SaveSettings();
             this.Close();
             // The event is raised after Close, so subscribers get it once the window has already
             // closed and core.settings already holds the new values.

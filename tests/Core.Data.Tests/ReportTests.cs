@@ -95,7 +95,7 @@ namespace CoreData.Tests
             Data.Call(cols, Data.At, 9206, "205", "601", "601", "46", "INC_LOCAL", 500, false);
 
             var table = new DataTable();
-            PG_Group.GetGroupLostAndNotServedt("601", "7101", Data.Day, Data.Day.AddDays(1), conn, ref table);
+            PG_Group.GetGroupLostAndNotServed("601", "7101", Data.Day, Data.Day.AddDays(1), conn, ref table);
 
             Assert.Equal("Nr", table.Columns[0].ColumnName);
             Assert.Equal(new[] { lost, notServed }, Ids(table));
@@ -111,11 +111,11 @@ namespace CoreData.Tests
             long quoted = Data.Call(cols, Data.At, 9213, "0221234569", "O'Neil", "O'Neil", "1 49 53", "INC_PUBLIC", 500, false);
 
             var table = new DataTable();
-            PG_Group.GetGroupLostAndNotServedt("601,602", "7101", Data.Day, Data.Day.AddDays(1), conn, ref table);
+            PG_Group.GetGroupLostAndNotServed("601,602", "7101", Data.Day, Data.Day.AddDays(1), conn, ref table);
             Assert.Equal(new[] { lost601, lost602 }, Ids(table));
 
             table = new DataTable();
-            PG_Group.GetGroupLostAndNotServedt("O'Neil", "O'Neil", Data.Day, Data.Day.AddDays(1), conn, ref table);
+            PG_Group.GetGroupLostAndNotServed("O'Neil", "O'Neil", Data.Day, Data.Day.AddDays(1), conn, ref table);
             Assert.Equal(new[] { quoted }, Ids(table));
         }
 

@@ -695,7 +695,7 @@ namespace CallView.FORMS.CustomerCard
             core.settings.CustomerCardSetts.ShowCompanyNickOnly = false;
             if (!this.Topmost)
             {
-                core.SaveSettingsEvenHandler();
+                core.SaveSettings();
             }
         }
         private void RbtByNick_Checked(object sender, RoutedEventArgs e)
@@ -704,7 +704,7 @@ namespace CallView.FORMS.CustomerCard
             core.settings.CustomerCardSetts.ShowCompanyNickOnly = true;
             if (!this.Topmost)
             {
-                core.SaveSettingsEvenHandler();
+                core.SaveSettings();
             }
         }
         private void BtnAccountAdd_Click(object sender, RoutedEventArgs e)
@@ -804,7 +804,7 @@ namespace CallView.FORMS.CustomerCard
                 core.settings.CustomerCardSetts.SaveCardContactToServerSpeedDial = true;
             }
             else core.settings.CustomerCardSetts.SaveCardContactToServerSpeedDial = false;
-            core.SaveSettingsEvenHandler();
+            core.SaveSettings();
         }
 
         public string selectedPhoneToCall;

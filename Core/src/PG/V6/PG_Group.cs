@@ -12,7 +12,7 @@ namespace Core.PG.V6
     {
 
         #region Group Not Answered
-        public static DataTable GetGroupLostAndNotServedt(string groups, string agent, DateTime start, DateTime end, NpgsqlConnection conn, ref DataTable result)
+        public static DataTable GetGroupLostAndNotServed(string groups, string agent, DateTime start, DateTime end, NpgsqlConnection conn, ref DataTable result)
         {
             string groupMCRIDs = GetDeviceData.GetQuotedGroupMCRIDs(groups);
             PG_Helpers.AddNrColumn(result);

@@ -242,7 +242,7 @@ namespace CallView.FORMS.TablesForm.V6
                             // Lost calls are queried for both the group and the agent;
                             // SetActiveRingers updates dtPrimary before the clone, so its changes
                             // reach dtResult.
-                            PG_Group.GetGroupLostAndNotServedt(group, agent, start, end, conn, ref dtPrimary);
+                            PG_Group.GetGroupLostAndNotServed(group, agent, start, end, conn, ref dtPrimary);
                             DT_Modifications.SetActiveRingers(dtPrimary, group);
                             dtResult = dtPrimary.Clone();
                             dtResult.TableName = "lostCalls";
