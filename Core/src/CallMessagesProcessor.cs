@@ -83,11 +83,11 @@ namespace Core
             // below.
             if ((MessReceived.command == "dssVISUALIZATION") || (MessReceived.command == "serviceInitiated"))
             {
-                string CallArrayString = MessReceived.FindNode("InfoElement", null, null, "parentCall", null, null);
+                string parentCallString = MessReceived.FindNode("InfoElement", null, null, "parentCall", null, null);
                 long parentCall = -1;
                 // -1 stands for "no parent call" when parentCall is absent or empty; a non-numeric
                 // value throws.
-                if (!string.IsNullOrEmpty(CallArrayString)) parentCall = Convert.ToInt64(CallArrayString);
+                if (!string.IsNullOrEmpty(parentCallString)) parentCall = Convert.ToInt64(parentCallString);
                 DeviceState device = new DeviceState(core)
                 {
                     device = MessReceived.FindNode("InfoElement", null, null, "device", null, null),

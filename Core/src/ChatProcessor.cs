@@ -16,9 +16,9 @@ namespace Core {
 			var command = xmlParser.FindNode(doc, "COMMAND", null, null, null, null, null);
 			var value = xmlParser.FindNode(doc, command, null, null, "VALUE", null, null);
 
-			object bce = null;
-			BinaryObjectSerialization.Deserialization(value, ref bce);
-			ChatCommand chatCommand = (ChatCommand) bce;
+			object tmp = null;
+			BinaryObjectSerialization.Deserialization(value, ref tmp);
+			ChatCommand chatCommand = (ChatCommand) tmp;
 			core.On_ChatCommandReceivedEvent(chatCommand);
 		}
 	}

@@ -464,10 +464,10 @@ namespace Core
 		private void SetVersion() {
 			// The file is read beside the application. If it is not there, this throws before
 			// anything else is set up.
-			FileVersionInfo executingAssemblInfo =
+			FileVersionInfo executingAssemblyInfo =
 				FileVersionInfo.GetVersionInfo(AppDomain.CurrentDomain.BaseDirectory + "Bralerio Agent Pro.exe");
 
-			settings.appVersion = "Bralerio Agent Pro v." + executingAssemblInfo.FileVersion;
+			settings.appVersion = "Bralerio Agent Pro v." + executingAssemblyInfo.FileVersion;
 		}
 
 		/// <summary>
@@ -574,7 +574,7 @@ namespace Core
 			}
 		}
 
-		#region EVENTS habdlers
+		#region EVENTS handlers
 
 		private void CController_ConnectionStateChangedEvent(ConnectionStates status)
 		{
@@ -716,7 +716,7 @@ namespace Core
         return true;
     }		
 
-		#endregion EVENTS habdlers
+		#endregion EVENTS handlers
 
 		#region EVENTS invokers
 
@@ -751,7 +751,7 @@ namespace Core
 		{
 			if(ClosingCallViewEvent != null) ClosingCallViewEvent();
 		}
-		#region ExternalConsoleEvetsInvokers
+		#region ExternalConsoleEventsInvokers
 
 		public void SaveSpeedDialRequestHandler(List<SpeedDialContact> speedDialContacts)
 		{
@@ -791,7 +791,7 @@ namespace Core
 		}
 
 		#endregion
-		#endregion ExternalConsoleEvetsInvokers
+		#endregion ExternalConsoleEventsInvokers
 				
 		public void CheckDbUpdates()
 		{
@@ -832,7 +832,7 @@ namespace Core
 		{
 			// The models and AllBanks are filled on this thread and stay null until it finishes.
 			// Being a background thread, it does not keep the process alive on exit.
-			var checkDbAndSetupEnities = new Thread(() =>
+			var checkDbAndSetupEntities = new Thread(() =>
 			{
 				CheckDbUpdates();
 
@@ -844,8 +844,8 @@ namespace Core
 				AllBanks = new ObservableCollection<BankInfo>(bankModel.GetBanks());
 			});
 
-			checkDbAndSetupEnities.IsBackground = true;
-			checkDbAndSetupEnities.Start();
+			checkDbAndSetupEntities.IsBackground = true;
+			checkDbAndSetupEntities.Start();
 		}		
 
 		private void SetupExternalAppAndSound()

@@ -61,9 +61,9 @@ namespace Core {
 					core.settings.ServerVersion = Convert.ToInt16((MessReceived.FindNode("Settings", null, null, "serverVersion", null, null).Split(new char[] { '.' })[0]));
 
 					if (!string.IsNullOrEmpty(serverCultureInfoStr)) {
-						object bce = new object();
-						BinaryObjectSerialization.Deserialization(serverCultureInfoStr, ref bce);
-						Core.serverCultureInfo = (CultureInfo) bce;
+						object tmpCultureInfo = new object();
+						BinaryObjectSerialization.Deserialization(serverCultureInfoStr, ref tmpCultureInfo);
+						Core.serverCultureInfo = (CultureInfo) tmpCultureInfo;
 					}
 
 					GetOtherSettings(MessReceived);
@@ -102,10 +102,10 @@ namespace Core {
 					break;
 				case "DEVICELIST":
 
-					object tmpExtCos = new object();
-					BinaryObjectSerialization.Deserialization(MessReceived.FindNode("InfoElement", null, null, "deviceList", null, null), ref tmpExtCos);
+					object tmpDeviceList = new object();
+					BinaryObjectSerialization.Deserialization(MessReceived.FindNode("InfoElement", null, null, "deviceList", null, null), ref tmpDeviceList);
 					Core.pbx_dss_parms_list.Clear();
-					Core.pbx_dss_parms_list.AddRange(tmpExtCos as List<string[]>);
+					Core.pbx_dss_parms_list.AddRange(tmpDeviceList as List<string[]>);
 
 					SetMyPortType();
                     waitFieldsMapTimer = new Timer(WaitFieldsMapCallback, null, 1500, Timeout.Infinite);
@@ -141,10 +141,10 @@ namespace Core {
 					break;
 
 				case "SIP_IVR_EXTS":
-					object tmpObjwww = new object();
+					object tmpIvrExts = new object();
 					try {
-						BinaryObjectSerialization.Deserialization(MessReceived.FindNode("InfoElement", null, null, "sip_ivr_exts64", null, null), ref tmpObjwww);
-						core.settings.CustomerCardSetts.IvrExts = (List<string>) tmpObjwww;
+						BinaryObjectSerialization.Deserialization(MessReceived.FindNode("InfoElement", null, null, "sip_ivr_exts64", null, null), ref tmpIvrExts);
+						core.settings.CustomerCardSetts.IvrExts = (List<string>) tmpIvrExts;
 					} catch { }
 					break;
 

@@ -127,9 +127,9 @@ namespace Core.CRM.Model
                 return new Company();
             using (var dbCompanyContext = new dbCompanyContext(connectionString))
             {
-                var compaies = dbCompanyContext.Companies.Where(t => t.PhoneMain == phone || t.FaxMain == phone).ToList();
-                if (compaies.Count > 0)
-                    return compaies[0];
+                var companies = dbCompanyContext.Companies.Where(t => t.PhoneMain == phone || t.FaxMain == phone).ToList();
+                if (companies.Count > 0)
+                    return companies[0];
                 else
                     return new Company();
             }

@@ -116,12 +116,12 @@ namespace Core.CRM.Model
                         var contactsWithCompany = dbContactContext.customerscontacts.Where(t=>!String.IsNullOrEmpty(t.CompanyIDs)).ToList();
                         foreach (Company comp in searchedCompanies)
                         {
-                            foreach (Contact conactWithCompany in contactsWithCompany)
+                            foreach (Contact contactWithCompany in contactsWithCompany)
                             {
                                 // A contact linked to several matching companies is added once per
                                 // company here; the merge below keeps only one copy of it.
-                                if (conactWithCompany.CompanyIDList.Contains(comp.Id))
-                                    foundedContacts.Add(conactWithCompany);
+                                if (contactWithCompany.CompanyIDList.Contains(comp.Id))
+                                    foundedContacts.Add(contactWithCompany);
                             }
                         }
                     }
