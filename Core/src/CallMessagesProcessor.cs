@@ -511,8 +511,7 @@ namespace Core
                         }
                         if (calling_dev == "Unknown" || calling_dev == "nknown" || calling_dev == "notKnown") calling_dev = "xxxxxxxxx";
 
-                        CIDLL.CallState _CSt2;
-                        _CSt2 = CallStateBuilder.Build(core, MessReceived.command, dir_zone, called_dev, lastRedirDev, calling_dev, call_ref, MessReceived);
+                        CallStateBuilder.Build(core, MessReceived.command, dir_zone, called_dev, lastRedirDev, calling_dev, call_ref, MessReceived);
                         
                         break;
                         #endregion
@@ -613,7 +612,7 @@ namespace Core
                             {
                                 call_ref = newb64_call_ref;
 
-                                CIDLL.CallState _CSt3 = CallStateBuilder.Build(core, MessReceived.command, dir_zone, called_dev,
+                                CallStateBuilder.Build(core, MessReceived.command, dir_zone, called_dev,
                                     lastRedirDev, calling_dev, call_ref, MessReceived);
                                 
                             }
@@ -732,7 +731,7 @@ namespace Core
                                 }
                             if (!found)
                             {
-                                CIDLL.CallState _CSt3 = CallStateBuilder.Build(core, MessReceived.command,dir_zone,called_dev,
+                                CallStateBuilder.Build(core, MessReceived.command,dir_zone,called_dev,
                                     lastRedirDev,calling_dev, call_ref, MessReceived);
                                 
                             }
@@ -1021,8 +1020,7 @@ namespace Core
                     // call.
                     if (core.CallStArray[callStateRowNum].CallStatus == "established" && core.CallStArray[callStateRowNum].local_state != "unconferenced")
                     {
-                        var CSt = core.CallStArray[callStateRowNum];
-                        RunExternals(CSt);
+                        RunExternals(core.CallStArray[callStateRowNum]);
                     }
 
                 }

@@ -19,9 +19,7 @@ namespace Core
             MessToSend.AddNode("InfoElement", null, "display_message", null, device);
             tcpClient.Send(MessToSend.message.OuterXml, false, false);
 
-            string x = "D:\\Data\\Flow\\" + command + device + ".xml";
-
-            MessToSend.message.Save(x);
+            MessToSend.message.Save("D:\\Data\\Flow\\" + command + device + ".xml");
         }
 
         public static void Command_Execute(Core _core, LaNet.TCP.CarmonaAppsSyncClient tcpClient, string ClientID, ComState.CommandState Command)

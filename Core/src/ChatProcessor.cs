@@ -18,8 +18,7 @@ namespace Core {
 
 			object tmp = null;
 			BinaryObjectSerialization.Deserialization(value, ref tmp);
-			ChatCommand chatCommand = (ChatCommand) tmp;
-			core.On_ChatCommandReceivedEvent(chatCommand);
+			core.On_ChatCommandReceivedEvent((ChatCommand) tmp);
 		}
 	}
 }

@@ -408,7 +408,7 @@ namespace Core
 
 			SetVersion();
 
-			CallColors clC = new CallColors();
+			new CallColors();
 
 			ShowNamesOnly = settings.ShowNamesOnly;
 			ShowPhonesAndNames = settings.ShowNumbersAndNames;			

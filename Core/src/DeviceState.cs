@@ -155,8 +155,7 @@ namespace Core
         {
             // MemberwiseClone is shallow, so the clone shares this instance's CallStatistic object
             // and Core reference; updating statistics through either copy changes both.
-            DeviceState clone = (DeviceState)this.MemberwiseClone();
-            return clone;
+            return this.MemberwiseClone();
         }
     }
     public class DeviceLogicalState

@@ -11,8 +11,6 @@ namespace Core
 
         public static string GetName(string deviceDN, string deviceCategory)
         {
-            string result = string.Empty;
-
             foreach (string[] item in Core.pbx_dss_parms_list)
             {
                 if (item[2] == deviceCategory && item[1] == deviceDN)
@@ -26,8 +24,6 @@ namespace Core
 
         public static string GetMCR(string deviceDN, string deviceCategory)
         {
-            string result = string.Empty;
-
             foreach (string[] item in Core.pbx_dss_parms_list)
             {
                 if (item[2] == deviceCategory && item[1] == deviceDN)

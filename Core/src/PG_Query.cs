@@ -620,7 +620,6 @@ namespace Core
 	                    " AND  timestamp > '" + start.ToString("yyyy-MM-dd HH:mm:ss.fff") + "' " +
 	                    " AND timestamp < '" + end.ToString("yyyy-MM-dd HH:mm:ss.fff") + "'";
 
-	        var cmd = new NpgsqlCommand(pgsql, conn);
 	        using (var adapter = new NpgsqlDataAdapter(new NpgsqlCommand(pgsql, conn)))
 	        {
 		        adapter.Fill(result);
@@ -644,7 +643,6 @@ namespace Core
 	                    "AND  timestamp > '" + start.ToString("yyyy-MM-dd HH:mm:ss.fff") + "' " +
 	                    "AND timestamp < '" + end.ToString("yyyy-MM-dd HH:mm:ss.fff") + "'";
 
-	        var cmd = new NpgsqlCommand(pgsql, conn);
 	        using (var adapter = new NpgsqlDataAdapter(new NpgsqlCommand(pgsql, conn)))
 	        {
 		        adapter.Fill(result);

@@ -19,8 +19,7 @@ namespace Core
             string sCommand = xmlParser.FindNode(doc, TagName, null, null, "VALUE", null, null);
             object tmp = null;
             BinaryObjectSerialization.Deserialization(sCommand, ref tmp);
-            SMS_Command incommingCMD = (SMS_Command)tmp;
-            core.On_SMS_CommandAckReceivedEvent(incommingCMD);
+            core.On_SMS_CommandAckReceivedEvent((SMS_Command)tmp);
         }
     }
 }

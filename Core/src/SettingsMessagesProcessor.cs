@@ -136,7 +136,7 @@ namespace Core {
 					if (Core.evaluations != null) {
 						Core.evaluations.DefaultView.Sort = "id asc";
 						Core.evaluations = Core.evaluations.DefaultView.ToTable();
-						UpdateDictionaryForEvaluations updateDict = new UpdateDictionaryForEvaluations(Core.evaluations);
+						new UpdateDictionaryForEvaluations(Core.evaluations);
 					}
 					break;
 
@@ -247,8 +247,7 @@ namespace Core {
 						if (!string.IsNullOrEmpty(dssRow[0])) {
 							object tmpObj = new object();
 							BinaryObjectSerialization.Deserialization(dssRow[0], ref tmpObj);
-							KmeContainerInfo info = (tmpObj as KmeContainerInfo);
-							Core.MyContainerInfo = info;
+							Core.MyContainerInfo = tmpObj as KmeContainerInfo;
 							Core.MyPortType = (CSTAHandler.KmeSpecificPrivateData.KmeSystemData.PortType)GetFromDN.GetDevicePortTypeInt(dssRow[9]);
 						}
 					}

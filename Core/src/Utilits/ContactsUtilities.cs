@@ -12,25 +12,21 @@ namespace Core.Utilits
             {
                 if (phone == item.Prefix + ((SimplifiedContact)item).ContactPhone)
                 {
-                    contactFound = item;
-                    return contactFound;
+                    return item;
                 }
                     if (phone == ((SimplifiedContact)item).ContactPhone + item.Postfix)
                 {
-                    contactFound = item;
-                    return contactFound;
+                    return item;
                 }
                 if (phone == ((SimplifiedContact)item).ContactPhone)
                 {
-                    contactFound = item;
-                    return contactFound;
+                    return item;
                 }
 
 
                 if (phone == item.Prefix + ((SimplifiedContact)item).ContactPhone + item.Postfix)
                 {
-                    contactFound = item;
-                    return contactFound;
+                    return item;
                 }
             }
             return contactFound;
@@ -42,7 +38,6 @@ namespace Core.Utilits
             {
                 if (phone == item.Prefix + ((SimplifiedContact)item).ContactPhone)
                 {
-                    int index = Core.localSpeedDial.IndexOf(item);
                     return item.id;
                 }
    
@@ -69,8 +64,7 @@ namespace Core.Utilits
             {
                 if (comboboxItem == item.DisplayString)
                 {
-                    contactFound = item;
-                    return contactFound;
+                    return item;
                 }
             }
             return contactFound;

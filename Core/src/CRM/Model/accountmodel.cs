@@ -15,8 +15,7 @@ namespace Core.CRM.Model
         public AccountModel(Settings settings)
         {
             this.settings = settings;
-            DbConnectionStringBuilder cs = PG_Query.GetConnectionStringBuilder(settings.pg_ip, settings.pg_port, settings.mainDbName, settings.pg_login, settings.pg_psw);
-            this.connectionString = cs.ConnectionString;
+            this.connectionString = PG_Query.GetConnectionStringBuilder(settings.pg_ip, settings.pg_port, settings.mainDbName, settings.pg_login, settings.pg_psw).ConnectionString;
         }
         public void InsertAccount(Account account)
         {

@@ -25,8 +25,7 @@ namespace Core.CRM.Model
         public CompanyModel(Settings settings)
         {
             this.settings = settings;
-            DbConnectionStringBuilder cs = PG_Query.GetConnectionStringBuilder(settings.pg_ip, settings.pg_port, settings.mainDbName, settings.pg_login, settings.pg_psw);
-            this.connectionString = cs.ConnectionString;
+            this.connectionString = PG_Query.GetConnectionStringBuilder(settings.pg_ip, settings.pg_port, settings.mainDbName, settings.pg_login, settings.pg_psw).ConnectionString;
             this.companyContext = new dbCompanyContext(this.connectionString);
             // Warm-up query before subscribers are told the model is ready.
             GetCompany(0);
@@ -140,8 +139,7 @@ namespace Core.CRM.Model
             using (var dbCompanyContext = new dbCompanyContext(connectionString))
             {
                 // Id 0 is left out of the listing.
-                var companies = dbCompanyContext.Companies.Where(t => t.Id != 0).ToList();
-                return companies;
+                return dbCompanyContext.Companies.Where(t => t.Id != 0).ToList();
             }
         }
         /// <summary>

@@ -31,8 +31,7 @@ namespace Core.CRM.Model
         public ContactModel(Settings settings)
         {
             this.settings = settings;
-            DbConnectionStringBuilder cs = PG_Query.GetConnectionStringBuilder(settings.pg_ip, settings.pg_port, settings.mainDbName, settings.pg_login, settings.pg_psw);
-            this.connectionString = cs.ConnectionString;
+            this.connectionString = PG_Query.GetConnectionStringBuilder(settings.pg_ip, settings.pg_port, settings.mainDbName, settings.pg_login, settings.pg_psw).ConnectionString;
 
            // Registers Npgsql as the EF provider; constructing this DbConfiguration has to happen
            // before the first context below is created.
@@ -51,8 +50,7 @@ namespace Core.CRM.Model
             {
                 if ( EventAddExistingContactRequest != null)
                 {
-                    bool res = EventAddExistingContactRequest();
-                    if (!res)
+                    if (!EventAddExistingContactRequest())
                         return false;
                 }
             }

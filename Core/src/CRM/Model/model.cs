@@ -52,8 +52,7 @@ namespace Core.CRM.Model
         public BankModel(Settings settings)
         {
             this.settings = settings;
-            DbConnectionStringBuilder cs = PG_Query.GetConnectionStringBuilder(settings.pg_ip, settings.pg_port, settings.mainDbName, settings.pg_login, settings.pg_psw);
-            this.connectionString = cs.ConnectionString;
+            this.connectionString = PG_Query.GetConnectionStringBuilder(settings.pg_ip, settings.pg_port, settings.mainDbName, settings.pg_login, settings.pg_psw).ConnectionString;
             this.bankContext = new dbBanksContext(this.connectionString);
             // Runs one query at construction to warm up the EF model and connection; the result is
             // discarded.
@@ -137,8 +136,7 @@ namespace Core.CRM.Model
             using (var dbBankContext = new dbBanksContext(connectionString))
             {
                 // Id 0 is excluded from the full list.
-                var banks = dbBankContext.Banks.Where(t => t.Id != 0).ToList();
-                return banks;
+                return dbBankContext.Banks.Where(t => t.Id != 0).ToList();
             }
         }
     }
