@@ -16,12 +16,12 @@ namespace Core
             if (core != null)
             {
                 this.core = core;
-                core.ackMessProcessor.AgentStateChangeDoneAckEvent += new CmdAckAgentStateReceivedHandler(AckMessProcessor_EvtCommandAckReceived);
+                core.ackMessProcessor.AgentStateChangeDoneAckEvent += new CmdAckAgentStateReceivedHandler(AckMessProcessor_AgentStateChangeDoneAckEvent);
                 core.cController.requestTransmitter.ProcessCommand(command);
             }
             waitForReply.WaitOne(3500);
         }
-        void AckMessProcessor_EvtCommandAckReceived(ComState.CommandState cmdAck)
+        void AckMessProcessor_AgentStateChangeDoneAckEvent(ComState.CommandState cmdAck)
         {
             if (cmdAck.Command == ComState.CommandsTypes.CmdsType.CmdIsAgentLocked)
             {
@@ -30,7 +30,7 @@ namespace Core
                 waitForReply.Set();
                 if (core != null)
                 {
-                    core.ackMessProcessor.AgentStateChangeDoneAckEvent -= new CmdAckAgentStateReceivedHandler(AckMessProcessor_EvtCommandAckReceived);
+                    core.ackMessProcessor.AgentStateChangeDoneAckEvent -= new CmdAckAgentStateReceivedHandler(AckMessProcessor_AgentStateChangeDoneAckEvent);
                 }
             }
         }

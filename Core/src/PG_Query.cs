@@ -48,11 +48,11 @@ namespace Core
         #endregion
 
         #region Common methods
-        public static string GetCustomerName(string query, NpgsqlConnection conn)
+        public static string GetCustomerName(string phone, NpgsqlConnection conn)
         {
             var pgsql = "SELECT contact FROM phones WHERE phone = @phone " + "AND pbxid = '" + Core.ContactCenterID + "'";
             NpgsqlCommand cmd = new NpgsqlCommand(pgsql, conn);
-            cmd.Parameters.AddWithValue("phone", (object)query ?? string.Empty);
+            cmd.Parameters.AddWithValue("phone", (object)phone ?? string.Empty);
             var customerName = "";
             NpgsqlDataReader dr = cmd.ExecuteReader();
             while (dr.Read())

@@ -30,11 +30,11 @@ namespace Core
         /// Returns the contact of the last matching row, or an empty string when the phone is
         /// unknown.
         /// </summary>
-        public static string GetCustomerName(string query , SQLiteConnection conn)
+        public static string GetCustomerName(string phone , SQLiteConnection conn)
         {
             string customerNameQuery = @"SELECT contact FROM phones WHERE phone = @phone";
             SQLiteCommand getCustomerNameFromSQL = new SQLiteCommand(customerNameQuery, conn);
-            getCustomerNameFromSQL.Parameters.AddWithValue("@phone", query);
+            getCustomerNameFromSQL.Parameters.AddWithValue("@phone", phone);
             // The variable is reused as the result once the query text has been handed to the
             // command.
             customerNameQuery = string.Empty;
