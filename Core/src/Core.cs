@@ -690,8 +690,7 @@ namespace Core
 
 		public void SaveSettings()
 		{
-			CfgManager cfgmngr = new CfgManager(AppDomain.CurrentDomain.BaseDirectory + "settings.xml", settings);
-			cfgmngr.SerializeObjSettings(settings);
+			new CfgManager(AppDomain.CurrentDomain.BaseDirectory + "settings.xml", settings).SerializeObjSettings(settings);
 		}
 
 		/// <summary>

@@ -12,8 +12,7 @@ namespace Core
         #region Establish Connection
         public static NpgsqlConnection OpenConnection(string server, int port, string dataBase, string user, string password)
         {
-            NpgsqlConnectionStringBuilder connStrBuilder = GetConnectionStringBuilder(server, port, dataBase, user, password);
-            NpgsqlConnection conn = new NpgsqlConnection(connStrBuilder.ConnectionString);
+            NpgsqlConnection conn = new NpgsqlConnection(GetConnectionStringBuilder(server, port, dataBase, user, password).ConnectionString);
             try
             {
                 conn.Open();
@@ -837,8 +836,7 @@ namespace Core
 
         private static void AddNrColumn(DataTable result)
         {
-            var nrColumn = new DataColumn("Nr");
-			result.Columns.Add(nrColumn);
+			result.Columns.Add(new DataColumn("Nr"));
 		}
 
 		#endregion

@@ -15,8 +15,7 @@ namespace Core
             // A UNC path keeps working with two extra leading backslashes added. The password is
             // put into the connection string unescaped, so a ';' in it would split the setting.
             // The server and user arguments are not used.
-            string connectionString = ("Data Source = " + (dbFileName.StartsWith(@"\\") ? @"\\" + dbFileName: dbFileName) + @";Version = 3;Password=" + password);
-            database = new SQLiteConnection(connectionString);
+            database = new SQLiteConnection("Data Source = " + (dbFileName.StartsWith(@"\\") ? @"\\" + dbFileName: dbFileName) + @";Version = 3;Password=" + password);
             database.Open();
             // Open() throws on failure instead of leaving the state closed, so the null return is
             // effectively never reached.

@@ -6,14 +6,12 @@ namespace Core.PG.V6
     {
         public static void AddNrColumn(DataTable result)
         {
-            DataColumn col = new System.Data.DataColumn("Nr");
-            result.Columns.Add(col);
+            result.Columns.Add(new System.Data.DataColumn("Nr"));
         }
 
         public static void AddActiveRingers(DataTable result)
         {
-            DataColumn col = new System.Data.DataColumn("activeringers");
-            result.Columns.Add(col);
+            result.Columns.Add(new System.Data.DataColumn("activeringers"));
         }
     }
 }
